@@ -1,0 +1,14 @@
+namespace Galdevio.Mobile.DataAccess.VCS
+{
+	public class VCSClientCredentials
+	{
+		public string Username{ get; private set;}
+		public string Password { get; private set; }
+
+		public VCSClientCredentials(string username, string password)
+		{
+			Username = username;
+			Password = password;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Galdevio.Mobile.GTO.Models.Core
+{
+    interface ICoreProcess
+    {
+        void Unsubscribe();
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms.Maps;
+using System.Threading.Tasks;
+
+namespace Galdevio.Mobile.GTO.Interfaces
+{
+    public interface ILocationCore
+    {
+        Task<string> SaveOrReturnErrorMessage();
+        Task<Position> AddressPosition();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Galdevio.Mobile.GTO.Models.Core
+{
+    public interface IPageLifetime
+    {
+        void CleanupPage();
+    }
+}

@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace Galdevio.Mobile.GTO.Interfaces
+{
+    public interface ITheming
+    {
+        void SetTheme(int key);
+        ResourceDictionary Theme { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Galdevio.Mobile.GTO.UserControls
+{
+    public enum GroupCollapseMode
+    {
+        AllExpanded,
+        AllCollapsed,
+        FirstExpanded
+    }
+}

@@ -12,28 +12,30 @@ namespace Galdevio.Mobile.DataAccess.VCS
         public enum VCSRequestType
         {
             EntitySubmit,
-            EntityView
+            EntityView,
+            StoredProcedure, Engineer, LSP, None, NONE, Form, Quote, VCS, WithToken, GTO, ExecuteFunction, ApiRequest, Single
         }
 
         public enum VCSHttpVerbType
         {
             GET,
             POST,
+            Post = POST,
             PUT,
             DELETE
         }
 
-        public VCSBaseUri(string baseUri, VCSHttpVerbType vCSHttpVerbType, VCSRequestType vCSRequestType, string identifier)
+        public VCSBaseUri(string RootAddress, VCSHttpVerbType VSCHttpVerb, VCSRequestType vcsRequestType, string vcsMethodName)
         {
-            _baseUri = baseUri.Trim();
-            _vCSHttpVerbType = vCSHttpVerbType;
+            _baseUri = RootAddress.Trim();
+            _vCSHttpVerbType = VSCHttpVerb;
             if (_baseUri.EndsWith("/"))
             {
                 _baseUri = _baseUri.Substring(0, _baseUri.Length - 1);
             };
             _baseUri = _baseUri + @"/";
-            _vCSRequestType = vCSRequestType;
-            _identifier = identifier.Trim();
+            _vCSRequestType = vcsRequestType;
+            _identifier = vcsMethodName.Trim();
             if (_identifier.EndsWith("/"))
             {
                 _identifier = _identifier.Substring(0, _identifier.Length - 1);

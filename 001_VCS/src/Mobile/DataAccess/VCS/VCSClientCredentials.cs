@@ -5,10 +5,10 @@ namespace Galdevio.Mobile.DataAccess.VCS
 		public string Username{ get; private set;}
 		public string Password { get; private set; }
 
-		public VCSClientCredentials(string username, string password)
+		public VCSClientCredentials(string UserName, string Password)
 		{
-			Username = username;
-			Password = password;
+			Username = UserName;
+			this.Password = Password;
 		}
 	}
 }

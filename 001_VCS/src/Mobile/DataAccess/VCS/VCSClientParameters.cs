@@ -18,6 +18,8 @@ namespace Galdevio.Mobile.DataAccess.VCS
 
         public bool GZip { get; private set; }
 
+        public bool IgnoreSuccessFail { get; private set; }
+
         public string BaseUri
         {
             get
@@ -74,13 +76,14 @@ namespace Galdevio.Mobile.DataAccess.VCS
         {
         }
 
-        public VCSClientParameters(VCSBaseUri baseUri, Dictionary<string, string> queryStringKeyValuePair, VCSClientCredentials credentials, int timeout, bool gzip = false)
+        public VCSClientParameters(VCSBaseUri vcsUri, Dictionary<string, string> parameters, VCSClientCredentials vcsClientCredentials, int TimeoutMilliseconds, bool gzip = false, bool ignoreSuccessFail = false)
         {
-            _baseUri = baseUri;
-            _queryStringKeyValuePair = queryStringKeyValuePair;
-            Credentials = credentials;
-            Timeout = timeout;
+            _baseUri = vcsUri;
+            _queryStringKeyValuePair = parameters;
+            Credentials = vcsClientCredentials;
+            Timeout = TimeoutMilliseconds;
             GZip = gzip;
+            IgnoreSuccessFail = ignoreSuccessFail;
         }
 
         public VCSClientParameters(VCSBaseUri baseUri, Dictionary<string, string> queryStringKeyValuePair, string body, string bodyType, VCSClientCredentials credentials, int timeout, bool gzip = false)

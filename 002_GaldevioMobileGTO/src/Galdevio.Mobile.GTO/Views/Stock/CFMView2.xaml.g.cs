@@ -1,0 +1,24 @@
+// The part XamlG generates from CFMView2.xaml: base class, x:Name fields, InitializeComponent.
+namespace Galdevio.Mobile.GTO.Views.Stock {
+    
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("src\\Galdevio.Mobile.GTO\\Views\\Stock\\CFMView2.xaml")]
+    public partial class CFMView2 : global::Xamarin.Forms.ContentPage {
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Xamarin.Forms.ContentPage @this;
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Galdevio.Mobile.GTO.UserControls.XConnectionStatus connstat;
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Xamarin.Forms.SearchBar searchBar;
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private void InitializeComponent() {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(CFMView2));
+            this.@this = this.FindByName<global::Xamarin.Forms.ContentPage>("this");
+            this.@connstat = this.FindByName<global::Galdevio.Mobile.GTO.UserControls.XConnectionStatus>("connstat");
+            this.@searchBar = this.FindByName<global::Xamarin.Forms.SearchBar>("searchBar");
+        }
+    }
+}

@@ -50,7 +50,13 @@ namespace Xamarin.Forms
         public void RemovePage(Page page) => Target.RemovePage(page);
     }
 
-    public class Page : VisualElement
+    public interface IPageController
+    {
+        void SendAppearing();
+        void SendDisappearing();
+    }
+
+    public class Page : VisualElement, IPageController
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
@@ -75,6 +81,9 @@ namespace Xamarin.Forms
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
+
+        void IPageController.SendAppearing() => SendAppearing();
+        void IPageController.SendDisappearing() => SendDisappearing();
 
         internal virtual void SendAppearing()
         {

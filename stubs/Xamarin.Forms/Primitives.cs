@@ -68,6 +68,13 @@ namespace Xamarin.Forms
         public override string ToString() => IsDefault ? "[Color: Default]" : ToHex();
     }
 
+    public struct Point
+    {
+        public Point(double x, double y) { X = x; Y = y; }
+        public double X { get; set; }
+        public double Y { get; set; }
+    }
+
     public struct Thickness
     {
         public Thickness(double uniform) : this(uniform, uniform, uniform, uniform) { }

@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Microsoft.AppCenter.Analytics;
 
 namespace Galdevio.Mobile.GTO.Data
 {

@@ -15,7 +15,6 @@ using Galdevio.Mobile.GTO.Views.Stock;
 using Galdevio.Mobile.GTO.Views.Worksheet;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using PropertyChanged;
 using SignaturePad.Forms;
 using System;
 using System.Collections.ObjectModel;

@@ -1,11 +1,9 @@
-using FontAwesome;
 using Galdevio.Mobile.Locale;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Galdevio.Mobile.GTO.Models.Core;
-using Plugin.CurrentActivity;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.UserControls;
 using Rg.Plugins.Popup.Pages;

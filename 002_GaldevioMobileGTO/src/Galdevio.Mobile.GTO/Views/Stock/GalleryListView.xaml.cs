@@ -4,7 +4,6 @@ using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Models.Data;
 using Galdevio.Mobile.GTO.ViewModels;
-using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using Galdevio.Mobile.GTO.Interfaces;
-using Plugin.CurrentActivity;
 using System.Globalization;
 
 namespace Galdevio.Mobile.GTO.SyncEngine

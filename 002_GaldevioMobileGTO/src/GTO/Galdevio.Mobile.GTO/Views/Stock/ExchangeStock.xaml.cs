@@ -2,7 +2,6 @@ using Autofac;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using FontAwesome;
 
 using Galdevio.Mobile.GTO.ExternalComms;
 using Galdevio.Mobile.GTO.ExternalComms.Messages;

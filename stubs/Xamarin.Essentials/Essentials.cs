@@ -1,0 +1,80 @@
+// Stands in for Xamarin.Essentials: the phone's app data folder, connectivity, launcher, permissions and app info, answered by this machine.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public static class FileSystem
+    {
+        // The app's private data folder: under $GTO_DATA_DIR, else under the user's local application data.
+        public static string AppDataDirectory
+        {
+            get
+            {
+                var root = Environment.GetEnvironmentVariable("GTO_DATA_DIR");
+                if (string.IsNullOrEmpty(root)) root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GTO");
+                Directory.CreateDirectory(root);
+                return root;
+            }
+        }
+
+        public static string CacheDirectory
+        {
+            get
+            {
+                var cache = Path.Combine(AppDataDirectory, "cache");
+                Directory.CreateDirectory(cache);
+                return cache;
+            }
+        }
+    }
+
+    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+    }
+
+    public static class Launcher
+    {
+        // There is no browser or other app to hand the address to: it is printed, and reported as opened.
+        public static Task<bool> TryOpenAsync(Uri uri)
+        {
+            Console.WriteLine($"[launcher] {uri}");
+            return Task.FromResult(true);
+        }
+    }
+
+    public static class AppInfo
+    {
+        public static string PackageName => Assembly.GetEntryAssembly()?.GetName().Name ?? "Galdevio.Mobile.GTO";
+    }
+
+    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+
+    public static class Permissions
+    {
+        // The person grants every permission the app asks for.
+        public abstract class BasePermission
+        {
+            public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
+            public virtual Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+        }
+
+        public class Camera : BasePermission { }
+        public class Flashlight : BasePermission { }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+}

@@ -41,6 +41,8 @@ namespace Xamarin.Forms
         public FormattedString() { Spans = new ElementCollection<Span>(this); }
         public IList<Span> Spans { get; }
         public override string ToString() => string.Concat(Spans.Select(s => s.Text));
+        public static implicit operator FormattedString(string text) => new FormattedString { Spans = { new Span { Text = text } } };
+        public static explicit operator string(FormattedString formatted) => formatted?.ToString();
     }
 
     [ContentProperty("Text")]

@@ -66,6 +66,10 @@ namespace Xamarin.Forms
         }
 
         public override string ToString() => IsDefault ? "[Color: Default]" : ToHex();
+        public static bool operator ==(Color a, Color b) => a.Equals(b);
+        public static bool operator !=(Color a, Color b) => !a.Equals(b);
+        public override bool Equals(object obj) => obj is Color c && c.isSet == isSet && c.R == R && c.G == G && c.B == B && c.A == A;
+        public override int GetHashCode() => (R, G, B, A, isSet).GetHashCode();
     }
 
     public struct Point

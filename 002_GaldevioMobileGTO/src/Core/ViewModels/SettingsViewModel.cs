@@ -1,4 +1,3 @@
-using Galdevio.Mobile.Data;
 using Galdevio.Mobile.GTO.Data.Models;
 using Galdevio.Mobile.GTO.Data.Models.OtherTables;
 using Galdevio.Mobile.GTO.Helpers;

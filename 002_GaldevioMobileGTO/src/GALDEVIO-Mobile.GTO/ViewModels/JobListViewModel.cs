@@ -3,7 +3,7 @@ using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
+using static Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
 using Galdevio.Mobile.GTO.Models.Groups;
 using Galdevio.Mobile.GTO.Pages.Web;
 using Galdevio.Mobile.GTO.Views.FGas;

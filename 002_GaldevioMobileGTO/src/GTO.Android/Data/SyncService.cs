@@ -1,4 +1,3 @@
-using Galdevio.Mobile.DataAccess.Database;
 using Galdevio.Mobile.DataAccess.VCS;
 using Galdevio.Mobile.GTO.Data.Models;
 using Galdevio.Mobile.GTO.Data.Models.OtherTables;
@@ -7,7 +6,6 @@ using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.SyncEngine;
 using Galdevio.Mobile.GTO.Views.Logon;
-using Essential.Interfaces;
 using Microsoft.AppCenter.Crashes;
 using Galdevio.Mobile.Locale;
 using System;

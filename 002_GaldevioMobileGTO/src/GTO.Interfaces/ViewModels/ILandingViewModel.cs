@@ -5,7 +5,7 @@ using Galdevio.Mobile.GTO.Interfaces;
 
 namespace Galdevio.Mobile.GTO.Interfaces.ViewModels
 {
-  public interface ILandingViewModel : IBaseViewModel
+  public partial interface ILandingViewModel : IBaseViewModel
   {
     new EngineerData EngineerData { get; set; }
     new EngineerPermission EngineerPermission { get; set; }

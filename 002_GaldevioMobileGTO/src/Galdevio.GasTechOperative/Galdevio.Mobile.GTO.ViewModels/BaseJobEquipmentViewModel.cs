@@ -1,5 +1,4 @@
 using Galdevio.Mobile.GTO.Helpers;
-using Galdevio.Mobile.GTO.Helpers.PopUps;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;

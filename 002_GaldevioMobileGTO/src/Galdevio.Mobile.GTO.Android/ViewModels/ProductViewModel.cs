@@ -1,4 +1,3 @@
-using Galdevio.Mobile.GTO.Data.DataAccess.FgasCalculation;
 using Galdevio.Mobile.GTO.Data.Models.OtherTables;
 using Galdevio.Mobile.GTO.Data.Models.StaticTables;
 using Galdevio.Mobile.GTO.Helpers;
@@ -6,7 +5,6 @@ using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.Views;
-using Galdevio.Mobile.GTO.Views.AppResources;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
@@ -20,8 +18,6 @@ using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
 using System.Threading.Tasks.Sources;
 using Galdevio.Mobile.Locale;
-using Galdevio.Mobile.GTO.Data.Models.StaticTables.CheckList;
-using Galdevio.Mobile.DataAccess.DataModels.MiscData;
 using System.Xml.XPath;
 
 namespace Galdevio.Mobile.GTO.ViewModels

@@ -4,11 +4,8 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Galdevio.Mobile.DataAccess.Contracts.Common;
-using Galdevio.Mobile.DataAccess.Inputs;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Models.Observable;
 using Ionic.Zip;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
@@ -31,7 +28,7 @@ namespace Galdevio.Mobile.GTO.Helpers
         public static string GetFontFamiliy(string key)
         {
             return ((OnPlatform<string>)GetResourceValue(key)).Platforms
-                        .FirstOrDefault(p => p.Platform[0] == Device.RuntimePlatform)?.Value;
+                        .FirstOrDefault(p => p.Platform[0] == Device.RuntimePlatform)?.Value as string;
         }
 
         public static async Task<ObservableCollection<Grouping<K, T>>> CollapseUnCollapseHeader<K, T>(List<Grouping<K, T>> veselList, GroupCollapseMode groupCollapseMode, Grouping<K, T> comandObj = null,ObservableCollection<Grouping<K, T>> originalList = null)

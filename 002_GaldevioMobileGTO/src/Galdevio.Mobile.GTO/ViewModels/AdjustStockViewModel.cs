@@ -39,7 +39,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 
         private IGTO GTO;
 
-        private ICore.IEquipmentCore _equipmentCore;
+        private Interfaces.ICore.IEquipmentCore _equipmentCore;
 
         private ICommand _vesselTypeSelected;
         private ICommand _vesselProductSelected;
@@ -185,7 +185,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             set => SetProperty(ref _maxPoint, value);
         }
 
-        public AdjustStockViewModel(VesselStockCore cylinder, IGTO gTO, ICore.IEquipmentCore equipmentCore)
+        public AdjustStockViewModel(VesselStockCore cylinder, IGTO gTO, Interfaces.ICore.IEquipmentCore equipmentCore)
         {
             GTO = gTO;
             _equipmentCore = equipmentCore;

@@ -4,7 +4,6 @@ using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Resources;
 using Galdevio.Mobile.GTO.Views.PopUps;
 using Galdevio.Mobile.Locale;
 using System;
@@ -198,7 +197,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             InOutList = GTO.Database.GetList<InOut>().Select(x => { x.IsFavourite = Extensions.IsFavourite(x, favouriteData); return x; })
                    .OrderByDescending(x => x.IsFavourite).ThenBy(x => x.InOutName).ToList();
 
-            VesselUsage = await VesselUsageCore.InitAsync(Guid.NewGuid(), Cylinder.VesselStock.CylinderNumber, GTO, _equipmentCore, localVesselStockGuid: Cylinder.VesselStock.LocalGuid);
+            VesselUsage = await VesselUsageCore.InitAsync(Guid.NewGuid(), Cylinder.VesselStock.CylinderNumber, GTO, _equipmentCore, stockGuid: Cylinder.VesselStock.LocalGuid);
 
             Amount_Culture = VesselUsage.VesselUsage.Amount.ToString();
 

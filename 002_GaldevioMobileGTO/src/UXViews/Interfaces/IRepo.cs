@@ -26,7 +26,7 @@ namespace Galdevio.Mobile.GTO.Interfaces
         List<T> GetList<T>(string query, List<object> parameters = null) where T : new();
         int GetCount<T>(Expression<Func<T, bool>> predicate) where T : new();
         DateTime GetMaxModifiedAt(Type type);
-        int Save(object entity, bool keepClean = false);
+        int Save(object entity, bool keepClean = false, bool isExistingObject = true);
         string DatabasePath();
         bool IsClosed();
         void Close();

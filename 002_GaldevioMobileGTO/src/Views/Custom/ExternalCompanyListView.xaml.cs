@@ -5,7 +5,6 @@ using Galdevio.Mobile.GTO.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
-using Galdevio.Mobile.GTO.Inputs;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 
 namespace Galdevio.Mobile.GTO.Views.Custom

@@ -4,7 +4,6 @@ using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Galdevio.Mobile.GTO.Interfaces.Core;
 using Galdevio.Mobile.GTO.Models.Core;
 using Xamarin.Essentials;
 

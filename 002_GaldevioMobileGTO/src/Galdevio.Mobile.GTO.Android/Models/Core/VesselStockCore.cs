@@ -12,7 +12,7 @@ using static Galdevio.Mobile.Locale.AppResources;
 
 namespace Galdevio.Mobile.GTO.Models.Core
 {
-    public class VesselStockCore : BaseModel
+    public partial class VesselStockCore : BaseModel
     {
         public Data.Models.VesselStock VesselStock
         {

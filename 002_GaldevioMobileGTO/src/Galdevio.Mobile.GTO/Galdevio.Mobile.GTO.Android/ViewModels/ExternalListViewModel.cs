@@ -1,11 +1,8 @@
 using Galdevio.Mobile.GTO.Data.Models.OtherTables;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
-using Galdevio.Mobile.GTO.Interfaces.Database;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
-using Galdevio.Mobile.GTO.Interfaces.ViewModels.OtherViews;
-using Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
-using Galdevio.Mobile.GTO.ViewModels.Base;
+using static Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
 using Galdevio.Mobile.GTO.Views.Custom;
 using Galdevio.Mobile.Locale;
 using Newtonsoft.Json;

@@ -289,7 +289,7 @@ namespace Galdevio.Mobile.GTO.Data
         /// <summary>
         ///     Saves <entity> to the repo database; sets the supported item's ModifiedLocally flag.
         /// </summary>
-        public int Save(object entity, bool keepClean = false)
+        public int Save(object entity, bool keepClean = false, bool isExistingObject = true)
         {
             #region Galdevio_Backup
             //Update Modified Locally Flag
@@ -300,7 +300,7 @@ namespace Galdevio.Mobile.GTO.Data
 
             lock (obj)
             {
-                if (entity is BaseTableModel && (entity as dynamic).LocalID > 0)
+                if (entity is BaseTableModel && isExistingObject && (entity as dynamic).LocalID > 0)
                     //If entity exists, perform an UPDATE
                     retVal = database.Update(entity);
                 else if (entity is BaseTableModel)

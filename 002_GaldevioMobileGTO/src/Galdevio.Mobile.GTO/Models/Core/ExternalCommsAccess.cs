@@ -255,7 +255,9 @@ namespace Galdevio.Mobile.GTO.Models.Core
             Customers = 2,
             Sites = 3,
             Equipments = 4,
-            Custom = 5
+            Custom = 5,
+            External_SimPro_Job = Jobs,
+            CustomerSearch = Custom
         }
 
         public enum AuthTypeNames
@@ -267,7 +269,10 @@ namespace Galdevio.Mobile.GTO.Models.Core
 
         public enum CustomActionTypes
         {
+            Unset = 0,
+            Unknown = Unset,
             ListToCreateJob = 1,
+            Search = ListToCreateJob,
             JobToExternal = 2,
             CylinderPickup = 3,
             GetClientBuildDetails = 4

@@ -6,7 +6,7 @@ using Galdevio.Mobile.Locale;
 
 namespace Galdevio.Mobile.GTO.Models.Stock
 {
-    public class CylinderExchangeMatchup : BaseModel
+    public partial class CylinderExchangeMatchup : BaseModel
     {
         public VesselStockCore GiveCylinder { get; set; }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Galdevio.Mobile.GTO.Data.Models;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.Locale;
-using Essential.Model;
 
 namespace Galdevio.Mobile.GTO.Models.Stock
 {

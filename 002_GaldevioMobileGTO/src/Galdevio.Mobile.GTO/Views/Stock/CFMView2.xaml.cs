@@ -5,8 +5,6 @@ using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Models.Core.Consignment;
-using Galdevio.Mobile.GTO.Models.Core.Notification;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.ViewModels;
 using Xamarin.Forms;

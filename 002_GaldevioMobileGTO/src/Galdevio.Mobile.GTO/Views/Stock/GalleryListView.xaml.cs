@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Models.Data;
 using Galdevio.Mobile.GTO.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,13 +1,6 @@
-using Galdevio.Mobile.GTO.Db.Entity;
-using Galdevio.Mobile.GTO.Extentions;
 using Galdevio.Mobile.GTO.Helpers;
-using Galdevio.Mobile.GTO.Models.Content;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Resx;
-using Galdevio.Mobile.GTO.Services;
 using Galdevio.Mobile.GTO.UserControls;
-using Galdevio.Mobile.GTO.ViewModels.Common;
-using Galdevio.Mobile.GTO.ViewModels.Stock;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Galdevio.Mobile.GTO.ViewModels;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using SQLite;
-using Galdevio.Mobile.GTO.Data.Loader;
 using Galdevio.Mobile.DataAccess.VCS;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.Locale;

@@ -34,11 +34,11 @@ namespace Galdevio.Mobile.GTO.Helpers
                 var vcsUrl = engData.VCSUrl;
                 if (vcsUrl.Length > 0)
                 {
-                    var VCSBaseUri = new VCSBaseUri(vcsUrl.Replace("EntitySubmit/", string.Empty), VCSBaseUri.VCSHttpVerbType.POST, VCSBaseUri.VCSRequestType.VCS, "GTOCylinderLookup");
+                    var vcsBaseUri = new VCSBaseUri(vcsUrl.Replace("EntitySubmit/", string.Empty), VCSBaseUri.VCSHttpVerbType.POST, VCSBaseUri.VCSRequestType.VCS, "GTOCylinderLookup");
 
                     var VCSCredentials = new VCSClientCredentials("VCS_USERNAME_PLACEHOLDER", "VCS_PASSWORD_PLACEHOLDER");
 
-                    var vcsClientParams = new VCSClientParameters(VCSBaseUri, urlData, VCSCredentials, GTO.GetDefaultPingTimeout(), false);
+                    var vcsClientParams = new VCSClientParameters(vcsBaseUri, urlData, VCSCredentials, GTO.GetDefaultPingTimeout(), false);
 
                     var genericVCSResonse = await VCSHttpClient.Instance.InvokeVCS(vcsClientParams);
                     var xmlResponseData = genericVCSResonse.Descendants("XmlData")

@@ -100,7 +100,7 @@ namespace Galdevio.Mobile.GTO.Helpers
             return $"#{r:X2}{g:X2}{b:X2}";
         }
 
-        public static string PadNumbers(string input, int maxLength)
+        public static string PadNumbers(this string input, int maxLength)
         {
             return Regex.Replace(input, "[0-9]+", match => match.Value.PadLeft(maxLength, '0'));
         }
@@ -156,7 +156,7 @@ namespace Galdevio.Mobile.GTO.Helpers
                 return string.Empty;
         }
 
-        public static async void SafeFireAndForget(this Task task, bool returnToCallingContext, Action<Exception> onException = null)
+        public static async void SafeFireAndForget(this Task task, bool returnToCallingContext = false, Action<Exception> onException = null)
         {
             try
             {
@@ -165,6 +165,14 @@ namespace Galdevio.Mobile.GTO.Helpers
             catch (Exception e) when (!(onException is null))
             {
                 onException(e);
+            }
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+            {
+                action(item);
             }
         }
 

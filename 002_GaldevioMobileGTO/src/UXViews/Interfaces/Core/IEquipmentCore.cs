@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Galdevio.Mobile.GTO.Pages.Equipment;
 
 namespace Galdevio.Mobile.GTO.Interfaces.ICore
 {

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 
 namespace Galdevio.Mobile.GTO.Interfaces.ViewModels
 {
-    interface IBaseViewModel
+    public interface IBaseViewModel
     {
         Task InitModels();
         void Unsubscribe();

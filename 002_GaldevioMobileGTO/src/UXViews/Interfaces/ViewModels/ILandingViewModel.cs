@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace Galdevio.Mobile.GTO.Interfaces.ViewModels
 {
-    interface ILandingViewModel : IBaseViewModel
+    partial interface ILandingViewModel : IBaseViewModel
     {
         INavigation NavigationService { get; set; }
     }

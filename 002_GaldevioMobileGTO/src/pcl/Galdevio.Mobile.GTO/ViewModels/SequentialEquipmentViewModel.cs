@@ -11,7 +11,6 @@ using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Views.Customer;
 using Galdevio.Mobile.GTO.Data.Models;
 using Galdevio.Mobile.GTO.Interfaces;
-using Galdevio.Mobile.GTO.Data.Enums;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 
 namespace Galdevio.Mobile.GTO.ViewModels

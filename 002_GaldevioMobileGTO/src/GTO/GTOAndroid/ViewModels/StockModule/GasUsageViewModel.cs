@@ -2,11 +2,9 @@ using Galdevio.Mobile.GTO.Data.Models;
 using Galdevio.Mobile.GTO.Data.Models.StaticTables;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
-using Galdevio.Mobile.GTO.Interfaces.Core.Repo;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Models.Stock;
 using Galdevio.Mobile.GTO.Pages.Web;
-using Galdevio.Mobile.GTO.Services;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.Views.PopUps;
 using Galdevio.Mobile.GTO.Views.Stock;
@@ -22,7 +20,6 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-using static Galdevio.Mobile.GTO.ViewModels.AddNewViewModel.SelectEquipmentViewModel;
 
 using Command = Xamarin.Forms.Command;
 
@@ -58,7 +55,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             var favouriteData = await GTO.LogonDatabase.GetAllFavoriteItems(GTO);
 
             EngineerData = GTO.Database.Get<Data.Models.OtherTables.EngineerData>(x => !x.Deleted);
-            CylinderGroupList = GTO.Database.GetList<CylinderGroup>(sql: VesselStockCore.ListOfCFMGroups_InStock_Query).Where(d => d.IsEngineer && d.EngineerKey == EngineerData.ServerID);
+            CylinderGroupList = GTO.Database.GetList<CylinderGroup>(query: VesselStockCore.ListOfCFMGroups_InStock_Query).Where(d => d.IsEngineer && d.EngineerKey == EngineerData.ServerID);
 
             ProductList = GTO.Database.GetList<Product>()
                 .Select(x =>
@@ -202,7 +199,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 
         private async Task Search(string text)
         {
-            CylinderGroupList = GTO.Database.GetList<CylinderGroup>(sql: VesselStockCore.ListOfCFMGroups_InStock_Query)
+            CylinderGroupList = GTO.Database.GetList<CylinderGroup>(query: VesselStockCore.ListOfCFMGroups_InStock_Query)
                 .Where(d => d.IsEngineer && d.EngineerKey == EngineerData.ServerID);
             if (!string.IsNullOrWhiteSpace(text))
             {

@@ -10,10 +10,6 @@ using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Pages.Web;
 using Galdevio.Mobile.GTO.ViewModels;
 using Galdevio.Mobile.GTO.Models;
-using Galdevio.Mobile.DataAccess.Tables.GTOTables;
-using Galdevio.Mobile.DataAccess.Tables.MasterDataTables;
-using Galdevio.Mobile.DataAccess.Utils;
-using Galdevio.Mobile.GTO.Utils.API;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.Locale;
 

@@ -1,4 +1,3 @@
-using Galdevio.Mobile.GTO.Controllers;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
@@ -15,7 +14,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobDetailView : ContentPage, IPageLifetime
     {
-        public JobDetailView(Guid jobGuid, Guid locationGuid, GTO.Interfaces.IGTO gTO, GTO.Interfaces.IExternalCommsAccess externalCommsAccess, IEquipmentCore equipmentCore)
+        public JobDetailView(Guid jobGuid, Guid locationGuid, IGTO gTO, IExternalCommsAccess externalCommsAccess, IEquipmentCore equipmentCore)
         {
             InitializeComponent();
             this.BindingContext = new JobDetailViewModel(jobGuid, locationGuid, gTO, externalCommsAccess, equipmentCore)

@@ -1,5 +1,4 @@
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,27 +3,16 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 
-using Galdevio.Mobile.GTO.ExternalComms;
-using Galdevio.Mobile.GTO.ExternalComms.Messages;
-using Galdevio.Mobile.GTO.ExternalComms.Inbound;
-using Galdevio.Mobile.GTO.ExternalComms.Outbound;
-using Galdevio.Mobile.GTO.ExternalComms.ViewModels;
 using Galdevio.Mobile.GTO.Helpers;
 
 using Galdevio.Mobile.Locale;
 using Newtonsoft.Json;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Enums;
-using Galdevio.Mobile.GTO.Models.Equipment.Catalogs;
 using Galdevio.Mobile.GTO.ViewModels;
-using Galdevio.Mobile.GTO.Models.AMSettings;
 using Galdevio.Mobile.GTO.UserControls;
-using Galdevio.Mobile.GTO.Services;
 using Galdevio.Mobile.GTO.UserControls.AutoComplete;
-using Galdevio.Mobile.GTO.Models.Core.MenuMetadata;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using static Galdevio.Mobile.GTO.UserControls.SearchableDropDown;
-using Galdevio.Mobile.GTO.Models.Equipment;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 

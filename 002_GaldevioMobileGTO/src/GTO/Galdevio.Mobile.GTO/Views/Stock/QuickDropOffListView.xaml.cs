@@ -1,7 +1,6 @@
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Models.Core;
-using Galdevio.Mobile.GTO.Models.Dto.Resources;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.ViewModels;
 using System;

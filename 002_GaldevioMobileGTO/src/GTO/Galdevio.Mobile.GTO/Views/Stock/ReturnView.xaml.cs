@@ -1,7 +1,6 @@
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.ViewModels;
-using Galdevio.Mobile.GTO.Views.Base;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,7 +4,6 @@ using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Models.Stock;
-using Galdevio.Mobile.GTO.Utilities;
 using Galdevio.Mobile.GTO.Views.PopUps;
 using Galdevio.Mobile.GTO.Views.Stock;
 using Galdevio.Mobile.Locale;

@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Galdevio.Mobile.GTO.Helpers;
-using Galdevio.Mobile.GTO.Models.Company;
-using Galdevio.Mobile.GTO.Models.Job;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.ViewModels;

@@ -17,7 +17,6 @@ using Galdevio.Mobile.Locale;
 
 using Xamarin.Forms;
 
-using Feature = Galdevio.Mobile.GTO.Data.Models.Feature;
 using System.Linq;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Helpers;

@@ -1,4 +1,3 @@
-using Galdevio.Mobile.GTO.Exceptions;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Models;
 using System;

@@ -1,6 +1,5 @@
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
-using Galdevio.Mobile.GTO.Interfaces.Services;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Groups;
 using Galdevio.Mobile.GTO.Models.Core;
@@ -173,13 +172,13 @@ namespace Galdevio.Mobile.GTO.ViewModels
         {
             return data.OrderByDescending(x => x.VesselSnapshotDate)
                         .GroupBy(x => x.VesselSnapshotDate.ToString("MMM, dd yyyy"))
-                        .Select(x => new Grouping<string, SnapshotGroup>(key: x.Key, items: x, count: x.Count(), selection: ""));
+                        .Select(x => new Grouping<string, SnapshotGroup>(key: x.Key, items: x, itemCount: x.Count(), groupIdentifier: ""));
         }
         IEnumerable<Grouping<string, SnapshotGroup>> GroupHistory(IEnumerable<SnapshotGroup> data)
         {
             return data.OrderByDescending(x => x.VesselStockLocationCreatedDate)
                         .GroupBy(x => x.VesselStockLocationCreatedDate.ToString("MMM, dd yyyy"))
-                        .Select(x => new Grouping<string, SnapshotGroup>(key: x.Key, items: x, count: x.Count(), selection: ""));
+                        .Select(x => new Grouping<string, SnapshotGroup>(key: x.Key, items: x, itemCount: x.Count(), groupIdentifier: ""));
         }
 
         ICommand _addItem;
@@ -279,10 +278,10 @@ namespace Galdevio.Mobile.GTO.ViewModels
                                            if (latest_modelToDelete != null)
                                            {
                                                latest_modelToDelete.Deleted = true;
-                                               GTO.Database.Save<Data.Models.VesselStockLocation>(latest_modelToDelete);
+                                               GTO.Database.Save(latest_modelToDelete);
 
                                                modelToDelete.Deleted = true;
-                                               GTO.Database.Save<Data.Models.VesselSnapshot>(modelToDelete);
+                                               GTO.Database.Save(modelToDelete);
 
                                                MessagingCenter.Send<object>(new object(), RefreshMessage);
 

@@ -10,8 +10,6 @@ using Galdevio.Mobile.GTO.Data.Models;
 using Galdevio.Mobile.GTO.Data.Models.OtherTables;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
-using Galdevio.Mobile.GTO.Interfaces.Model;
-using Galdevio.Mobile.GTO.Interfaces.Sync;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Models.Stock;
@@ -24,7 +22,6 @@ using Galdevio.Mobile.GTO.Views;
 using static Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
 using Galdevio.Mobile.GTO.Pages.Web;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
-using Essential.Base;
 
 namespace Galdevio.Mobile.GTO.ViewModels
 {
@@ -408,7 +405,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                             {
                                 bool isLoc = item.CoreCylinders.FirstOrDefault().GetCurrentLocation().Location != null;
 
-                                VesselStockLocation stockLocation = new GTO.Data.Models.VesselStockLocation()
+                                VesselStockLocation stockLocation = new Data.Models.VesselStockLocation()
                                 {
                                     LocalGuid = Guid.NewGuid(),
                                     VesselStock_Guid = item.CoreCylinders.FirstOrDefault().VesselStock.LocalGuid,

@@ -10,7 +10,7 @@ using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
-using Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
+using static Galdevio.Mobile.GTO.Models.Core.ExternalCommsAccess;
 using Galdevio.Mobile.GTO.Models.ExternalComms;
 using Galdevio.Mobile.GTO.ViewModels;
 using Galdevio.Mobile.GTO.Views.Custom;

@@ -1,0 +1,7 @@
+namespace Galdevio.Mobile.GTO.Data.Models.StaticTables
+{
+    public enum VesselTypeKey
+    {
+        Cylinder = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Galdevio.Mobile.GTO.Enumerations
+{
+    public enum InOutKeys
+    {
+        In = 1,
+        Out = 2
+    }
+}

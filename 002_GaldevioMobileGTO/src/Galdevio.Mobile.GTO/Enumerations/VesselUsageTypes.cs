@@ -1,0 +1,7 @@
+namespace Galdevio.Mobile.GTO.Enumerations
+{
+    public enum VesselUsageTypes
+    {
+        Transfill = 10
+    }
+}

@@ -1,0 +1,8 @@
+namespace Galdevio.Mobile.GTO.Interfaces
+{
+    public interface ICryptography
+    {
+        string Encrypt(string plainText);
+        string Decrypt(string cipherText);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Galdevio.Mobile.GTO.Interfaces
+{
+    public interface IEquipmentType : IBaseStaticTable
+    {
+        string EquipmentTypeName { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Galdevio.Mobile.GTO.Interfaces.Proxy
+{
+    public interface IEngineerUpdate
+    {
+    }
+}

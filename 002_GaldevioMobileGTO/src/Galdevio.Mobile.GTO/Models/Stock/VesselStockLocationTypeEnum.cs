@@ -1,0 +1,7 @@
+namespace Galdevio.Mobile.GTO.Models.Stock
+{
+    public enum VesselStockLocationTypeEnum
+    {
+        ReadyForPickup = 16
+    }
+}

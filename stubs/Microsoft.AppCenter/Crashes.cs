@@ -3,6 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static void Start(string appSecret, params Type[] services)
+            => Console.WriteLine($"[app center] started: {string.Join(", ", services.Select(s => s.Name))}");
+    }
+}
+
 namespace Microsoft.AppCenter.Crashes
 {
     public class ErrorAttachmentLog

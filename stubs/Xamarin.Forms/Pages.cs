@@ -180,6 +180,7 @@ namespace Xamarin.Forms
         public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
         public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
+        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasBackButton(BindableObject page, bool value) => page.SetValue(HasBackButtonProperty, value);
 
         void Add(Page page)

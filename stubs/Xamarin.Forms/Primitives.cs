@@ -152,7 +152,10 @@ namespace Xamarin.Forms
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = stream };
         public static ImageSource FromResource(string resource, Assembly sourceAssembly = null)
-            => new StreamImageSource { Stream = () => (sourceAssembly ?? Assembly.GetCallingAssembly()).GetManifestResourceStream(resource) };
+        {
+            var assembly = sourceAssembly ?? Assembly.GetCallingAssembly();
+            return new StreamImageSource { Stream = () => assembly.GetManifestResourceStream(resource) };
+        }
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
         public static implicit operator ImageSource(string source) => source == null ? null : FromFile(source);
     }

@@ -9,7 +9,12 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public abstract class Element : BindableObject
+    public interface IElementController
+    {
+        IReadOnlyList<Element> LogicalChildren { get; }
+    }
+
+    public abstract class Element : BindableObject, IElementController
     {
         Element parent;
         readonly List<Element> logicalChildren = new List<Element>();
@@ -42,6 +47,8 @@ namespace Xamarin.Forms
         protected virtual void OnParentSet() { }
 
         internal IReadOnlyList<Element> LogicalChildren => logicalChildren;
+
+        IReadOnlyList<Element> IElementController.LogicalChildren => logicalChildren.ToList();
 
         internal void AddLogicalChild(Element child)
         {

@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Forms: the type converters that turn XAML text and bound values into a property's type.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -63,6 +64,7 @@ namespace Xamarin.Forms
             if (type == typeof(TimeSpan)) { result = TimeSpan.Parse(text, CultureInfo.InvariantCulture); return true; }
             if (type == typeof(DateTime)) { result = DateTime.Parse(text, CultureInfo.InvariantCulture); return true; }
             if (type == typeof(Type)) { result = Type.GetType(text); return result != null; }
+            if (type == typeof(IList<string>)) { result = text.Split(',').Select(p => p.Trim()).ToList(); return true; }
             if (typeof(IConvertible).IsAssignableFrom(type)) { result = Convert.ChangeType(text, type, CultureInfo.InvariantCulture); return true; }
             return false;
         }

@@ -78,7 +78,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
                 var syncedIcon = new Label
                 {
                     Text = "\uF00C",
-                    FontFamily = (string)GetStaticResource("FontAwesomeSolid"),
+                    FontFamily = (OnPlatform<string>)GetStaticResource("FontAwesomeSolid"),
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center,
@@ -127,7 +127,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
                 var batteryLabel = new Label
                 {
                     Rotation = -90,
-                    FontFamily = (string)GetStaticResource("FontAwesomeSolid"),
+                    FontFamily = (OnPlatform<string>)GetStaticResource("FontAwesomeSolid"),
                     VerticalTextAlignment = TextAlignment.Center,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };
@@ -136,7 +136,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
 
                 var arrowLabel = new Label
                 {
-                    FontFamily = (string)GetStaticResource("FontAwesomeSolid"),
+                    FontFamily = (OnPlatform<string>)GetStaticResource("FontAwesomeSolid"),
                     VerticalTextAlignment = TextAlignment.Center,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };
@@ -147,7 +147,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
                 var cylinderIcon = new Label
                 {
                     Text = "\uF64F",
-                    FontFamily = (string)GetStaticResource("FontAwesomeSolid"),
+                    FontFamily = (OnPlatform<string>)GetStaticResource("FontAwesomeSolid"),
                     VerticalTextAlignment = TextAlignment.Center,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                 };

@@ -61,7 +61,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
                 droppedLabel.HorizontalOptions = LayoutOptions.Center;
                 droppedLabel.HorizontalTextAlignment = TextAlignment.Center;
                 droppedLabel.FontAttributes = FontAttributes.Bold;
-                droppedLabel.FontFamily = (string)FindResource("FontAwesomeSolid");
+                droppedLabel.FontFamily = (OnPlatform<string>)FindResource("FontAwesomeSolid");
                 iconStack.Children.Add(droppedLabel);
 
                 var collectedLabel = new Label { Text = "\uf30a" };
@@ -72,7 +72,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
                 collectedLabel.HorizontalOptions = LayoutOptions.Center;
                 collectedLabel.HorizontalTextAlignment = TextAlignment.Center;
                 collectedLabel.FontAttributes = FontAttributes.Bold;
-                collectedLabel.FontFamily = (string)FindResource("FontAwesomeSolid");
+                collectedLabel.FontFamily = (OnPlatform<string>)FindResource("FontAwesomeSolid");
                 iconStack.Children.Add(collectedLabel);
                 grid.Children.Add(iconStack);
 

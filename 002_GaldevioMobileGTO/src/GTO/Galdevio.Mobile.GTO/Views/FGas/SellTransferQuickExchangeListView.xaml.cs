@@ -26,7 +26,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
                 {
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     Margin = new Thickness(0, 0, 10, 0),
-                    FontFamily = (string)FindStaticResource("FontAwesomeSolid"),
+                    FontFamily = (OnPlatform<string>)FindStaticResource("FontAwesomeSolid"),
                     FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                     VerticalTextAlignment = TextAlignment.Center,
                     HorizontalTextAlignment = TextAlignment.Center

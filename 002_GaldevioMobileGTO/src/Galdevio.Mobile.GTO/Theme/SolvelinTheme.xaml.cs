@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Galdevio.Mobile.GTO.Theme
+{
+    /// <summary>
+    /// The colours of Solvelin teal and orange, set by Theming.SetTheme as the app's first merged dictionary.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SolvelinTheme : ResourceDictionary
+    {
+        public SolvelinTheme()
+        {
+            InitializeComponent();
+        }
+    }
+}

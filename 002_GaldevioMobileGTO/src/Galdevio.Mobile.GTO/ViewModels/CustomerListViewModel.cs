@@ -213,7 +213,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
         {
             IsBusy = true;
 
-            customersList = GTO.Database.GetList<EndCustomer>(x => x.Deleted == false);
+            customersList = GTO.Database.GetList<EndCustomer>($" SELECT * FROM EndCustomer WHERE ifnull(EnterpriseCompanyKey, 0) = {MyLogonData.ExternalCompanyKey} AND Deleted = False ");
             ObservableCollection<Grouping<string, EndCustomer>> collapsed = await Utility.CollapseUnCollapseHeader<string, EndCustomer>(Group(Order(customersList)).ToList(), ListGroupCollapseMode, comandObj, Customers);
 
             Customers = new ObservableCollection<Grouping<string, EndCustomer>>(collapsed);

@@ -341,8 +341,6 @@ namespace Xamarin.Forms.Xaml
 
         static bool IsMarkup(string text) => text.StartsWith("{") && !text.StartsWith("{}");
 
-        static string Literal(string text) => text.StartsWith("{}") ? text.Substring(2) : text;
-
         // Markup extensions: {Binding}, {StaticResource}, {DynamicResource}, {x:Static}, {x:Reference}, {x:Type}, {x:Null}, {RelativeSource}, and the app's own.
         object EvaluateMarkup(string text, XElement node, object targetObject, object targetProperty)
         {
@@ -356,7 +354,7 @@ namespace Xamarin.Forms.Xaml
             {
                 var raw = args.FirstOrDefault(a => a.Key == key).Value ?? (positional ? args.FirstOrDefault(a => a.Key == null).Value : null);
                 if (raw == null) return null;
-                return IsMarkup(raw) ? EvaluateMarkup(raw, node, targetObject, targetProperty) : Literal(raw);
+                return IsMarkup(raw) ? EvaluateMarkup(raw, node, targetObject, targetProperty) : raw;
             }
             switch (name)
             {
@@ -406,7 +404,7 @@ namespace Xamarin.Forms.Xaml
                     foreach (var a in args)
                     {
                         var propertyName = a.Key ?? ContentProperty(extensionType);
-                        var value = IsMarkup(a.Value) ? EvaluateMarkup(a.Value, node, targetObject, targetProperty) : Literal(a.Value);
+                        var value = IsMarkup(a.Value) ? EvaluateMarkup(a.Value, node, targetObject, targetProperty) : a.Value;
                         var p = FindClrProperty(extensionType, propertyName);
                         p?.SetValue(extension, TypeConversion.To(value, p.PropertyType));
                     }
@@ -435,8 +433,7 @@ namespace Xamarin.Forms.Xaml
                 var eq = IndexOfTopLevel(part, '=');
                 string key = null, value = part;
                 if (eq > 0) { key = part.Substring(0, eq).Trim(); value = part.Substring(eq + 1).Trim(); }
-                // A quoted value is literal text, even when it holds braces (StringFormat='{0:N2}'): escape it as {}.
-                if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = "{}" + value.Substring(1, value.Length - 2);
+                if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = value.Substring(1, value.Length - 2);
                 result.Add(new KeyValuePair<string, string>(key, value));
             }
             return result;

@@ -304,7 +304,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             if (await refPagePopup.Show())
             {
                 Amount_Culture = Math.Abs(potentialNet).ToString(CultureInfo.InvariantCulture);
-                if (potentialDirection != 0) SelectedInOut = InOutList.Where(x => x.ServerID == potentialDirection).FirstOrDefault();
+                if (potentialDirection != 0) DirectionSelected.Execute(InOutList.Where(x => x.ServerID == potentialDirection).FirstOrDefault());
             }
         }));
 

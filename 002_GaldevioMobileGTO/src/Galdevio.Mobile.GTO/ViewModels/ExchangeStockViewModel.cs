@@ -550,7 +550,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             var _models = await GTO.Database.GetList<VesselStock>(x => !x.Deleted && x.CylinderNumber.ToUpper() == cylinderNumber.ToUpper())
                                         .SelectAsync(async x => await VesselStockCore.InitAsync(x.LocalGuid, GTO, _equipmentCore));
 
-            _models = _models.Where(x => x.IsNotPermanentlyOutOfStock(x.GetCurrentLocation())).Where(x => x.GetCurrentLocation()?.VesselStockLocation.VesselStockLocationTypeKey != (int)CylinderLocation.VesselStockLocationTypeKey.Sold);
+            _models = _models.Where(x => x.IsNotPermanentlyOutOfStock(x.GetCurrentLocation())).Where(x => x.GetCurrentLocation()?.VesselStockLocation.VesselStockLocationTypeKey != (int)CylinderLocation.VesselStockLocationTypeKey.SellToCustomer);
 
             VesselStockCore firstCylinder = _models.OrderByDescending(w => w.CurrentWeight()).FirstOrDefault();
 

@@ -16,6 +16,7 @@ namespace Galdevio.Mobile.GTO.Models.Stock
         {
             get
             {
+                if ((GiveCylinder ?? CollectCylinder) is VesselStockCore single && (GiveCylinder == null || CollectCylinder == null)) return single.VesselStock.ModifiedLocally || single.VesselStockLocationsCore.Any(x => x.VesselStockLocation.ModifiedLocally) || single.UsagesCore.Any(x => x.VesselUsage.ModifiedLocally);
                 if (GiveCylinder.VesselStock.ModifiedLocally == false &&
                     CollectCylinder.VesselStock.ModifiedLocally == false)
                 {
@@ -49,10 +50,10 @@ namespace Galdevio.Mobile.GTO.Models.Stock
             }
         }
 
-        public string GiveCylinderDetails =>
+        public string GiveCylinderDetails => GiveCylinder == null ? string.Empty :
             AppResources.App_Exchange + Environment.NewLine + $"{GiveCylinder.Product?.ProductName ?? AppResources.App_Unknown} ({Math.Round(GiveCylinder.CurrentWeight(), 2) + "/" + Math.Round(GiveCylinder.VesselStock.Capacity, 2)})".Trim();
 
-        public string CollectCylinderDetails =>
+        public string CollectCylinderDetails => CollectCylinder == null ? string.Empty :
             AppResources.App_ActionSheet_Collect + Environment.NewLine + $"{CollectCylinder.Product?.ProductName ?? AppResources.App_Unknown} ({Math.Round(CollectCylinder.CurrentWeight(), 2) + "/" + Math.Round(CollectCylinder.VesselStock.Capacity, 2)})".Trim();
     }
 }

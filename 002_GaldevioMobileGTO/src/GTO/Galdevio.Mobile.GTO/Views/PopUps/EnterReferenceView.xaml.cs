@@ -18,7 +18,7 @@ namespace Galdevio.Mobile.GTO.Views.PopUps
         string _regex = string.Empty;
 
 
-        public EnterReferenceView(string title, FormattedString info, int maxLength, bool showRef, string regexEval = "")
+        public EnterReferenceView(string title, FormattedString info, int maxLength = 50, bool showRef = true, string regexEval = "")
         {
             InitializeComponent();
             _showRef = showRef;

@@ -342,7 +342,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                             {
                                 if (item.IsDisposable)
                                 {
-                                    await Navigation.PushAsync(new SellStockView(AppResources.App_ActionSheet_Return, item, new Location() { LocationName = AppResources.App_ActionSheet_Return }, new EndCustomer() { CustomerName = AppResources.App_ActionSheet_Return }, GTO, returnForCredit: true, returnToWholesaler: returnToWholesaler));
+                                    await Navigation.PushAsync(new SellStockView(AppResources.App_ActionSheet_Return, item, new Location() { LocationName = AppResources.App_ActionSheet_Return }, new EndCustomer() { CustomerName = AppResources.App_ActionSheet_Return }, GTO, returning: true, toWholesaler: returnToWholesaler));
                                 }
                                 else
                                 {

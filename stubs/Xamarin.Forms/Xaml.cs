@@ -354,7 +354,7 @@ namespace Xamarin.Forms.Xaml
             {
                 var raw = args.FirstOrDefault(a => a.Key == key).Value ?? (positional ? args.FirstOrDefault(a => a.Key == null).Value : null);
                 if (raw == null) return null;
-                return IsMarkup(raw) ? EvaluateMarkup(raw, node, targetObject, targetProperty) : raw;
+                return IsMarkup(raw) ? EvaluateMarkup(raw, node, targetObject, targetProperty) : Unescape(raw);
             }
             switch (name)
             {
@@ -404,7 +404,7 @@ namespace Xamarin.Forms.Xaml
                     foreach (var a in args)
                     {
                         var propertyName = a.Key ?? ContentProperty(extensionType);
-                        var value = IsMarkup(a.Value) ? EvaluateMarkup(a.Value, node, targetObject, targetProperty) : a.Value;
+                        var value = IsMarkup(a.Value) ? EvaluateMarkup(a.Value, node, targetObject, targetProperty) : Unescape(a.Value);
                         var p = FindClrProperty(extensionType, propertyName);
                         p?.SetValue(extension, TypeConversion.To(value, p.PropertyType));
                     }
@@ -433,11 +433,16 @@ namespace Xamarin.Forms.Xaml
                 var eq = IndexOfTopLevel(part, '=');
                 string key = null, value = part;
                 if (eq > 0) { key = part.Substring(0, eq).Trim(); value = part.Substring(eq + 1).Trim(); }
-                if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = value.Substring(1, value.Length - 2);
+                if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = Literal(value.Substring(1, value.Length - 2));
                 result.Add(new KeyValuePair<string, string>(key, value));
             }
             return result;
         }
+
+        // A quoted argument is a literal even when it begins with a brace (StringFormat='{0} (%)'): kept escaped as "{}...".
+        static string Literal(string value) => value.StartsWith("{") ? "{}" + value : value;
+
+        static string Unescape(string value) => value.StartsWith("{}") ? value.Substring(2) : value;
 
         static int IndexOfTopLevel(string text, char c)
         {

@@ -41,6 +41,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
         private List<CylinderGroup> _cylinders = new List<CylinderGroup>();
         private VesselStock _knownCylinder;
         private string currentSearchTerm = string.Empty;
+        private bool _shown;
 
         public MultiReturnViewModel(string title, JobCore job, IGTO gTO, IEquipmentCore equipmentCore)
         {
@@ -217,7 +218,11 @@ namespace Galdevio.Mobile.GTO.ViewModels
             ProductList = Ordered(GTO.Database.GetList<Product>(), x => x.ProductName);
             SelectedVesselType = SelectedVesselType ?? VesselTypeList.FirstOrDefault(x => x.ServerID == (int)VesselTypeKey.Cylinder);
 
-            SegmentDirectionUpdate(AllowCollectWholesalerForJob || Permissions.ShowTrackCylinder ? SegmentWholesaler : SegmentStock);
+            if (!_shown)
+            {
+                _shown = true;
+                SegmentDirectionUpdate(AllowCollectWholesalerForJob || Permissions.ShowTrackCylinder ? SegmentWholesaler : SegmentStock);
+            }
 
             IsBusy = false;
         }

@@ -26,7 +26,6 @@ namespace Galdevio.Mobile.GTO.ViewModels
     public partial class SellTransferListViewModel : IBaseViewModel
     {
         private const string RefreshMessage = "RefreshJobViewTabbed";
-        private JobCore _job;
         private bool job_completed;
         private string currentSearchTerm = string.Empty;
         private List<CylinderGroup> _sellTransfers = new List<CylinderGroup>();
@@ -196,10 +195,10 @@ namespace Galdevio.Mobile.GTO.ViewModels
             }
         }
 
-        private async Task<JobCore> Job()
-        {
-            return _job ?? (_job = await JobCore.InitAsync(job_guid, location_guid, GTO, _externalCommsAccess, _equipmentCore));
-        }
+        /// <summary>
+        /// The job as it stands now (its cylinder links change with every movement).
+        /// </summary>
+        private Task<JobCore> Job() => JobCore.InitAsync(job_guid, location_guid, GTO, _externalCommsAccess, _equipmentCore);
 
         private async Task<bool> JobIsOpen()
         {

@@ -33,16 +33,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 
         #region Model
 
-        private EngineerData _engineerData;
-        public EngineerData EngineerData
-        {
-            get => _engineerData;
-            set
-            {
-                SetProperty(ref _engineerData, value);
-                OnPropertyChanged(nameof(IsRapidRecoveryAmericas));
-            }
-        }
+        public EngineerData EngineerData { get; private set; }
 
         /// <summary>
         /// Exchanges are Rapid Recovery's (customer 27): only their engineers see the segment and the counts.
@@ -98,6 +89,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             IsBusy = true;
 
             EngineerData = GTO.Database.Get<EngineerData>(x => !x.Deleted);
+            OnPropertyChanged(nameof(IsRapidRecoveryAmericas));
             job_completed = GTO.Database.Get<ClientRefrigerantJob>(x => !x.Deleted && x.LocalGuid.Equals(job_guid))?.Completed ?? false;
 
             await RebindLists();

@@ -8,16 +8,15 @@ using Xamarin.Forms.Xaml;
 
 namespace Galdevio.Mobile.GTO.Views.FGas
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SellTransferQuickExchangeListView : ContentPage, IPageLifetime
     {
-        public SellTransferQuickExchangeListView()
+        public SellTransferQuickExchangeListView(Guid jobGuid, Guid locationGuid, Interfaces.IGTO gTO, Interfaces.IExternalCommsAccess externalCommsAccess, Interfaces.ICore.IEquipmentCore equipmentCore)
         {
             try
             {
                 InitializeComponent();
 
-                BindingContext = viewModel = new SellListViewModel();
+                BindingContext = viewModel = new SellTransferQuickExchangeListViewModel(jobGuid, locationGuid, gTO, externalCommsAccess, equipmentCore) { Navigation = Navigation };
 
                 searchBar.TextColor = Color.FromHex("#BBFFFFFF");
             }
@@ -31,14 +30,6 @@ namespace Galdevio.Mobile.GTO.Views.FGas
             {
 
             }
-        }
-
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-
-            return Application.Current.Resources[key];
         }
 
         private ViewCell CreateItemCell()

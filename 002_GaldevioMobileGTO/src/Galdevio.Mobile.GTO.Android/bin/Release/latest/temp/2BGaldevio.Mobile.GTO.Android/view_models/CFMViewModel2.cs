@@ -15,7 +15,6 @@ using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Models.Stock;
 using Galdevio.Mobile.GTO.Views.Customer;
 using Galdevio.Mobile.GTO.Views.PopUps;
-using Galdevio.Mobile.GTO.Views.Settings;
 using Galdevio.Mobile.GTO.Views.Stock;
 using Galdevio.Mobile.Locale;
 using Galdevio.Mobile.GTO.Views;

@@ -15,7 +15,6 @@ using Galdevio.Mobile.GTO.Models.Core;
 using Galdevio.Mobile.GTO.Models.Stock;
 using Galdevio.Mobile.GTO.Views.Customer;
 using Galdevio.Mobile.GTO.Views.PopUps;
-using Galdevio.Mobile.GTO.Views.Settings;
 using Galdevio.Mobile.GTO.Views.Stock;
 using Galdevio.Mobile.Locale;
 using Galdevio.Mobile.GTO.Views;
@@ -342,7 +341,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                             {
                                 if (item.IsDisposable)
                                 {
-                                    await Navigation.PushAsync(new SellStockView(AppResources.App_ActionSheet_Return, item, new Location() { LocationName = AppResources.App_ActionSheet_Return }, new EndCustomer() { CustomerName = AppResources.App_ActionSheet_Return }, GTO, returnForCredit: true, returnToWholesaler: returnToWholesaler));
+                                    await Navigation.PushAsync(new SellStockView(AppResources.App_ActionSheet_Return, item, new Location() { LocationName = AppResources.App_ActionSheet_Return }, new EndCustomer() { CustomerName = AppResources.App_ActionSheet_Return }, GTO, returning: true, toWholesaler: returnToWholesaler));
                                 }
                                 else
                                 {

@@ -151,7 +151,7 @@ namespace Xamarin.Forms.Xaml
         void CreateAll(XElement node)
         {
             if (!created.ContainsKey(node) && !IsPropertyElement(node)) created[node] = Create(node);
-            if (!IsPropertyElement(node) && created[node] is DataTemplate) return;
+            if (!IsPropertyElement(node) && IsTemplate(created[node].GetType())) return;
             foreach (var child in node.Elements()) CreateAll(child);
         }
 
@@ -173,7 +173,7 @@ namespace Xamarin.Forms.Xaml
         object Apply(XElement node)
         {
             var target = created[node];
-            if (target is DataTemplate template)
+            if (target is DataTemplate template && IsTemplate(target.GetType()))
             {
                 var content = node.Elements().FirstOrDefault(e => !IsPropertyElement(e));
                 if (content != null)

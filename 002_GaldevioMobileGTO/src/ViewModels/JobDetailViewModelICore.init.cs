@@ -204,7 +204,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                     if (externalComms.Auth != null && externalComms.IsCommsDataSufficient(ExternalCommsAccess.ModelTypeNames.Custom, ExternalCommsAccess.CustomActionTypes.JobToExternal))
                     {
                         var model = externalComms.Models
-                            .Where(m => m.ModelTypeKey == ExternalCommsAccess.ModelTypeNames.Custom && m.ActionType == ExternalCommsAccess.CustomActionTypes.JobToExternal)
+                            .Where(m => m.ModelTypeKey == (int)ExternalCommsAccess.ModelTypeNames.Custom && m.ActionType == (int)ExternalCommsAccess.CustomActionTypes.JobToExternal)
                             .FirstOrDefault();
                         var payloadManager = model.Payload;
 

@@ -15,10 +15,8 @@ namespace Galdevio.Mobile.GTO.Views.FGas
 		/// <summary>
 		/// Details for GasUsageListView.
 		/// </summary>
-		public GasUsageListView()
+		private object LoadAccordionDetailTemplate()
 		{
-			InitializeComponent();
-
 			var data = new DataTemplate(() =>
 			{
 			
@@ -167,7 +165,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
 			/// <summary>
 			/// Display Grid.
 			/// </summary>
-		    ListView.ItemTemplate = data;
+		    return data.CreateContent();
         }
         
 	}

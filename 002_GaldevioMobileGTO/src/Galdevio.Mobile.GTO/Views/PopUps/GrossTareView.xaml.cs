@@ -14,6 +14,8 @@ namespace Galdevio.Mobile.GTO.Views.PopUps
     {
         TaskCompletionSource<bool> _tcs;
 
+        public new GrossTareViewModel BindingContext { get => base.BindingContext as GrossTareViewModel; set => base.BindingContext = value; }
+
         public GrossTareView(string title, IGTO gTO)
         {
             InitializeComponent();

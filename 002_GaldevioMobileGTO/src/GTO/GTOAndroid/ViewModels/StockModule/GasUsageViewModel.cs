@@ -455,7 +455,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 
         public ICommand OpenCFM => _openCFM ?? (_openCFM = new Command(async () =>
         {
-            await Navigation.PushAsync(new Views.Stock.CFMView2(AppResources.Pages_Stock_CFMTitle, GTO, this._externalCommsAccess, isLoadingFromGasTransaction: true));
+            await Navigation.PushAsync(new Views.Stock.CFMView2(AppResources.Pages_Stock_CFMTitle, GTO, this._externalCommsAccess, _equipmentCore, isForGasUsage: true));
         }));
 
         public ICommand SaveGasUsage => _saveGasUsage ?? (_saveGasUsage = new Command(async () =>

@@ -310,7 +310,13 @@ namespace Xamarin.Forms.Xaml
                 else ((BindableObject)target).SetValue(bindableProperty, value);
                 return;
             }
-            if (clr == null) return;
+            if (clr == null)
+            {
+                // The children of a collection element whose content is itself (e.g. SwipeItems) are added to it.
+                if (isObject && name == ContentProperty(target.GetType()))
+                    target.GetType().GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(value))?.Invoke(target, new[] { value });
+                return;
+            }
             if (value is string s && !isObject && IsMarkup(s)) value = EvaluateMarkup(s, node, target, clr);
             if (value is string reference && typeof(Element).IsAssignableFrom(clr.PropertyType))
             {
@@ -341,6 +347,10 @@ namespace Xamarin.Forms.Xaml
 
         static bool IsMarkup(string text) => text.StartsWith("{") && !text.StartsWith("{}");
 
+        static string Literal(string text) => IsMarkup(text) ? "{}" + text : text;
+
+        static string Unescape(string text) => text.StartsWith("{}") ? text.Substring(2) : text;
+
         // Markup extensions: {Binding}, {StaticResource}, {DynamicResource}, {x:Static}, {x:Reference}, {x:Type}, {x:Null}, {RelativeSource}, and the app's own.
         object EvaluateMarkup(string text, XElement node, object targetObject, object targetProperty)
         {
@@ -354,7 +364,7 @@ namespace Xamarin.Forms.Xaml
             {
                 var raw = args.FirstOrDefault(a => a.Key == key).Value ?? (positional ? args.FirstOrDefault(a => a.Key == null).Value : null);
                 if (raw == null) return null;
-                return IsMarkup(raw) ? EvaluateMarkup(raw, node, targetObject, targetProperty) : raw;
+                return IsMarkup(raw) ? EvaluateMarkup(raw, node, targetObject, targetProperty) : Unescape(raw);
             }
             switch (name)
             {
@@ -404,7 +414,7 @@ namespace Xamarin.Forms.Xaml
                     foreach (var a in args)
                     {
                         var propertyName = a.Key ?? ContentProperty(extensionType);
-                        var value = IsMarkup(a.Value) ? EvaluateMarkup(a.Value, node, targetObject, targetProperty) : a.Value;
+                        var value = IsMarkup(a.Value) ? EvaluateMarkup(a.Value, node, targetObject, targetProperty) : Unescape(a.Value);
                         var p = FindClrProperty(extensionType, propertyName);
                         p?.SetValue(extension, TypeConversion.To(value, p.PropertyType));
                     }
@@ -433,7 +443,8 @@ namespace Xamarin.Forms.Xaml
                 var eq = IndexOfTopLevel(part, '=');
                 string key = null, value = part;
                 if (eq > 0) { key = part.Substring(0, eq).Trim(); value = part.Substring(eq + 1).Trim(); }
-                if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = value.Substring(1, value.Length - 2);
+                // A quoted value is text, never a markup extension (e.g. StringFormat='{0} (%)').
+                if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = Literal(value.Substring(1, value.Length - 2));
                 result.Add(new KeyValuePair<string, string>(key, value));
             }
             return result;

@@ -182,12 +182,12 @@ namespace Galdevio.Mobile.GTO.Views.FGas
             {
                 if (root?.Resources != null && root.Resources.TryGetValue(key, out var value))
                 {
-                    return value;
+                    return value is OnPlatform<string> platformValue ? (string)platformValue : value;
                 }
 
                 if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
                 {
-                    return value;
+                    return value is OnPlatform<string> platformValue ? (string)platformValue : value;
                 }
 
                 return null;

@@ -151,7 +151,7 @@ namespace Xamarin.Forms.Xaml
         void CreateAll(XElement node)
         {
             if (!created.ContainsKey(node) && !IsPropertyElement(node)) created[node] = Create(node);
-            if (!IsPropertyElement(node) && created[node] is DataTemplate) return;
+            if (!IsPropertyElement(node) && IsTemplate(created[node].GetType())) return;
             foreach (var child in node.Elements()) CreateAll(child);
         }
 
@@ -173,7 +173,7 @@ namespace Xamarin.Forms.Xaml
         object Apply(XElement node)
         {
             var target = created[node];
-            if (target is DataTemplate template)
+            if (target is DataTemplate template && IsTemplate(target.GetType()))
             {
                 var content = node.Elements().FirstOrDefault(e => !IsPropertyElement(e));
                 if (content != null)
@@ -310,7 +310,13 @@ namespace Xamarin.Forms.Xaml
                 else ((BindableObject)target).SetValue(bindableProperty, value);
                 return;
             }
-            if (clr == null) return;
+            if (clr == null)
+            {
+                // The children of a collection element whose content is itself (e.g. SwipeItems) are added to it.
+                if (isObject && name == ContentProperty(target.GetType()))
+                    target.GetType().GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(value))?.Invoke(target, new[] { value });
+                return;
+            }
             if (value is string s && !isObject && IsMarkup(s)) value = EvaluateMarkup(s, node, target, clr);
             if (value is string reference && typeof(Element).IsAssignableFrom(clr.PropertyType))
             {
@@ -340,6 +346,10 @@ namespace Xamarin.Forms.Xaml
         }
 
         static bool IsMarkup(string text) => text.StartsWith("{") && !text.StartsWith("{}");
+
+        static string Literal(string text) => IsMarkup(text) ? "{}" + text : text;
+
+        static string Unescape(string text) => text.StartsWith("{}") ? text.Substring(2) : text;
 
         // Markup extensions: {Binding}, {StaticResource}, {DynamicResource}, {x:Static}, {x:Reference}, {x:Type}, {x:Null}, {RelativeSource}, and the app's own.
         object EvaluateMarkup(string text, XElement node, object targetObject, object targetProperty)
@@ -433,16 +443,12 @@ namespace Xamarin.Forms.Xaml
                 var eq = IndexOfTopLevel(part, '=');
                 string key = null, value = part;
                 if (eq > 0) { key = part.Substring(0, eq).Trim(); value = part.Substring(eq + 1).Trim(); }
+                // A quoted value is text, never a markup extension (e.g. StringFormat='{0} (%)').
                 if (value.Length >= 2 && value.StartsWith("'") && value.EndsWith("'")) value = Literal(value.Substring(1, value.Length - 2));
                 result.Add(new KeyValuePair<string, string>(key, value));
             }
             return result;
         }
-
-        // A quoted argument is a literal even when it begins with a brace (StringFormat='{0} (%)'): kept escaped as "{}...".
-        static string Literal(string value) => value.StartsWith("{") ? "{}" + value : value;
-
-        static string Unescape(string value) => value.StartsWith("{}") ? value.Substring(2) : value;
 
         static int IndexOfTopLevel(string text, char c)
         {

@@ -32,8 +32,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
             SourceColor = cylinder == null && !string.IsNullOrWhiteSpace(SourceCylinderNumber) ? NotFoundColor : FoundColor;
             SourceLocation = await LocationOf(cylinder);
             SourceCurrentWeight = WeightOf(cylinder);
-            SourceMixListInline = cylinder == null ? string.Empty : VesselContentsHelper.MixListInline(cylinder.VesselStock_GuidList.FirstOrDefault());
-            SourceMinPurityInline = cylinder == null ? string.Empty : VesselContentsHelper.MinPurityInline(cylinder.VesselStock_GuidList.FirstOrDefault());
+            SourceMixListInline = ContentsOf(cylinder);
+            SourceMinPurityInline = MinPurityOf(cylinder);
             MaxPoint = cylinder != null && cylinder.CurrentWeight > 0 ? cylinder.CurrentWeight : 1;
 
             OnPropertyChanged(nameof(Source));
@@ -61,8 +61,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
             TargetColor = cylinder == null && !string.IsNullOrWhiteSpace(TargetCylinderNumber) ? NotFoundColor : FoundColor;
             TargetLocation = await LocationOf(cylinder);
             TargetCurrentWeight = WeightOf(cylinder);
-            TargetMixListInline = cylinder == null ? string.Empty : VesselContentsHelper.MixListInline(cylinder.VesselStock_GuidList.FirstOrDefault());
-            TargetMinPurityInline = cylinder == null ? string.Empty : VesselContentsHelper.MinPurityInline(cylinder.VesselStock_GuidList.FirstOrDefault());
+            TargetMixListInline = ContentsOf(cylinder);
+            TargetMinPurityInline = MinPurityOf(cylinder);
 
             OnPropertyChanged(nameof(Target));
             OnPropertyChanged(nameof(TargetCylinderNumber));
@@ -111,6 +111,18 @@ namespace Galdevio.Mobile.GTO.ViewModels
             }
 
             return string.IsNullOrEmpty(location.VesselStockLocation.EngineerName) ? location.Location.LocationName : location.VesselStockLocation.EngineerName;
+        }
+
+        private static string ContentsOf(CylinderGroup cylinder)
+        {
+            return cylinder == null ? string.Empty
+                : $"{AppResources.Gas_Contains}: {VesselContentsHelper.MixListInline(cylinder.VesselStock_GuidList.FirstOrDefault()).Replace(",", ", ")}";
+        }
+
+        private static string MinPurityOf(CylinderGroup cylinder)
+        {
+            return cylinder == null ? string.Empty
+                : $"{AppResources.Pages_FGas_Purity} ({AppResources.Gas_Min}): {VesselContentsHelper.MinPurityInline(cylinder.VesselStock_GuidList.FirstOrDefault())} %";
         }
 
         /// <summary>

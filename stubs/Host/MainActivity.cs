@@ -25,10 +25,13 @@ namespace Galdevio.Mobile.GTO.Droid
         public static void Main(string[] args)
         {
             var activity = new MainActivity();
-            activity.OnCreate();
-            var main = activity.Application.MainPage;
-            var shown = main is NavigationPage navigation ? navigation.CurrentPage : main;
-            Console.WriteLine($"Showing: {shown.GetType().Name}{(string.IsNullOrEmpty(shown.Title) ? string.Empty : $" \"{shown.Title}\"")}");
+            Device.InvokeOnMainThreadAsync(() =>
+            {
+                activity.OnCreate();
+                var main = activity.Application.MainPage;
+                var shown = main is NavigationPage navigation ? navigation.CurrentPage : main;
+                Console.WriteLine($"Showing: {shown.GetType().Name}{(string.IsNullOrEmpty(shown.Title) ? string.Empty : $" \"{shown.Title}\"")}");
+            }).Wait();
         }
     }
 }

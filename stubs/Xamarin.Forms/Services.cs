@@ -140,22 +140,45 @@ namespace Xamarin.Forms
 
         public static string RuntimePlatform { get; set; } = Android;
 
-        // There is no UI thread here: the action runs at once, on the caller's thread.
-        public static void BeginInvokeOnMainThread(Action action) => action();
+        // The app's main (UI) thread: one thread with its own synchronization context, so an await that starts on it
+        // continues on it, as on the phone. From the main thread the action runs at once; from another it is queued.
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (MainThread.Instance.IsCurrent) action();
+            else MainThread.Instance.Post(_ => action(), null);
+        }
 
-        public static Task InvokeOnMainThreadAsync(Action action) { action(); return Task.CompletedTask; }
+        public static bool IsInvokeRequired => !MainThread.Instance.IsCurrent;
 
-        // A real timer: the callback runs every interval until it returns false.
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            if (MainThread.Instance.IsCurrent) { action(); return Task.CompletedTask; }
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            MainThread.Instance.Post(_ =>
+            {
+                try { action(); done.SetResult(true); }
+                catch (Exception ex) { done.SetException(ex); }
+            }, null);
+            return done.Task;
+        }
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
+        {
+            var result = default(T);
+            return InvokeOnMainThreadAsync(() => { result = func(); }).ContinueWith(t => { t.GetAwaiter().GetResult(); return result; });
+        }
+
+        // A real timer: the callback runs on the main thread every interval until it returns false.
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ =>
+            timer = new Timer(_ => BeginInvokeOnMainThread(() =>
             {
                 bool again;
                 try { again = callback(); }
                 catch (Exception) { again = false; }
                 if (again) timer.Change(interval, Timeout.InfiniteTimeSpan); else timer.Dispose();
-            }, null, interval, Timeout.InfiniteTimeSpan);
+            }), null, interval, Timeout.InfiniteTimeSpan);
         }
 
         public static double GetNamedSize(NamedSize size, Type targetElementType)
@@ -190,6 +213,43 @@ namespace Xamarin.Forms
 
         public static Task<bool> RelRotateTo(this VisualElement view, double drotation, uint length = 250, Easing easing = null)
             => view.RotateTo(view.Rotation + drotation, length, easing);
+    }
+
+    // The single UI thread and its message loop. An exception nothing catches is printed, as the phone's crash log
+    // would show it, and the loop goes on.
+    internal sealed class MainThread : SynchronizationContext
+    {
+        internal static readonly MainThread Instance = new MainThread();
+        readonly System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback, object)> queue = new System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback, object)>();
+        readonly Thread thread;
+
+        MainThread()
+        {
+            thread = new Thread(Run) { IsBackground = true, Name = "Main thread" };
+            thread.Start();
+        }
+
+        internal bool IsCurrent => Thread.CurrentThread == thread;
+
+        void Run()
+        {
+            SetSynchronizationContext(this);
+            foreach (var (callback, state) in queue.GetConsumingEnumerable())
+            {
+                try { callback(state); }
+                catch (Exception ex) { Console.WriteLine($"[crash] {ex}"); }
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsCurrent) d(state);
+            else Device.InvokeOnMainThreadAsync(() => d(state)).Wait();
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
     }
 
     public class On

@@ -1,6 +1,13 @@
+using System;
 using System.Globalization;
 using Autofac;
+using CommonServiceLocator;
+using Galdevio.Mobile.GTO.Interfaces;
+using Galdevio.Mobile.GTO.SyncEngine;
 using Galdevio.Mobile.GTO.UserControls;
+using Galdevio.Mobile.GTO.Views.Indroduction;
+using Microsoft.AppCenter;
+using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 
 namespace Galdevio.Mobile.GTO
@@ -21,5 +28,26 @@ namespace Galdevio.Mobile.GTO
         /// How grouped lists open: the user's choice in the settings.
         /// </summary>
         public static GroupCollapseMode CurrentListGroupCollapseMode { get; set; } = GroupCollapseMode.FirstExpanded;
+
+        /// <param name="platformRegistrations">The phone head's own services (e.g. IStatusBarStyleManager).</param>
+        public App(Action<ContainerBuilder> platformRegistrations)
+        {
+            InitializeComponent();
+
+            var builder = new ContainerBuilder();
+            platformRegistrations?.Invoke(builder);
+            builder.RegisterBuildCallback(scope => Container = (IContainer)scope);
+            Startup.Initialize(builder);
+
+            var gto = ServiceLocator.Current.GetInstance<IGTO>();
+            gto.Sync = ServiceLocator.Current.GetInstance<ISyncService>();
+            gto.Platform = new Platform(Device.RuntimePlatform, CultureInfo.CurrentUICulture);
+
+            AppCenter.Start(GTO.GetAppCenterSecrets(), typeof(Crashes));
+            MessagingCenter.Subscribe<object, Exception>(this, "OnError", (sender, ex) => Crashes.TrackError(ex));
+
+            var skipIntroduction = Properties.TryGetValue("DonNotShowAgain", out var doNotShowAgain) && doNotShowAgain is bool skip && skip;
+            MainPage = new NavigationPage(skipIntroduction ? new Views.Logon.Logon() : (Page)new IntroductionPage());
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Galdevio.Mobile.GTO.Tests.Stock
     public class DisposableSelectTests
     {
         [Fact]
-        public async Task TheTappedCylinderIsChosenAndThePageCloses()
+        public async Task TheTappedCylinderIsChosenAndThePageCloses() => await TestApp.OnMainThread(async () =>
         {
             var app = new TestApp();
             var opener = new ContentPage();
@@ -33,6 +33,6 @@ namespace Galdevio.Mobile.GTO.Tests.Stock
 
             Assert.Same(atSite, page.BindingContext.ItemChosen);
             Assert.Same(opener, nav.CurrentPage);
-        }
+        });
     }
 }

@@ -50,7 +50,7 @@ namespace Galdevio.Mobile.GTO.Tests.UI
         [InlineData(GroupCollapseMode.AllCollapsed, false, "A B C", "A B b1 C", "A a1 a2 B b1 C")]
         [InlineData(GroupCollapseMode.FirstExpanded, true, "A a1 a2 B C", "A a1 a2 B b1 C", "A B b1 C")]
         public async Task Groups_open_per_mode_and_toggle_when_their_header_is_tapped(GroupCollapseMode mode, bool cameraHeader,
-            string opened, string afterTappingB, string afterTappingA)
+            string opened, string afterTappingB, string afterTappingA) => await TestApp.OnMainThread(async () =>
         {
             new TestApp();
             var viewModel = new StockViewModel { ListGroupCollapseMode = mode };
@@ -68,6 +68,6 @@ namespace Galdevio.Mobile.GTO.Tests.UI
 
             TapHeader(list, "A");
             Assert.Equal(afterTappingA, Rows(list));
-        }
+        });
     }
 }

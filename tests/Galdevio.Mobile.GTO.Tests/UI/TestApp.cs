@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using Galdevio.Mobile.GTO.Resources;
 using Galdevio.Mobile.GTO.Theme;
 using Xamarin.Forms;
@@ -12,6 +14,18 @@ namespace Galdevio.Mobile.GTO.Tests.UI
         {
             Resources.MergedDictionaries.Add(new GaldevioTheme());
             Resources.MergedDictionaries.Add(new AppStyles());
+        }
+
+        // Runs a test's steps on the app's main thread, where the app's bindings and awaits run.
+        public static Task OnMainThread(Func<Task> steps)
+        {
+            var done = new TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try { await steps(); done.SetResult(true); }
+                catch (Exception ex) { done.SetException(ex); }
+            });
+            return done.Task;
         }
     }
 

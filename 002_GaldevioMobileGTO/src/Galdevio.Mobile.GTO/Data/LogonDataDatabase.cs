@@ -29,14 +29,8 @@ namespace Galdevio.Mobile.GTO.Data
         private async Task CreateTables()
         {
             await database.CreateTablesAsync(CreateFlags.None, typeof(LogonData), typeof(TargetEndpoint), typeof(FavouriteData));
-            if (await database.Table<TargetEndpoint>().CountAsync() == 0)
-            {
-                await database.InsertAllAsync(new[]
-                {
-                    new TargetEndpoint { TargetEndpointKey = 1, FriendlyName = "Production" },
-                    new TargetEndpoint { TargetEndpointKey = 2, FriendlyName = "Local", ServerName = "127.0.0.1:5080", IsSecure = false }
-                });
-            }
+            await database.InsertAsync(new TargetEndpoint { TargetEndpointKey = 1, FriendlyName = "Production" }, "OR IGNORE");
+            await database.InsertAsync(new TargetEndpoint { TargetEndpointKey = 2, FriendlyName = "Local", ServerName = "127.0.0.1:5080", IsSecure = false }, "OR IGNORE");
         }
 
         public string DatabasePath() => database.DatabasePath;

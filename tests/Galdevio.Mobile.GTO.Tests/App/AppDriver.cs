@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Galdevio.Mobile.GTO.Droid;
+using GtoBackEnd;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Galdevio.Mobile.GTO.Tests.App
+{
+    [CollectionDefinition("App", DisableParallelization = true)]
+    public class AppCollection
+    {
+    }
+
+    /// <summary>
+    /// Starts the app as the phone does (the head's MainActivity) against the back-end stand-in on the Local endpoint's
+    /// address, with fresh data folders, and drives it as a person would.
+    /// </summary>
+    public sealed class AppDriver : IDisposable
+    {
+        readonly StringWriter output = new StringWriter();
+        readonly TextWriter console = Console.Out;
+
+        public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "gto-test-" + Guid.NewGuid().ToString("N"));
+        public GtoServer Server { get; private set; }
+        public MainActivity Head { get; private set; }
+
+        public AppDriver(bool withServer = true)
+        {
+            Directory.CreateDirectory(DataDir);
+            Environment.SetEnvironmentVariable("GTO_DATA_DIR", Path.Combine(DataDir, "app"));
+            while (Page.QueuedAnswers.TryDequeue(out _)) { }
+            PopupNavigation.Instance.PopAllAsync().Wait();
+            Console.SetOut(TextWriter.Synchronized(output));
+            if (withServer) StartServer();
+        }
+
+        public void StartServer() => Server = GtoServer.Start("http://127.0.0.1:5080/", Path.Combine(DataDir, "server"));
+
+        public void StopServer() { Server?.Stop(); Server = null; }
+
+        /// <summary>Starts the app on its main thread, as the phone does.</summary>
+        public void Start() => Ui(() =>
+        {
+            Head = new MainActivity();
+            Head.OnCreate();
+        });
+
+        /// <summary>Does what a person does, on the app's main thread.</summary>
+        public static void Ui(Action action) => Device.InvokeOnMainThreadAsync(action).GetAwaiter().GetResult();
+
+        public static T Ui<T>(Func<T> func) => Device.InvokeOnMainThreadAsync(func).GetAwaiter().GetResult();
+
+        /// <summary>What the app printed: its dialogs, navigation and outside calls.</summary>
+        public string Output => output.ToString();
+
+        public NavigationPage Navigation => (NavigationPage)Head.Application.MainPage;
+
+        public Page CurrentPage => Ui(() => Navigation.CurrentPage);
+
+        public T Find<T>(string name) where T : Element => Ui(() => (T)Navigation.CurrentPage.FindByName(name));
+
+        public static IEnumerable<Element> Descendants(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                yield return child;
+                foreach (var d in Descendants(child)) yield return d;
+            }
+        }
+
+        public T FindByAutomationId<T>(string automationId) where T : Element
+            => Ui(() => Descendants(Navigation.CurrentPage).OfType<T>().First(e => e.AutomationId == automationId));
+
+        public void Answer(params string[] answers)
+        {
+            foreach (var answer in answers) Page.QueuedAnswers.Enqueue(answer);
+        }
+
+        public static async Task Until(Func<bool> condition, int seconds = 60)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!Ui(condition))
+            {
+                if (DateTime.UtcNow > end) throw new TimeoutException("The app did not get there in time.");
+                await Task.Delay(50);
+            }
+        }
+
+        public async Task<T> WaitFor<T>(int seconds = 60) where T : Page
+        {
+            await Until(() => CurrentPage is T, seconds);
+            return (T)CurrentPage;
+        }
+
+        /// <summary>From the logon page: the Local endpoint (seven taps on the logo), user and password, log on.</summary>
+        public async Task LogOn(string user = "engineer", string password = "Engineer#1", bool remember = true, params string[] answers)
+        {
+            var logon = await WaitFor<Views.Logon.Logon>();
+            await Until(() => logon.FindByName<Picker>("endpoint").ItemsSource?.Count > 1);
+            Answer(answers);
+            Ui(() =>
+            {
+                var logo = logon.FindByName<Label>("logo");
+                for (var i = 0; i < 7; i++) ((TapGestureRecognizer)logo.GestureRecognizers[0]).SendTapped(logo);
+                logon.FindByName<Picker>("endpoint").SelectedIndex = 1;
+                logon.FindByName<Entry>("username").Text = user;
+                logon.FindByName<Entry>("password").Text = password;
+                logon.FindByName<Switch>("rememberPassword").IsToggled = remember;
+                logon.FindByName<Button>("logonButton").SendClicked();
+            });
+        }
+
+        /// <summary>Ends the test; an exception that nothing in the app caught fails it, as it would crash the phone's app.</summary>
+        /// The data folders stay until the test run ends, as work the app started may still be writing to them.
+        public void Dispose()
+        {
+            Task.Delay(200).Wait();
+            Ui(() => { });
+            Console.SetOut(console);
+            var crash = Output.IndexOf("[crash]", StringComparison.Ordinal);
+            StopServer();
+            var dataDir = DataDir;
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(dataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { } };
+            if (crash >= 0) throw new InvalidOperationException("The app crashed: " + Output.Substring(crash));
+        }
+    }
+}

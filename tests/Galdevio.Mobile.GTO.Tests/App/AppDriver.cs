@@ -117,6 +117,22 @@ namespace Galdevio.Mobile.GTO.Tests.App
             });
         }
 
+        public void SkipIntroduction() => Ui(() => FindByAutomationId<Button>("AutoID_SkipBtn").SendClicked());
+
+        /// <summary>A started app, logged on through the Logon page and showing the landing page.</summary>
+        public static async Task<AppDriver> LoggedOn(string user = "engineer", string password = "Engineer#1")
+        {
+            var app = new AppDriver();
+            app.Start();
+            app.SkipIntroduction();
+            await app.LogOn(user, password, answers: "OK");
+            await app.WaitFor<Views.Logon.LandingView>();
+            return app;
+        }
+
+        /// <summary>Taps the button of that x:Name on the page on top.</summary>
+        public void Tap(string name) => Ui(() => ((Button)Navigation.CurrentPage.FindByName(name)).SendClicked());
+
         /// <summary>Ends the test; an exception that nothing in the app caught fails it, as it would crash the phone's app.</summary>
         /// The data folders stay until the test run ends, as work the app started may still be writing to them.
         public void Dispose()

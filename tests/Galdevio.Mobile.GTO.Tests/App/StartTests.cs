@@ -22,7 +22,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
             app.Start();
             var intro = await app.WaitFor<IntroductionPage>();
             AppDriver.Ui(() => AppDriver.Descendants(intro).OfType<CheckBox>().Single().IsChecked = true);
-            Skip(app);
+            app.SkipIntroduction();
             await app.WaitFor<Logon>();
             Assert.Single(app.Navigation.Navigation.NavigationStack);
 
@@ -33,7 +33,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         [Fact]
         public async Task LogOn_LoadsTheEngineersDataAndOpensTheirMenu()
         {
-            using var app = await LoggedOn();
+            using var app = await AppDriver.LoggedOn();
             var landing = (LandingView)app.CurrentPage;
             await AppDriver.Until(() => landing.FindByName<Button>("jobs").IsVisible);
             Assert.True(AppDriver.Ui(() => landing.FindByName<Button>("customers").IsVisible && landing.FindByName<Button>("vouchers").IsVisible));
@@ -50,7 +50,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         {
             using var app = new AppDriver();
             app.Start();
-            Skip(app);
+            app.SkipIntroduction();
             var logon = await app.WaitFor<Logon>();
             await AppDriver.Until(() => logon.FindByName<Picker>("endpoint").ItemsSource?.Count > 1);
             app.Answer("engineer@northwind-refrigeration.example");
@@ -67,7 +67,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         [Fact]
         public async Task LogOut_ReturnsToLogon()
         {
-            using var app = await LoggedOn();
+            using var app = await AppDriver.LoggedOn();
             app.Answer("OK");
             AppDriver.Ui(() => ((LandingView)app.CurrentPage).FindByName<Button>("logout").SendClicked());
             await app.WaitFor<Logon>();
@@ -79,7 +79,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         {
             using var app = new AppDriver();
             app.Start();
-            Skip(app);
+            app.SkipIntroduction();
             await app.LogOn(password: "wrong", answers: "OK");
             await AppDriver.Until(() => app.Output.Contains("Invalid user name or password"));
             await AppDriver.Until(() => !((Logon)app.CurrentPage).FindByName<Button>("logonButton").IsEnabled || app.Output.Contains("[alert] Connection"));
@@ -91,7 +91,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         {
             using var app = new AppDriver();
             app.Start();
-            Skip(app);
+            app.SkipIntroduction();
             await app.LogOn(answers: "Cancel");
             await AppDriver.Until(() => app.Output.Contains("[alert] Terms"));
             await Task.Delay(500);
@@ -102,7 +102,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         [Fact]
         public async Task Offline_OnlyTheRememberedPasswordWithLocalData_LogsOn()
         {
-            using var app = await LoggedOn();
+            using var app = await AppDriver.LoggedOn();
             app.Answer("OK");
             AppDriver.Ui(() => ((LandingView)app.CurrentPage).FindByName<Button>("logout").SendClicked());
             await app.WaitFor<Logon>();
@@ -115,18 +115,6 @@ namespace Galdevio.Mobile.GTO.Tests.App
             await app.LogOn();
             await app.WaitFor<LandingView>();
             Assert.Contains("Using local device data.", app.Output);
-        }
-
-        static void Skip(AppDriver app) => AppDriver.Ui(() => app.FindByAutomationId<Button>("AutoID_SkipBtn").SendClicked());
-
-        static async Task<AppDriver> LoggedOn()
-        {
-            var app = new AppDriver();
-            app.Start();
-            Skip(app);
-            await app.LogOn(answers: "OK");
-            await app.WaitFor<LandingView>();
-            return app;
         }
     }
 }

@@ -6,8 +6,9 @@ namespace Galdevio.Mobile.GTO.Data.Models.OtherTables
 
     /// <summary>
     /// The engineer's permission flags, downloaded with the permission data; they show or hide the app's features.
+    /// Not equal by ServerID: a page re-reading them after "Refresh permissions" must take the new flags.
     /// </summary>
-    public class EngineerPermission : BaseOtherTable, IEquatable<EngineerPermission>
+    public class EngineerPermission : BaseOtherTable
     {
         public bool ShowGWP { get; set; }
 
@@ -49,11 +50,6 @@ namespace Galdevio.Mobile.GTO.Data.Models.OtherTables
                     property.SetValue(this, Convert.ToBoolean(Convert.ToInt16(xml.Attribute(property.Name)?.Value ?? "0", CultureInfo.InvariantCulture)));
                 }
             }
-        }
-
-        public bool Equals(EngineerPermission other)
-        {
-            return other.ServerID == this.ServerID;
         }
     }
 }

@@ -22,13 +22,18 @@ namespace Galdevio.Mobile.GTO.Views.Settings
             BindingContext = viewModel;
         }
 
+        bool appeared;
+
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (BindingContext is IBaseViewModel viewModel)
+            // The view model loads the settings when made; reloading them as the page first shows would put back the
+            // stored values over a switch the engineer has just turned. Coming back (e.g. from the company list) reloads.
+            if (appeared && BindingContext is IBaseViewModel viewModel)
             {
                 await viewModel.InitModels();
             }
+            appeared = true;
         }
 
         protected override void OnDisappearing()

@@ -22,11 +22,13 @@ namespace GtoBackEnd
             public string Response;
             public string GuidParameter;
             public Dictionary<string, string> Rename = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            /// <summary>Parameters a row is refused without (the app then keeps it, and its children, to send again).</summary>
+            public string[] Required = Array.Empty<string>();
         }
 
         static readonly Dictionary<string, SaveSpec> Saves = new Dictionary<string, SaveSpec>(StringComparer.OrdinalIgnoreCase)
         {
-            ["GTOCustomer_V3"] = new SaveSpec { Table = "EndCustomer", Response = "SaveCustomerResponse", GuidParameter = "EndCustomer_Guid" },
+            ["GTOCustomer_V3"] = new SaveSpec { Table = "EndCustomer", Response = "SaveCustomerResponse", GuidParameter = "EndCustomer_Guid", Required = new[] { "CustomerName" } },
             ["GTOLocation_V2"] = new SaveSpec
             {
                 Table = "Location", Response = "SaveLocationResponse", GuidParameter = "Location_Guid",
@@ -270,6 +272,8 @@ namespace GtoBackEnd
 
         string SaveRow(Call call, SaveSpec spec)
         {
+            foreach (var name in spec.Required)
+                if (string.IsNullOrWhiteSpace(call.Q(name))) return SaveFailed(spec.Response, name + " is required.");
             Dictionary<string, string> row;
             if (spec.GuidParameter != null)
             {

@@ -48,7 +48,7 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
         }
 
         [Fact]
-        public async Task CollectThreeFromASupplier_ThenReturnOneToTheWholesaler()
+        public async Task CollectThreeFromASupplier_ReturnToTheWholesalerAndToStock_CollectFromStock()
         {
             using var app = await LoggedOn();
             var cfm = await OpenFleetManager(app);
@@ -73,35 +73,36 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             await Until(() => Cylinders(cfm).Contains("RC-13103"));
             Assert.Equal(new[] { "DC-13001", "RC-10001", "RC-13003", "RC-13101", "RC-13102", "RC-13103" }, Ui(() => Cylinders(cfm)));
 
-            Ui(() => TapIcon(cfm, "AutoID_RemoveItemBtn"));
-            var giveBack = await app.WaitFor<MultiReturnView>();
-            await Until(() => Cylinders(giveBack).Contains("RC-13102"));
-            Ui(() =>
+            // One back to the wholesaler and two to the company's stock (bulk returns), then one of those collected from stock.
+            foreach (var (icon, segment, numbers, reference) in new[] { ("AutoID_RemoveItemBtn", 0, new[] { "RC-13102" }, "Back to the depot"),
+                ("AutoID_RemoveItemBtn", 1, new[] { "RC-13101", "RC-13103" }, "Yard"), ("AutoID_AddItemBtn", 1, new[] { "RC-13103" }, "Yard") })
             {
-                Tick(giveBack, "RC-13102");
-                TapIcon(giveBack, "AutoID_SaveBtn");
-            });
-            await Reference("Back to the depot");
-            await app.WaitFor<CFMView2>();
-            await Until(() => !Cylinders(cfm).Contains("RC-13102"));
+                Ui(() => TapIcon(cfm, icon));
+                var bulk = await app.WaitFor<MultiReturnView>();
+                Ui(() => On<SegmentedControl.FormsPlugin.Abstractions.SegmentedControl>(bulk).SelectedSegment = segment);
+                await Until(() => Cylinders(bulk).Contains(numbers[0]));
+                Ui(() => { foreach (var number in numbers) Tick(bulk, number); TapIcon(bulk, "AutoID_SaveBtn"); });
+                await Reference(reference);
+                await app.WaitFor<CFMView2>();
+            }
+            await Until(() => Groups(cfm).Last() == "Stock" && Cylinders(cfm).Contains("RC-13103") && !Cylinders(cfm).Contains("RC-13102"));
 
             await Sync(app);
             var sent = app.Server.Store.Table("VesselStock").Where(r => r["CylinderNumber"].StartsWith("RC-131")).ToList();
             Assert.Equal(3, sent.Count(r => r["SupplierKey"] == "2" && r["WholesalerKey"] == "2" && r["Capacity"] == "12.5" && r["VesselTypeKey"] == "1"));
             var moves = app.Server.Store.Table("VesselStockLocation").Where(r => sent.Any(s => s["LocalGuid"] == r["VesselStock_Guid"]))
                 .Select(r => (r["VesselStockLocationTypeKey"], r["WholesalerKey"], r["Reference"])).OrderBy(x => x).ToArray();
-            Assert.Equal(new[] { ("1", "2", ""), ("1", "2", ""), ("1", "2", ""), ("2", "2", "Back to the depot") }, moves);
+            Assert.Equal(new[] { ("1", "2", ""), ("1", "2", ""), ("1", "2", ""), ("2", "2", "Back to the depot"), ("4", "0", "Yard"), ("6", "0", "Yard"), ("6", "0", "Yard") }, moves);
             Assert.Equal(3, app.Server.Store.Table("VesselUsage").Count(r => r["CylinderNumber"].StartsWith("RC-131") && r["Amount"] == "10" && r["InOutKey"] == "1" && r["ProductKey"] == "1" && r["Purity"] == "99"));
         }
 
         [Fact]
-        public async Task SellOneDisposable_ToACustomersSite()
+        public async Task SellADisposable_TransferACylinderToASite_ReturnOneToStock()
         {
             using var app = await LoggedOn();
             var cfm = await OpenFleetManager(app);
             TapCylinder(app, cfm, "DC-13001", "Sell");
-            var customers = await app.WaitFor<Views.Customer.CustomerListView>();
-            await TapRow(customers, "CustomerName", "Harbour Foods Ltd");
+            await TapRow(await app.WaitFor<Views.Customer.CustomerListView>(), "CustomerName", "Harbour Foods Ltd");
             await TapRow(await app.WaitFor<Views.Customer.LocationListView>(), "LocationName", "Bristol Depot");
             var sell = await app.WaitFor<SellStockView>();
             Assert.Equal("2", Ui(() => ((SellStockViewModel)sell.BindingContext).QuantityString));
@@ -110,10 +111,19 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             await app.WaitFor<CFMView2>();
             await Until(() => Rows(cfm).Single(c => c.CylinderNumber == "DC-13001").Quantity == 1);
 
+            TapCylinder(app, cfm, "RC-10001", "Site Transfer");
+            await TapRow(await app.WaitFor<Views.Customer.CustomerListView>(), "CustomerName", "Harbour Foods Ltd");
+            app.Answer("OK");
+            await TapRow(await app.WaitFor<Views.Customer.LocationListView>(), "LocationName", "Bristol Depot");
+            await app.WaitFor<CFMView2>();
+            TapCylinder(app, cfm, "RC-13003", "Return - Stock");
+            await Reference("To the yard");
+            await Until(() => Groups(cfm).SequenceEqual(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT", "Stock" }));
+
             await Sync(app);
-            var sold = app.Server.Store.Table("VesselStockLocation").Single(r => r["VesselStockLocationTypeKey"] == "10");
-            Assert.Equal(("22222222-0101-4000-8000-000000000001", "INV-5521"), (sold["Location_Guid"], sold["Reference"]));
-            Assert.StartsWith("77777777-0101-4000-8000-00000000130", sold["VesselStock_Guid"]);
+            var moves = app.Server.Store.Table("VesselStockLocation").Where(r => !r["LocalGuid"].StartsWith("aaaaaaaa-")) // not the seed's
+                .Select(r => (r["VesselStockLocationTypeKey"], r["VesselStock_Guid"][^4..], r["Location_Guid"][^4..], r["Reference"])).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { ("10", "1302", "0001", "INV-5521"), ("3", "0001", "0001", ""), ("6", "1304", "0000", "To the yard") }, moves);
         }
 
         [Fact]

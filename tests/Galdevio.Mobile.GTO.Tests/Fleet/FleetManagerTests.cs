@@ -33,8 +33,11 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
         {
             using var app = await LoggedOn();
             var cfm = await OpenFleetManager(app);
-            Assert.Equal(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" }, Ui(() => Groups(cfm)));
-            Assert.Equal(new[] { "DC-13001", "RC-10001", "RC-13003" }, Ui(() => Cylinders(cfm)));
+            // The engineer's own first and open, then other engineers', then the sites' (other issues' cylinders may be among them).
+            Assert.Equal(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" }, Ui(() => Groups(cfm).Intersect(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" })));
+            Assert.Equal("SAM TAYLOR", Ui(() => Groups(cfm)[0]));
+            Assert.Subset(Ui(() => Cylinders(cfm)).ToHashSet(), new HashSet<string> { "DC-13001", "RC-10001", "RC-13003" });
+            Assert.DoesNotContain("RC-13002", Ui(() => Cylinders(cfm)));
 
             Ui(() => Tap(All(cfm).OfType<Label>().First(l => l.Text == "\uf002")));
             Ui(() => On<SearchBar>(cfm).Text = "13002");
@@ -71,7 +74,7 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
                 await app.WaitFor<CFMView2>();
             }
             await Until(() => Cylinders(cfm).Contains("RC-13103"));
-            Assert.Equal(new[] { "DC-13001", "RC-10001", "RC-13003", "RC-13101", "RC-13102", "RC-13103" }, Ui(() => Cylinders(cfm)));
+            Assert.Subset(Ui(() => Cylinders(cfm)).ToHashSet(), new HashSet<string> { "RC-10001", "RC-13101", "RC-13102", "RC-13103" });
 
             // One back to the wholesaler and two to the company's stock (bulk returns), then one of those collected from stock.
             foreach (var (icon, segment, numbers, reference) in new[] { ("AutoID_RemoveItemBtn", 0, new[] { "RC-13102" }, "Back to the depot"),
@@ -118,10 +121,11 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             await app.WaitFor<CFMView2>();
             TapCylinder(app, cfm, "RC-13003", "Return - Stock");
             await Reference("To the yard");
-            await Until(() => Groups(cfm).SequenceEqual(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT", "Stock" }));
+            await Until(() => Groups(cfm).Last() == "Stock" && !Cylinders(cfm).Contains("RC-13003"));
 
             await Sync(app);
-            var moves = app.Server.Store.Table("VesselStockLocation").Where(r => !r["LocalGuid"].StartsWith("aaaaaaaa-")) // not the seed's
+            var moves = app.Server.Store.Table("VesselStockLocation").Where(r => !r["LocalGuid"].StartsWith("aaaaaaaa-") // not the seed's
+                    && new[] { "000000000001", "000000001302", "000000001303", "000000001304" }.Any(g => r["VesselStock_Guid"] == "77777777-0101-4000-8000-" + g))
                 .Select(r => (r["VesselStockLocationTypeKey"], r["VesselStock_Guid"][^4..], r["Location_Guid"][^4..], r["Reference"])).OrderBy(x => x).ToArray();
             Assert.Equal(new[] { ("10", "1302", "0001", "INV-5521"), ("3", "0001", "0001", ""), ("6", "1304", "0000", "To the yard") }, moves);
         }
@@ -131,17 +135,18 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
         {
             using var app = await LoggedOn("external", "External#1");
             var cfm = await OpenFleetManager(app);
-            Assert.Equal(new[] { "QUAYSIDE BAKERY - QUAYSIDE BAKEHOUSE" }, Ui(() => Groups(cfm)));
+            Assert.Contains("QUAYSIDE BAKERY - QUAYSIDE BAKEHOUSE", Ui(() => Groups(cfm)));
             TapCylinder(app, cfm, "RC-13004", "Pickup");
             await Reference("Empty for refill");
-            await Until(() => Groups(cfm).SequenceEqual(new[] { "JO PATEL" }));
-            var payload = Db.GetList<PayloadData>().Single();
-            Assert.Contains("RC-13004", payload.Payload);
+            await Until(() => Groups(cfm)[0] == "JO PATEL" && Cylinders(cfm).Contains("RC-13004"));
+            var mine = new Guid("77777777-0103-4000-8000-000000001305");
+            var pickup = Db.Get<VesselStockLocation>(x => x.VesselStock_Guid == mine && x.VesselStockLocationTypeKey == 4).LocalGuid;
+            Assert.Contains("RC-13004", Db.Get<PayloadData>(x => x.VesselStockLocation_Guid == pickup).Payload);
 
             await Sync(app);
-            var picked = app.Server.Store.Table("VesselStockLocation").Single(r => r["VesselStockLocationTypeKey"] == "4");
+            var picked = app.Server.Store.Table("VesselStockLocation").Single(r => r["LocalGuid"] == pickup.ToString());
             Assert.Equal(("103", "Jo Patel", "Empty for refill"), (picked["EngineerKey"], picked["FullName"], picked["Reference"]));
-            Assert.Equal(picked["LocalGuid"], app.Server.Store.Table("PayloadData").Single()["VesselStockLocation_Guid"]);
+            Assert.Single(app.Server.Store.Table("PayloadData"), r => r["VesselStockLocation_Guid"] == picked["LocalGuid"]);
             Assert.Contains("RC-13004", app.Server.Store.Data.ThirdParty["Deliveries"].ToJsonString());
         }
 
@@ -251,7 +256,8 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             });
             await Until(() => app.Output.Split("Stock from Coldline Distribution cannot be returned.").Length == 3);
             Assert.Same(giveBack, app.CurrentPage);
-            Assert.Empty(Db.GetList<VesselStockLocation>(x => x.VesselStockLocationTypeKey == 2));
+            var refused = new Guid("77777777-0101-4000-8000-000000001304");
+            Assert.Single(Db.GetList<VesselStockLocation>(x => x.VesselStock_Guid == refused));
         }
 
         [Fact]

@@ -463,7 +463,6 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 return false;
             }
 
-            GTO.Database.BeginTransaction();
             foreach (var stock in stocks)
             {
                 GTO.Database.Save(new VesselStockLocation
@@ -479,7 +478,6 @@ namespace Galdevio.Mobile.GTO.ViewModels
                     Reference = reference
                 });
             }
-            GTO.Database.Commit();
             return true;
         }
 
@@ -562,7 +560,6 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 }
             }
 
-            GTO.Database.BeginTransaction();
             for (var unit = 0; unit < quantity; unit++)
             {
                 var stock = unit == 0 && _knownCylinder != null && !Cylinder.IsDisposable ? _knownCylinder : new VesselStock { LocalGuid = Guid.NewGuid() };
@@ -614,7 +611,6 @@ namespace Galdevio.Mobile.GTO.ViewModels
                     });
                 }
             }
-            GTO.Database.Commit();
             return true;
         }
 

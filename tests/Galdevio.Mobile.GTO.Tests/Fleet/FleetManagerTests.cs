@@ -34,8 +34,9 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             using var app = await LoggedOn();
             var cfm = await OpenFleetManager(app);
             // The engineer's own first and open, then other engineers', then the sites' (other issues' cylinders may be among them).
-            Assert.Equal(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" }, Ui(() => Groups(cfm).Intersect(new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" })));
-            Assert.Equal("SAM TAYLOR", Ui(() => Groups(cfm)[0]));
+            var holders = new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" };
+            Assert.Equal(holders, Ui(() => Groups(cfm).Intersect(holders)));
+            Assert.Equal(holders[0], Ui(() => Groups(cfm)[0]));
             Assert.Subset(Ui(() => Cylinders(cfm)).ToHashSet(), new HashSet<string> { "DC-13001", "RC-10001", "RC-13003" });
             Assert.DoesNotContain("RC-13002", Ui(() => Cylinders(cfm)));
 

@@ -15,7 +15,7 @@ using System.Globalization;
 
 namespace Galdevio.Mobile.GTO.Data.Models
 {
-    public class Location : BaseTableModel, ILocation
+    public class Location : BaseTableModel, ISyncTable, ILocation
     {
 
         #region Default Model Properties

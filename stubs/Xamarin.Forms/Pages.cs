@@ -226,8 +226,8 @@ namespace Xamarin.Forms
             if (stack.Count <= 1) return Task.FromResult<Page>(null);
             var page = CurrentPage;
             var shown = Shown;
-            if (shown) page.SendDisappearing();
             Remove(page);
+            if (shown) page.SendDisappearing();
             Console.WriteLine($"[navigation] pop {Describe(page)}");
             if (shown) CurrentPage.SendAppearing();
             Popped?.Invoke(this, new NavigationEventArgs(page));
@@ -240,8 +240,9 @@ namespace Xamarin.Forms
         {
             if (stack.Count <= 1) return Task.CompletedTask;
             var shown = Shown;
-            if (shown) CurrentPage.SendDisappearing();
+            var top = CurrentPage;
             foreach (var page in stack.Skip(1).ToList()) Remove(page);
+            if (shown) top.SendDisappearing();
             Console.WriteLine($"[navigation] back to {Describe(CurrentPage)}");
             if (shown) CurrentPage.SendAppearing();
             return Task.CompletedTask;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ICore;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
@@ -35,7 +36,9 @@ namespace Galdevio.Mobile.GTO.Views.Customer
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            CleanupPage();
+            // Kept while the type or product list it opened is on top: their choice comes back by message.
+            if (!Navigation.NavigationStack.Contains(this))
+                CleanupPage();
         }
     }
 }

@@ -86,7 +86,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             MessagingCenter.Subscribe(this, GetType().Name, (EquipmentType item, string property) => {
                 Device.BeginInvokeOnMainThread(() => {
                     GetType().GetProperty(property).SetValue(this, item);
-                    EquipmentTypeSelected.Execute(null);
+                    EquipmentTypeSelected.Execute(item);
                 });
             });
         }

@@ -9,9 +9,13 @@
 //   GET  /external/apikey/jobs/<search>?apikey=KEY   JSON array of jobs (fields named as the model's ActionMappingJson says)
 //   POST /external/simpro/jobs/lookup                body {"CompanyID":n,"JobID":n} (or {"Username":u}) -> {"Data":{job}}
 //   POST /external/simpro/company/details            body {} -> {"Data":{"MultiCompany":"true","Companies":[{ID,Name}]}}
+//   POST /external/<system>/oauth2/token             OAuth 2 token endpoint (form body): grant_type=client_credentials with the
+//                                                    client_id/client_secret of an ExternalCommsAuth row, or grant_type=refresh_token
+//                                                    with a refresh token it issued (which it then revokes) -> {access_token,
+//                                                    token_type, expires_in, refresh_token}; ThirdParty.TokenSeconds = lifetime (3600)
 //   POST /external/<anything else>                   a payload delivered: recorded, answered {"Message":"..."}
-// Every call must carry a known key: ?<ApiKeyName>=<ApiKey> of a stored ExternalCommsAuth row, or
-// "Authorization: Bearer <that ApiKey, or an access token the app stored through GTOExternalCommsToken>".
+// Every other call must carry a known key: ?<ApiKeyName>=<ApiKey> of a stored ExternalCommsAuth row, or
+// "Authorization: Bearer <that ApiKey, or an unexpired access token the token endpoint issued>".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,6 +29,9 @@ namespace GtoBackEnd
     {
         (int, string) External(HttpListenerRequest request, string path, string body, string root)
         {
+            if (request.HttpMethod.Equals("POST", StringComparison.OrdinalIgnoreCase) && path.EndsWith("/oauth2/token", StringComparison.OrdinalIgnoreCase))
+                return Token(ParseQuery(body));
+
             var query = ParseQuery(request.Url.Query);
             if (!ExternalKeyAccepted(query, request.Headers["Authorization"]))
                 return (401, Json(new JsonObject { ["Message"] = "Invalid or missing API key." }));
@@ -95,8 +102,66 @@ namespace GtoBackEnd
                 if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(name) && query.TryGetValue(name, out var given) && given == key) return true;
                 if (!string.IsNullOrEmpty(bearer) && (bearer == key || bearer == auth.GetValueOrDefault("AccessToken"))) return true;
             }
-            return !string.IsNullOrEmpty(bearer) && Store.Table("ExternalCommsToken")
-                .Any(t => t.GetValueOrDefault("Deleted") != "1" && t.GetValueOrDefault("AccessToken") == bearer);
+            var now = DateTime.UtcNow;
+            return !string.IsNullOrEmpty(bearer) && Tokens().OfType<JsonObject>().Any(t => JsonText(t["AccessToken"]) == bearer
+                && JsonText(t["Revoked"]) != "true" && DateTime.Parse(JsonText(t["ExpiresAt"]), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind) > now);
+        }
+
+        JsonArray Tokens()
+        {
+            var third = Store.Data.ThirdParty;
+            if (third["Tokens"] is not JsonArray tokens)
+            {
+                tokens = new JsonArray();
+                third["Tokens"] = tokens;
+            }
+            return tokens;
+        }
+
+        /// <summary>The OAuth 2 token endpoint: signs a client in, or swaps a refresh token for a new pair.</summary>
+        (int, string) Token(Dictionary<string, string> form)
+        {
+            var grant = form.GetValueOrDefault("grant_type") ?? string.Empty;
+            var tokens = Tokens();
+            string clientId;
+            if (grant == "client_credentials")
+            {
+                clientId = form.GetValueOrDefault("client_id") ?? string.Empty;
+                var secret = form.GetValueOrDefault("client_secret") ?? string.Empty;
+                if (clientId.Length == 0 || !Store.Table("ExternalCommsAuth").Any(a => a.GetValueOrDefault("ClientId") == clientId && a.GetValueOrDefault("ClientSecret") == secret))
+                    return (401, Json(new JsonObject { ["error"] = "invalid_client", ["error_description"] = "The client id or secret is not recognised." }));
+            }
+            else if (grant == "refresh_token")
+            {
+                var old = tokens.OfType<JsonObject>().FirstOrDefault(t => JsonText(t["RefreshToken"]) == (form.GetValueOrDefault("refresh_token") ?? "") && JsonText(t["Revoked"]) != "true");
+                if (old == null)
+                    return (400, Json(new JsonObject { ["error"] = "invalid_grant", ["error_description"] = "The refresh token is not valid." }));
+                old["Revoked"] = "true";
+                clientId = JsonText(old["ClientId"]);
+            }
+            else
+            {
+                return (400, Json(new JsonObject { ["error"] = "unsupported_grant_type", ["error_description"] = "Unsupported grant type: " + grant }));
+            }
+
+            var seconds = int.TryParse(JsonText(Store.Data.ThirdParty["TokenSeconds"]), out var s) && s > 0 ? s : 3600;
+            var token = new JsonObject
+            {
+                ["AccessToken"] = "at-" + Guid.NewGuid().ToString("N"),
+                ["RefreshToken"] = "rt-" + Guid.NewGuid().ToString("N"),
+                ["ClientId"] = clientId,
+                ["Grant"] = grant,
+                ["ExpiresAt"] = DateTime.UtcNow.AddSeconds(seconds).ToString("o", CultureInfo.InvariantCulture),
+            };
+            tokens.Add(token);
+            Store.Save();
+            return (200, Json(new JsonObject
+            {
+                ["access_token"] = JsonText(token["AccessToken"]),
+                ["token_type"] = "Bearer",
+                ["expires_in"] = seconds,
+                ["refresh_token"] = JsonText(token["RefreshToken"]),
+            }));
         }
 
         /// <summary>A completed-job or cylinder-pickup payload: recorded in the store and in external-deliveries.jsonl.</summary>

@@ -162,6 +162,8 @@ namespace Xamarin.Forms
             return done.Task;
         }
 
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => InvokeOnMainThreadAsync<Task>(funcTask).Unwrap();
+
         public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
         {
             var result = default(T);

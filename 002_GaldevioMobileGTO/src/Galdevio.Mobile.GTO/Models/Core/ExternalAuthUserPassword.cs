@@ -4,6 +4,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Galdevio.Mobile.GTO.Data.Models.OtherTables;
+using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Models.ExternalComms;
 
@@ -49,6 +50,11 @@ namespace Galdevio.Mobile.GTO.Models.Core
 
         public Task<HttpRequestMessage> CreateMessage(HttpMethod method, ExternalCommsModel model, string content, string search)
         {
+            if (!RequiredFieldsAvailable)
+            {
+                throw new ExternalCommunicationsException(RequiredFieldsErrorMessage);
+            }
+
             var message = new HttpRequestMessage
             {
                 Method = method,

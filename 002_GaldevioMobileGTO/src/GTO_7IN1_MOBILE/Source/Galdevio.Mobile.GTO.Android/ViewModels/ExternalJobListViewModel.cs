@@ -176,7 +176,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 var job = jobs.FirstOrDefault();
                 if(job == null)
                 {
-                    var jobtype = GTO.Database.Get<JobType>(x => x.JobTypeName.Equals(string.IsNullOrEmpty(ExternalJob.JobType) ? "other" : ExternalJob.JobType, StringComparison.OrdinalIgnoreCase));
+                    var jobtype = GTO.Database.GetList<JobType>().FirstOrDefault(x => x.JobTypeName.Equals(string.IsNullOrEmpty(ExternalJob.JobType) ? "other" : ExternalJob.JobType, StringComparison.OrdinalIgnoreCase));
                     job = new ClientRefrigerantJob
                     {
                         ClientWorkOrderNumber = ExternalJob.ID,
@@ -209,8 +209,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                         equipment.Area = asset.CustomFields?.Where(x => x.Name.Equals("Area", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.Value ?? "";
                         equipment.SerialNumber = asset.CustomFields?.Where(x => x.Name.Equals("Serial Number", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.Value ?? "";
                     
-                        var equipmenttype = GTO.Database.Get<EquipmentType>(x => x.EquipmentTypeName.Equals(asset.EquipmentType, StringComparison.OrdinalIgnoreCase));
-                        var product = GTO.Database.Get<Product>(x => x.ProductName.Equals(asset.Product, StringComparison.OrdinalIgnoreCase));
+                        var equipmenttype = GTO.Database.GetList<EquipmentType>().FirstOrDefault(x => x.EquipmentTypeName.Equals(asset.EquipmentType, StringComparison.OrdinalIgnoreCase));
+                        var product = GTO.Database.GetList<Product>().FirstOrDefault(x => x.ProductName.Equals(asset.Product, StringComparison.OrdinalIgnoreCase));
 
                         equipment.ProductKey = product == null ? 0 : product.ServerID;
                         equipment.EquipmentTypeKey = equipmenttype == null ? 43 : equipmenttype.ServerID;

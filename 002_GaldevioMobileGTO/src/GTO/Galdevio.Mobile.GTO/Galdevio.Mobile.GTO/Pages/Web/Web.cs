@@ -25,7 +25,7 @@ namespace Galdevio.Mobile.GTO.Pages.Web
             var lang = GTO.Platform.LanguageTag;
 
 
-            var source = string.Format(Galdevio.Mobile.GTO.GTO.WebViewUri, lang, webUrl, GTO.Platform, localeKey, sessionKey);
+            var source = string.Format(Galdevio.Mobile.GTO.GTO.WebViewUri, lang, webUrl, GTO.Platform.DevicePlatform, localeKey, sessionKey);
 
             Title = AppResources.Pages_Web_Web_TitleHelp;
 

@@ -25,8 +25,8 @@ namespace Galdevio.Mobile.GTO.UserControls
             var fontColor = Color.Black;
             var margins = new Thickness(5, 0, 5, 0);
             _gwp = new DismissableEntry { Text = string.Empty, Placeholder = AppResources.UserControls_GWPCalculator_RequirementsCO2Equivalent, IsReadOnly = true, BackgroundColor = accentColor, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = margins, TextColor = fontColor};
-            _leakTestWithoutFixed = new DismissableEntry { Text = string.Empty, Placeholder = AppResources.UserControls_GWPCalculator_RequirementsWithLeakDetection, IsReadOnly = true, BackgroundColor = accentColor, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = margins, TextColor = fontColor};
-            _leakTestFixed = new DismissableEntry { Text = string.Empty, Placeholder = AppResources.UserControls_GWPCalculator_RequirementsWithoutLeakDetection, IsReadOnly = true, BackgroundColor = accentColor, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = margins, TextColor = fontColor};
+            _leakTestWithoutFixed = new DismissableEntry { Text = string.Empty, Placeholder = AppResources.UserControls_GWPCalculator_RequirementsWithoutLeakDetection, IsReadOnly = true, BackgroundColor = accentColor, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = margins, TextColor = fontColor};
+            _leakTestFixed = new DismissableEntry { Text = string.Empty, Placeholder = AppResources.UserControls_GWPCalculator_RequirementsWithLeakDetection, IsReadOnly = true, BackgroundColor = accentColor, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, Margin = margins, TextColor = fontColor};
             _titleLabel = new Label{FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)), FontAttributes = FontAttributes.Bold, Text = AppResources.UserControls_GWPCalculator_Requirements };
             this.Children.Add(_titleLabel);
             this.Children.Add(_gwp);

@@ -5,6 +5,7 @@ using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Interfaces.ViewModels;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.Views;
+using Galdevio.Mobile.GTO.Views.Stock;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
@@ -106,6 +107,11 @@ namespace Galdevio.Mobile.GTO.ViewModels
             SelectedProduct = selectedProduct;
             _gWPCalculator.CalcRequirements(SelectedProduct, _sWeight);
         });
+
+        private ICommand _openProductList;
+
+        public ICommand OpenProductList => _openProductList ??= new Command(async () =>
+            await Navigation.PushAsync(new ProductListView(AppResources.Pages_FGas_GasUsageProductLabel, GetType().Name, nameof(SelectedProduct), GTO)));
 
         #endregion Commands
     }

@@ -1,8 +1,14 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
+using CommonServiceLocator;
+using Galdevio.Mobile.GTO.Data.Models;
+using Galdevio.Mobile.GTO.Data.Models.OtherTables;
+using Galdevio.Mobile.GTO.Data.Models.StaticTables;
 using Galdevio.Mobile.GTO.Helpers;
+using Galdevio.Mobile.GTO.Interfaces;
 using Xamarin.Forms;
 
 namespace Galdevio.Mobile.GTO.UserControls
@@ -10,7 +16,8 @@ namespace Galdevio.Mobile.GTO.UserControls
     /// <summary>
     /// A drop-down over SuggestionItemSource: shows DisplayText (or PlaceHolder); tapping it opens a list of the items,
     /// each shown by its ItemDisplayBinding property, with a search bar when IsSearchAvailable. Choosing an item runs
-    /// ItemSelectedCommand with it and closes the list.
+    /// ItemSelectedCommand with it and closes the list. A swipe on a static-table item (product, equipment type, ...) marks
+    /// it a favourite or no longer one, kept for the engineer in the logon database; the pages list favourites first.
     /// </summary>
     public class SearchableDropDown : ContentView
     {
@@ -110,9 +117,46 @@ namespace Galdevio.Mobile.GTO.UserControls
 
         private object CreateItemCell()
         {
-            var label = new Label { Padding = Theming.Padding_Min };
+            var label = new Label { Padding = Theming.Padding_Min, HorizontalOptions = LayoutOptions.FillAndExpand };
             label.SetBinding(Label.TextProperty, string.IsNullOrEmpty(ItemDisplayBinding) ? "." : ItemDisplayBinding);
-            return new ViewCell { View = label };
+
+            var star = new Label { Text = "\uf005", VerticalTextAlignment = TextAlignment.Center, Padding = Theming.Padding_Min };
+            star.SetDynamicResource(Label.FontFamilyProperty, "FontAwesomeSolid");
+            star.SetDynamicResource(Label.TextColorProperty, "PrimaryColor");
+            star.SetBinding(IsVisibleProperty, new Binding(nameof(BaseStaticTable.IsFavourite)) { FallbackValue = false });
+
+            var favourite = new SwipeItemView
+            {
+                Content = new Label { Text = "\uf005", VerticalTextAlignment = TextAlignment.Center, Padding = Theming.Padding_Min },
+                Command = new Command<BaseStaticTable>(async item => await ToggleFavourite(item), item => item != null)
+            };
+            favourite.SetBinding(SwipeItemView.CommandParameterProperty, ".");
+
+            return new ViewCell
+            {
+                View = new SwipeView
+                {
+                    RightItems = new SwipeItems { favourite },
+                    Content = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { label, star } }
+                }
+            };
+        }
+
+        /// <summary>
+        /// Marks the item a favourite (or no longer one) and keeps the engineer's favourites of its type, as a comma-separated
+        /// list of ServerIDs, in the logon database.
+        /// </summary>
+        private static async Task ToggleFavourite(BaseStaticTable item)
+        {
+            var gto = ServiceLocator.Current.GetInstance<IGTO>();
+            var type = item.GetType();
+            var saved = await gto.LogonDatabase.GetFavoriteItems(type, gto);
+            var keys = (saved?.FavouriteItems ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            item.IsFavourite = !keys.Remove(item.ServerID.ToString());
+            if (item.IsFavourite)
+                keys.Add(item.ServerID.ToString());
+            var engineer = gto.Database.Get<EngineerData>(x => !x.Deleted);
+            await gto.LogonDatabase.UpdateFavoriteItems(new FavouriteData { FavouriteType = type.Name, FavouriteItems = string.Join(",", keys) }, engineer.ServerID);
         }
 
         private string DisplayOf(object item)

@@ -221,7 +221,7 @@ namespace Galdevio.Mobile.GTO.Helpers
 
                 if (favourite != null && !string.IsNullOrWhiteSpace(favourite.FavouriteItems))
                 {
-                    return favourite.FavouriteItems.Contains(obj.ServerID.ToString());
+                    return favourite.FavouriteItems.Split(',').Contains(obj.ServerID.ToString());
                 }
             
             return false;
@@ -232,7 +232,7 @@ namespace Galdevio.Mobile.GTO.Helpers
 
             if (favouriteData != null && !string.IsNullOrWhiteSpace(favouriteData.FavouriteItems))
             {
-                return favouriteData.FavouriteItems.Contains(obj.ServerID.ToString());
+                return favouriteData.FavouriteItems.Split(',').Contains(obj.ServerID.ToString());
             }
 
             return false;

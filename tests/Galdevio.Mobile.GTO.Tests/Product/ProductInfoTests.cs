@@ -46,9 +46,14 @@ namespace Galdevio.Mobile.GTO.Tests.ProductInfo
         static Entry Charge(Page page) => AppDriver.Descendants(page).OfType<DismissableEntry>().First(e => !e.IsReadOnly);
 
         /// <summary>Types the charge and reads the calculator: tonnes CO2e, leak checks without and with fixed detection.</summary>
-        static string[] Calculate(ProductView page, string charge) => AppDriver.Ui(() =>
+        static string[] Calculate(ProductView page, string charge)
         {
-            Charge(page).Text = charge;
+            AppDriver.Ui(() => Charge(page).Text = charge);
+            return Read(page);
+        }
+
+        static string[] Read(ProductView page) => AppDriver.Ui(() =>
+        {
             var fields = page.FindByName<GWPCalculator>("gwpCalculator").Children.OfType<Entry>().ToDictionary(e => e.Placeholder, e => e.Text);
             return new[]
             {
@@ -63,6 +68,8 @@ namespace Galdevio.Mobile.GTO.Tests.ProductInfo
         {
             using var app = await AppDriver.LoggedOn();
             var page = await Open(app);
+            Assert.Equal("Amount (kg)", AppDriver.Ui(() => Charge(page).Placeholder));
+            Assert.Equal(new[] { "", "", "" }, Calculate(page, "10"));
             AppDriver.Ui(() =>
             {
                 var icon = AppDriver.Descendants(page).OfType<Label>().Single(l => l.Text == "\uf03a");
@@ -77,9 +84,7 @@ namespace Galdevio.Mobile.GTO.Tests.ProductInfo
             });
             await app.WaitFor<ProductView>();
             await AppDriver.Until(() => DropDown(page).DisplayText == "R404A");
-
-            Assert.Equal("Amount (kg)", AppDriver.Ui(() => Charge(page).Placeholder));
-            Assert.Equal(new[] { "39.22", M12, M24 }, Calculate(page, "10"));
+            Assert.Equal(new[] { "39.22", M12, M24 }, Read(page));
         }
 
         [Fact]
@@ -122,7 +127,6 @@ namespace Galdevio.Mobile.GTO.Tests.ProductInfo
             Assert.Equal(new[] { "50", M6, M12 }, Calculate(page, "12500"));
             Assert.Equal(new[] { "500", M6, M12 }, Calculate(page, "124999"));
             Assert.Equal(new[] { "500", M3, M6 }, Calculate(page, "125000"));
-            Assert.Equal(new[] { "", "", "" }, Calculate(page, ""));
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     this.GetType().GetProperty(property).SetValue(this, item);
+                    _gWPCalculator.CalcRequirements(SelectedProduct, _sWeight);
                 });
             }, null);
         }

@@ -5,8 +5,12 @@ namespace Galdevio.Mobile.GTO.Views.FGas {
     public partial class CreatJobView : global::Xamarin.Forms.ContentPage {
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
+        private global::Galdevio.Mobile.GTO.UserControls.DismissableEntry workRef;
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent() {
             global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(CreatJobView));
+            this.@workRef = this.FindByName<global::Galdevio.Mobile.GTO.UserControls.DismissableEntry>("workRef");
         }
     }
 }

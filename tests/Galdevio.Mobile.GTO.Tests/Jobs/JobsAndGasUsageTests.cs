@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Threading.Tasks;
+using CommonServiceLocator;
+using Galdevio.Mobile.GTO.Interfaces;
 using Galdevio.Mobile.GTO.Tests.App;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.ViewModels;
@@ -24,7 +26,9 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             using var app = await AppDriver.LoggedOn();
             await NewJob(app, "WO-1001");
             var list = await app.WaitFor<JobListView>();
-            await Until(() => Rows(list).Any(r => Prop(r, "ClientWorkOrderNumber") == "WO-1001"));
+            await Until(() => InGroup(list, "Active").Contains("WO-1001"));
+            Ui(() => list.FindByName<SearchBar>("searchBar").Text = "1001");
+            await Until(() => Shown(list).SequenceEqual(new[] { "Active:WO-1001" }));
         }
 
         [Fact]
@@ -46,10 +50,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             await Until(() => model.VesselUsage != null);
             Ui(() =>
             {
-                var cylinder = All(usage).OfType<AutoCompleteEntry>().First();
-                Descendants(cylinder).OfType<Entry>().First().Text = "RC-1";
-                var suggestions = Descendants(cylinder).OfType<ListView>().First();
-                suggestions.SelectedItem = suggestions.ItemsSource.Cast<object>().First();
+                PickCylinder(usage, "RC-10001");
                 Pick(All(usage).OfType<SearchableDropDown>().First(), "Out");
                 All(usage).OfType<Entry>().First(e => e.AutomationId == "AutoID_EntryAmount").Text = "2.5";
             });
@@ -100,18 +101,100 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             });
             TapIcon(tabs, "AutoID_FrameJobAction");
             var list = await app.WaitFor<JobListView>();
-            await Until(() => Groups(list).Contains("Pending:WO-1003"));
+            await Until(() => InGroup(list, "Pending").Contains("WO-1003"));
 
             Ui(() => app.Navigation.PopAsync());
             await app.WaitFor<LandingView>();
             app.Tap("sync");
-            await Until(() => ServerRows(app, "JobEquipmentLink").Any(), 30);
+            await Until(() => ServerRows(app, "ClientRefrigerantJob").Any(j => j.GetProperty("ClientWorkOrderNumber").GetString() == "WO-1003"
+                && j.GetProperty("Completed").GetString() == "1" && j.GetProperty("Signature").GetString().Length > 100), 30);
+            var job = ServerRows(app, "ClientRefrigerantJob").Single(j => j.GetProperty("ClientWorkOrderNumber").GetString() == "WO-1003").GetProperty("LocalGuid").GetString();
+            await Until(() => ServerRows(app, "JobEquipmentLink").Any(l => l.GetProperty("ClientRefrigerantJob_Guid").GetString() == job), 30);
             app.Tap("jobs");
             list = await app.WaitFor<JobListView>();
-            await Until(() => Groups(list).Contains("Completed:WO-1003"));
+            await Until(() => InGroup(list, "Completed").Contains("WO-1003"));
+        }
+
+        // ---- the rules ----
+
+        [Fact]
+        public async Task ACompletedJob_RefusesEdits()
+        {
+            using var app = await AppDriver.LoggedOn();
+            var list = await OpenJobs(app);
+            await Until(() => InGroup(list, "Completed").Contains("WO-0900"));
+            var tabs = await OpenJob(app, "WO-0900");
+            var equipment = Ui(() => tabs.Children.OfType<JobEquipmentView>().First());
+            Ui(() => tabs.CurrentPage = equipment);
+            await Loaded(Task.FromResult(equipment));
+            TapIcon(tabs, "AutoID_FrameJobAction");
+            app.Answer("Add Cylinder");
+            await TapRow(equipment, "EquipmentName", "Cold room 1");
+            await Until(() => app.Output.Split("[alert] Job Complete: This job is complete and cannot be edited.").Length == 3);
+            Assert.IsType<JobViewTabbed>(app.CurrentPage);
+        }
+
+        [Fact]
+        public async Task AJobWithEquipment_CannotBeDeleted_OneWithoutIs()
+        {
+            using var app = await AppDriver.LoggedOn();
+            var list = await OpenJobs(app);
+            Swipe(list, "WO-0901", "Delete");
+            await Until(() => app.Output.Contains("[alert] Job Warning: Job is already in use."));
+            Swipe(list, "WO-0902", "Delete");
+            await Until(() => !InGroup(list, "Active").Contains("WO-0902"));
+            Assert.Contains("WO-0901", Ui(() => InGroup(list, "Active")));
+        }
+
+        [Fact]
+        public async Task GasUsage_OverfillAndMixedGas_AreWarned()
+        {
+            using var app = await AppDriver.LoggedOn();
+            await OpenJobs(app);
+            var tabs = await OpenJob(app, "WO-0901");
+            var equipment = Ui(() => tabs.Children.OfType<JobEquipmentView>().First());
+            Ui(() => tabs.CurrentPage = equipment);
+            app.Answer("Add Cylinder");
+            await TapRow(equipment, "EquipmentName", "Office AC");
+            var usage = await app.WaitFor<GasUsageView>();
+            var model = (GasUsageViewModel)usage.BindingContext;
+            await Until(() => model.VesselUsage != null);
+            Ui(() => PickCylinder(usage, "RC-11001"));
+            await Until(() => model.SelectedProduct?.ProductName == "R404A" && !model.MixError);
+            Ui(() => Pick(All(usage).OfType<SearchableDropDown>().ElementAt(1), "R32"));
+            await Until(() => model.MixError && model.MixMessage.EndsWith("Contains: R404A"));
+
+            Ui(() =>
+            {
+                Pick(All(usage).OfType<SearchableDropDown>().ElementAt(1), "R404A");
+                Pick(All(usage).OfType<SearchableDropDown>().First(), "In");
+                All(usage).OfType<Entry>().First(e => e.AutomationId == "AutoID_EntryAmount").Text = "5";
+            });
+            TapIcon(usage, "AutoID_FrameSaveGasUsage");
+            await Until(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is Views.PopUps.EnterReferenceView);
+            var warning = Ui(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last());
+            Assert.Equal("Overfill: RC-11001 15/12.5", Ui(() => Descendants(warning).OfType<Label>().Select(l => l.FormattedText?.ToString()).First(t => !string.IsNullOrEmpty(t))));
+            Ui(() => Descendants(warning).OfType<Button>().First(b => b.Text == "Cancel").SendClicked());
+            await Until(() => !(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is Views.PopUps.EnterReferenceView));
+            Assert.IsType<GasUsageView>(app.CurrentPage);
+            Assert.Null(ServiceLocator.Current.GetInstance<IGTO>().Database.Get<Galdevio.Mobile.GTO.Data.Models.VesselUsage>(u => u.LocalGuid == model.VesselUsage.VesselUsage.LocalGuid));
         }
 
         // ---- a person's steps ----
+
+        internal static void Swipe(Page list, string workOrder, string action) => Ui(() =>
+        {
+            var cell = Descendants(list).OfType<ListView>().First().TemplatedItems.First(c => Prop(c.BindingContext, "ClientWorkOrderNumber") == workOrder);
+            Descendants(cell).OfType<SwipeItemView>().First(i => Descendants(i).OfType<Label>().Any(l => l.Text == action)).OnInvoked();
+        });
+
+        internal static async Task<JobListView> OpenJobs(AppDriver app)
+        {
+            var landing = (LandingView)app.CurrentPage;
+            await Until(() => landing.FindByName<Button>("jobs").IsVisible);
+            app.Tap("jobs");
+            return await Loaded(app.WaitFor<JobListView>());
+        }
 
         /// <summary>The server's rows of a table, as it last stored them.</summary>
         internal static System.Collections.Generic.List<System.Text.Json.JsonElement> ServerRows(AppDriver app, string table)
@@ -120,10 +203,19 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             return store.RootElement.GetProperty("Tables").GetProperty(table).EnumerateArray().Select(r => r.Clone()).ToList();
         }
 
-        internal static System.Collections.Generic.List<string> Groups(Page page)
+        /// <summary>The jobs shown, as group:work order.</summary>
+        internal static System.Collections.Generic.List<string> Shown(Page page)
         {
             var list = Descendants(page).OfType<ListView>().First();
             return list.ItemsSource.Cast<object>().SelectMany(g => ((IEnumerable)g).Cast<object>().Select(r => Prop(g, "Key") + ":" + Prop(r, "ClientWorkOrderNumber"))).ToList();
+        }
+
+        /// <summary>The work orders of a group of the job list, its header tapped open if it is closed.</summary>
+        internal static System.Collections.Generic.List<string> InGroup(Page page, string group)
+        {
+            var header = Descendants(page).OfType<ListView>().First().TemplatedItems.FirstOrDefault(c => Prop(c.BindingContext, "Key") == group);
+            if (Prop(header?.BindingContext, "IsExpanded") == "False") Tap(((ViewCell)header).View);
+            return Shown(page).Where(j => j.StartsWith(group + ":")).Select(j => j.Substring(group.Length + 1)).ToList();
         }
 
         internal static async Task<JobViewTabbed> OpenJob(AppDriver app, string workOrder)
@@ -147,11 +239,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
 
         internal static async Task NewJob(AppDriver app, string workOrder)
         {
-            var landing = (LandingView)app.CurrentPage;
-            await Until(() => landing.FindByName<Button>("jobs").IsVisible);
-            app.Tap("jobs");
-            var list = await Loaded(app.WaitFor<JobListView>());
-            TapIcon(list, "AutoID_FrameAddJob");
+            TapIcon(await OpenJobs(app), "AutoID_FrameAddJob");
             var create = await Loaded(app.WaitFor<CreatJobView>());
             await Until(() => All(create).OfType<SearchableDropDown>().Any());
             Ui(() =>
@@ -199,6 +287,15 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
 
         internal static void TapIcon(Page page, System.Windows.Input.ICommand command)
             => Ui(() => Tap(All(page).OfType<XIcon>().First(i => i.TapGestureCommand == command)));
+
+        /// <summary>Types the start of the cylinder's number and picks it from the suggestions.</summary>
+        internal static void PickCylinder(GasUsageView usage, string number)
+        {
+            var cylinder = All(usage).OfType<AutoCompleteEntry>().First();
+            Descendants(cylinder).OfType<Entry>().First().Text = number.Substring(0, 4);
+            var suggestions = Descendants(cylinder).OfType<ListView>().First();
+            suggestions.SelectedItem = suggestions.ItemsSource.Cast<object>().First(c => Prop(c, "CylinderNumber") == number);
+        }
 
         internal static void Pick(SearchableDropDown dropDown, string text)
         {

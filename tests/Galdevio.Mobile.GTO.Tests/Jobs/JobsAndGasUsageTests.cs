@@ -1,5 +1,5 @@
-using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CommonServiceLocator;
@@ -10,6 +10,8 @@ using Galdevio.Mobile.GTO.ViewModels;
 using Galdevio.Mobile.GTO.Views.Customer;
 using Galdevio.Mobile.GTO.Views.FGas;
 using Galdevio.Mobile.GTO.Views.Logon;
+using Galdevio.Mobile.GTO.Views.PopUps;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using static Galdevio.Mobile.GTO.Tests.App.AppDriver;
@@ -21,7 +23,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
     public class JobsAndGasUsageTests
     {
         [Fact]
-        public async Task CreateAJob_ItIsListedAsActive()
+        public async Task CreateAJob_ItIsListedAsActive_FoundAndEdited()
         {
             using var app = await AppDriver.LoggedOn();
             await NewJob(app, "WO-1001");
@@ -29,6 +31,13 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             await Until(() => InGroup(list, "Active").Contains("WO-1001"));
             Ui(() => list.FindByName<SearchBar>("searchBar").Text = "1001");
             await Until(() => Shown(list).SequenceEqual(new[] { "Active:WO-1001" }));
+
+            Swipe(list, "WO-1001", "Edit");
+            var edit = await Loaded(app.WaitFor<CreatJobView>());
+            Ui(() => All(edit).OfType<XEditor>().Single().Text = "Fan motor noisy");
+            TapIcon(edit, "AutoID_ButtonSaveJob");
+            await app.WaitFor<JobListView>();
+            await Until(() => Rows(list).Any(r => Prop(r, "JobTypeAndDescription")?.Contains("Fan motor noisy") == true));
         }
 
         [Fact]
@@ -64,7 +73,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             await app.WaitFor<GasUsageView>();
             await Until(() => model.SelectedProduct?.ProductName == "R404A");
             TapIcon(usage, model.OpenGrossTare);
-            var weigh = Ui(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last());
+            var weigh = Ui(() => PopupNavigation.Instance.PopupStack.Last());
             Ui(() =>
             {
                 var weights = Descendants(weigh).OfType<Entry>().ToList();
@@ -92,10 +101,9 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             await NewJob(app, "WO-1003");
             var tabs = await OpenJob(app, "WO-1003");
             await AddEquipment(app, tabs, "Cold room 1");
-            var detail = Ui(() => tabs.Children.OfType<JobDetailView>().First());
+            var detail = await Tab<JobDetailView>(tabs);
             Ui(() =>
             {
-                tabs.CurrentPage = detail;
                 All(detail).OfType<SwitchCellView>().First().On = true;
                 detail.FindByName<SignaturePad.Forms.SignaturePadView>("signaturePad").Points = new[] { new Point(0, 0), new Point(120, 40), new Point(200, 10) };
             });
@@ -124,9 +132,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             var list = await OpenJobs(app);
             await Until(() => InGroup(list, "Completed").Contains("WO-0900"));
             var tabs = await OpenJob(app, "WO-0900");
-            var equipment = Ui(() => tabs.Children.OfType<JobEquipmentView>().First());
-            Ui(() => tabs.CurrentPage = equipment);
-            await Loaded(Task.FromResult(equipment));
+            var equipment = await Tab<JobEquipmentView>(tabs);
             TapIcon(tabs, "AutoID_FrameJobAction");
             app.Answer("Add Cylinder");
             await TapRow(equipment, "EquipmentName", "Cold room 1");
@@ -152,8 +158,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             using var app = await AppDriver.LoggedOn();
             await OpenJobs(app);
             var tabs = await OpenJob(app, "WO-0901");
-            var equipment = Ui(() => tabs.Children.OfType<JobEquipmentView>().First());
-            Ui(() => tabs.CurrentPage = equipment);
+            var equipment = await Tab<JobEquipmentView>(tabs);
             app.Answer("Add Cylinder");
             await TapRow(equipment, "EquipmentName", "Office AC");
             var usage = await app.WaitFor<GasUsageView>();
@@ -171,11 +176,11 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
                 All(usage).OfType<Entry>().First(e => e.AutomationId == "AutoID_EntryAmount").Text = "5";
             });
             TapIcon(usage, "AutoID_FrameSaveGasUsage");
-            await Until(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is Views.PopUps.EnterReferenceView);
-            var warning = Ui(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last());
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is EnterReferenceView);
+            var warning = Ui(() => PopupNavigation.Instance.PopupStack.Last());
             Assert.Equal("Overfill: RC-11001 15/12.5", Ui(() => Descendants(warning).OfType<Label>().Select(l => l.FormattedText?.ToString()).First(t => !string.IsNullOrEmpty(t))));
             Ui(() => Descendants(warning).OfType<Button>().First(b => b.Text == "Cancel").SendClicked());
-            await Until(() => !(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is Views.PopUps.EnterReferenceView));
+            await Until(() => !(PopupNavigation.Instance.PopupStack.LastOrDefault() is EnterReferenceView));
             Assert.IsType<GasUsageView>(app.CurrentPage);
             Assert.Null(ServiceLocator.Current.GetInstance<IGTO>().Database.Get<Galdevio.Mobile.GTO.Data.Models.VesselUsage>(u => u.LocalGuid == model.VesselUsage.VesselUsage.LocalGuid));
         }
@@ -197,21 +202,21 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
         }
 
         /// <summary>The server's rows of a table, as it last stored them.</summary>
-        internal static System.Collections.Generic.List<System.Text.Json.JsonElement> ServerRows(AppDriver app, string table)
+        internal static List<System.Text.Json.JsonElement> ServerRows(AppDriver app, string table)
         {
             using var store = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(app.Server.DataFolder, "store.json")));
             return store.RootElement.GetProperty("Tables").GetProperty(table).EnumerateArray().Select(r => r.Clone()).ToList();
         }
 
         /// <summary>The jobs shown, as group:work order.</summary>
-        internal static System.Collections.Generic.List<string> Shown(Page page)
+        internal static List<string> Shown(Page page)
         {
             var list = Descendants(page).OfType<ListView>().First();
             return list.ItemsSource.Cast<object>().SelectMany(g => ((IEnumerable)g).Cast<object>().Select(r => Prop(g, "Key") + ":" + Prop(r, "ClientWorkOrderNumber"))).ToList();
         }
 
         /// <summary>The work orders of a group of the job list, its header tapped open if it is closed.</summary>
-        internal static System.Collections.Generic.List<string> InGroup(Page page, string group)
+        internal static List<string> InGroup(Page page, string group)
         {
             var header = Descendants(page).OfType<ListView>().First().TemplatedItems.FirstOrDefault(c => Prop(c.BindingContext, "Key") == group);
             if (Prop(header?.BindingContext, "IsExpanded") == "False") Tap(((ViewCell)header).View);
@@ -227,8 +232,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
 
         internal static async Task<JobEquipmentView> AddEquipment(AppDriver app, JobViewTabbed tabs, string name)
         {
-            var equipment = Ui(() => tabs.Children.OfType<JobEquipmentView>().First());
-            Ui(() => tabs.CurrentPage = equipment);
+            var equipment = await Tab<JobEquipmentView>(tabs);
             TapIcon(tabs, "AutoID_FrameJobAction");
             var pick = await app.WaitFor<EquipmentListView>();
             await TapRow(pick, "EquipmentName", name);
@@ -257,6 +261,17 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             await app.WaitFor<CreatJobView>();
             app.Answer("Create");
             TapIcon(create, "AutoID_ButtonSaveJob");
+            await app.WaitFor<JobListView>();
+            // Saving starts a sync: it ends (the sync badge settles) before the person goes on with the job.
+            await Until(() => ServiceLocator.Current.GetInstance<IGTO>().Sync.Status.LastSyncStatus != null);
+        }
+
+        /// <summary>The person taps the job's tab of that page.</summary>
+        internal static async Task<T> Tab<T>(JobViewTabbed tabs) where T : Page
+        {
+            var tab = Ui(() => tabs.Children.OfType<T>().First());
+            Ui(() => tabs.CurrentPage = tab);
+            return await Loaded(Task.FromResult(tab));
         }
 
         /// <summary>The page, once it has loaded what it shows.</summary>
@@ -267,7 +282,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             return shown;
         }
 
-        internal static System.Collections.Generic.IEnumerable<Element> All(Page page)
+        internal static IEnumerable<Element> All(Page page)
         {
             var title = NavigationPage.GetTitleView(page);
             var own = Descendants(page);
@@ -280,10 +295,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             if (view is Button button) button.SendClicked();
         }
 
-        internal static void TapIcon(Page page, string automationId) => Ui(() =>
-        {
-            Tap(All(page).OfType<View>().First(v => v.AutomationId == automationId));
-        });
+        internal static void TapIcon(Page page, string automationId) => Ui(() => Tap(All(page).OfType<View>().First(v => v.AutomationId == automationId)));
 
         internal static void TapIcon(Page page, System.Windows.Input.ICommand command)
             => Ui(() => Tap(All(page).OfType<XIcon>().First(i => i.TapGestureCommand == command)));
@@ -304,7 +316,7 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             list.SelectedItem = list.ItemsSource.Cast<object>().First(i => Prop(i, dropDown.ItemDisplayBinding) == text);
         }
 
-        internal static System.Collections.Generic.List<object> Rows(Page page)
+        internal static List<object> Rows(Page page)
         {
             var list = Descendants(page).OfType<ListView>().First();
             var items = list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>();

@@ -126,6 +126,8 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
                 .Where(n => landing.FindByName<Button>(n).IsVisible).ToArray());
             Assert.Equal(new[] { "fleetView", "returnView", "indirectPhotoUpload", "gallery", "help" }, visible);
             Assert.Equal(32, (await ServiceLocator.Current.GetInstance<IGTO>().LogonDatabase.GetActiveItemAsync()).ThemeKey);
+            app.Tap("help");
+            await AppDriver.Until(() => app.Output.Contains("[launcher] " + GTO.DrararioMobileManualGuideUri));
 
             app.Tap("fleetView");
             await app.WaitFor<FleetView>();

@@ -25,6 +25,8 @@ namespace Galdevio.Mobile.GTO.Views.Logon
             };
         }
 
+        private bool featureShown;
+
         protected override async void OnAppearing()
         {
             base.OnAppearing();
@@ -33,9 +35,10 @@ namespace Galdevio.Mobile.GTO.Views.Logon
                 await viewModel.InitModels();
             }
 
-            // Until the engineer ticks "do not show again" in it, the new-feature popup greets them on the menu.
-            if (!File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "feature.txt")))
+            // Until the engineer ticks "do not show again" in it, the new-feature popup greets them when the menu opens.
+            if (!featureShown && !File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "feature.txt")))
             {
+                featureShown = true;
                 await Navigation.PushPopupAsync(new NewFeaturePopUp());
             }
         }

@@ -159,6 +159,9 @@ namespace Galdevio.Mobile.GTO.Tests.Sync
             var settings = await OpenSettings(app);
             Pick(settings, "theme", "Drarario");
             await Until(() => Theme("PrimaryColor") == Color.FromHex("#5E35B1"));
+            // The colours change first; the key is saved after.
+            for (var end = DateTime.UtcNow.AddSeconds(30); (await Gto.LogonDatabase.GetActiveItemAsync()).ThemeKey != 32 && DateTime.UtcNow < end;)
+                await Task.Delay(50);
             Assert.Equal(32, (await Gto.LogonDatabase.GetActiveItemAsync()).ThemeKey);
         }
 

@@ -309,7 +309,8 @@ namespace GtoBackEnd
                     if (!row.ContainsKey("VesselStock_Guid")) row["VesselStock_Guid"] = row["LocalGuid"];
                     break;
                 case "VesselStockLocation":
-                    row["FullName"] = EngineerName(row.GetValueOrDefault("EngineerKey"), call.Engineer);
+                    // A move to a site, a customer or stock (EngineerKey 0) leaves the cylinder with no engineer.
+                    row["FullName"] = row.GetValueOrDefault("EngineerKey") is "0" or null or "" ? "" : EngineerName(row["EngineerKey"], call.Engineer);
                     break;
                 case "VesselSnapshot":
                     row["EngineerName"] = EngineerName(row.GetValueOrDefault("EngineerKey"), call.Engineer);

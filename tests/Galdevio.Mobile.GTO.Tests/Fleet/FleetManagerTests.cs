@@ -83,6 +83,7 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             {
                 Ui(() => TapIcon(cfm, icon));
                 var bulk = await app.WaitFor<MultiReturnView>();
+                await Until(() => ((MultiReturnViewModel)bulk.BindingContext).SupplierList != null);
                 Ui(() => On<SegmentedControl.FormsPlugin.Abstractions.SegmentedControl>(bulk).SelectedSegment = segment);
                 await Until(() => Cylinders(bulk).Contains(numbers[0]));
                 Ui(() => { foreach (var number in numbers) Tick(bulk, number); TapIcon(bulk, "AutoID_SaveBtn"); });

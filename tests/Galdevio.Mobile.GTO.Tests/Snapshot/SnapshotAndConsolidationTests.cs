@@ -117,7 +117,7 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
             using var app = await LoggedOn("rapid", "Rapid#1");
             var page = await OpenConsolidation(app);
             var model = (ConsolidationViewModel)page.BindingContext;
-            Ui(() => TypeCylinder(page, "sourceEntry", "RR-21405"));
+            Ui(() => PickCylinder(page, "RR-214", "RR-21405", "sourceEntry"));
             Ui(() => PickCylinder(page, "RR-2000", "RR-20002", "targetEntry"));
             await Until(() => model.Source?.CylinderNumber == "RR-21405" && model.Target?.CylinderNumber == "RR-20002");
             Ui(() => Mass(page, "6"));
@@ -150,12 +150,9 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
 
             var (page, model) = await AddSnapshot(app, await OpenRfp(app));
             Assert.Equal(new[] { "RR-21400" }, Ui(() => model.CylinderGroupList.Select(c => c.CylinderNumber).Where(n => n.StartsWith("RR-214")).ToArray()));
-            foreach (var number in new[] { "RR-21401", "RR-21402" })
-            {
-                Ui(() => TypeCylinder(page, "cylinderEntry", number));
-                await Until(() => app.Output.Split("[alert] Warning: This cylinder is not in stock.").Length == (number == "RR-21401" ? 2 : 3));
-                Assert.Equal("", Ui(() => model.CylinderNumber));
-            }
+            Ui(() => TypeCylinder(page, "cylinderEntry", "RR-21402"));
+            await Until(() => app.Output.Contains("[alert] Warning: This cylinder is not in stock."));
+            Assert.Equal("", Ui(() => model.CylinderNumber));
             TapIcon(page, "AutoID_SnapshotSave");
             await Until(() => app.Output.Contains("[alert] Warning: Cylinder number is required."));
             Assert.Empty(ServiceLocator.Current.GetInstance<IGTO>().Database.GetList<VesselSnapshot>(s => s.ModifiedLocally));

@@ -11,7 +11,7 @@ namespace Galdevio.Mobile.GTO.UserControls
     /// <summary>
     /// An entry that suggests the items of SuggestionItemSource whose ItemDisplayBinding property contains the typed text
     /// (DisplayText); choosing a suggestion runs ItemSelectedCommand with it. Leaving the entry raises Unfocused, telling
-    /// whether the text is the item chosen from the suggestions (if not, the page looks up what was typed itself).
+    /// whether the typed text is one of the items.
     /// </summary>
     public class AutoCompleteEntry : ContentView
     {
@@ -39,7 +39,6 @@ namespace Galdevio.Mobile.GTO.UserControls
         private readonly DismissableEntry _entry;
         private readonly ListView _suggestions;
         private bool _choosing;
-        private object _chosen;
 
         public AutoCompleteEntry()
         {
@@ -48,7 +47,7 @@ namespace Galdevio.Mobile.GTO.UserControls
             _entry.SetBinding(Entry.TextColorProperty, new Binding(nameof(DisplayTextColor), source: this));
             _entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(PlaceHolder), source: this));
             _entry.TextChanged += (s, e) => Suggest(e.NewTextValue);
-            _entry.Unfocused += (s, e) => Unfocused?.Invoke(this, new AutoCompleteEntryFocusEventArgs(this, _chosen != null && FindItem(_entry.Text) == _chosen));
+            _entry.Unfocused += (s, e) => Unfocused?.Invoke(this, new AutoCompleteEntryFocusEventArgs(this, FindItem(_entry.Text) != null));
 
             _suggestions = new ListView { IsVisible = false, ItemTemplate = new DataTemplate(CreateSuggestionCell) };
             _suggestions.ItemSelected += OnSuggestionSelected;
@@ -146,7 +145,6 @@ namespace Galdevio.Mobile.GTO.UserControls
             _choosing = true;
             DisplayText = DisplayOf(item);
             _choosing = false;
-            _chosen = item;
             if (ItemSelectedCommand != null && ItemSelectedCommand.CanExecute(item))
                 ItemSelectedCommand.Execute(item);
         }

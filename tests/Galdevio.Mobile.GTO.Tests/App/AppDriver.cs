@@ -75,6 +75,38 @@ namespace Galdevio.Mobile.GTO.Tests.App
             }
         }
 
+        /// <summary>The page's elements and its title bar's.</summary>
+        public static IEnumerable<Element> All(Page page)
+        {
+            var title = NavigationPage.GetTitleView(page);
+            var own = Descendants(page);
+            return title == null ? own : own.Concat(new[] { title }).Concat(Descendants(title));
+        }
+
+        /// <summary>A tap on the view, as a finger: its tap gestures, or its click.</summary>
+        public static void Tap(View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
+            if (view is Button button) button.SendClicked();
+        }
+
+        /// <summary>Taps the view (title-bar icon or frame) whose tap runs this command.</summary>
+        public static void TapCommand(Page page, System.Windows.Input.ICommand command) => Ui(() =>
+            Tap(All(page).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command))));
+
+        /// <summary>The reference popup: typed, then OK; done when it has closed.</summary>
+        public static async Task Reference(string text)
+        {
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is Views.PopUps.EnterReferenceView);
+            Ui(() =>
+            {
+                var popup = PopupNavigation.Instance.PopupStack.Last();
+                popup.FindByName<UserControls.EntryCellView>("entry").Text = text;
+                Descendants(popup).OfType<Button>().First(b => b.AutomationId == "AutoID_Popup_Ok_btn").SendClicked();
+            });
+            await Until(() => !PopupNavigation.Instance.PopupStack.OfType<Views.PopUps.EnterReferenceView>().Any());
+        }
+
         public T FindByAutomationId<T>(string automationId) where T : Element
             => Ui(() => Descendants(Navigation.CurrentPage).OfType<T>().First(e => e.AutomationId == automationId));
 

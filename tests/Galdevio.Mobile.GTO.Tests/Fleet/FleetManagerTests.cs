@@ -282,23 +282,12 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
 
         static IRepo Db => ServiceLocator.Current.GetInstance<IGTO>().Database;
 
-        static IEnumerable<Element> All(Page page)
-        {
-            var title = NavigationPage.GetTitleView(page);
-            return title == null ? Descendants(page) : Descendants(page).Append(title).Concat(Descendants(title));
-        }
-
         /// <summary>The first element of that type on the page that a person can see (and that matches).</summary>
         static T On<T>(Page page, Func<T, bool> which = null) where T : Element
             => All(page).OfType<T>().First(x => (which == null || which(x)) && Visible(x));
 
         static bool Visible(Element element)
             => element == null || element is Page || ((element as VisualElement)?.IsVisible != false && Visible(element.Parent));
-
-        static void Tap(View view)
-        {
-            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
-        }
 
         /// <summary>Taps the title-bar icon or the view of that automation id, or the icon of that glyph.</summary>
         static void TapIcon(Page page, string idOrGlyph)
@@ -343,18 +332,6 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
         }
 
         /// <summary>Types the reference into the popup that asks for it and taps OK.</summary>
-        static async Task Reference(string text)
-        {
-            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is EnterReferenceView);
-            Ui(() =>
-            {
-                var popup = PopupNavigation.Instance.PopupStack.Last();
-                popup.FindByName<EntryCellView>("entry").Text = text;
-                Descendants(popup).OfType<Button>().First(b => b.AutomationId == "AutoID_Popup_Ok_btn").SendClicked();
-            });
-            await Until(() => !PopupNavigation.Instance.PopupStack.OfType<EnterReferenceView>().Any());
-        }
-
         /// <summary>Back to the landing page and a tap on Sync; done when nothing is left to send.</summary>
         static async Task Sync(AppDriver app)
         {

@@ -272,10 +272,6 @@ namespace Galdevio.Mobile.GTO.Tests.JobStock
             await TapRow(await app.WaitFor<CFMView2>(), "CylinderNumber", cylinder);
         }
 
-        /// <summary>Taps the icon (of the page or its title bar) that runs that command.</summary>
-        static void TapCommand(Page page, System.Windows.Input.ICommand command) => Ui(() =>
-            Tap(All(page).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command))));
-
         /// <summary>The entry of that placeholder, or beside that caption.</summary>
         static Entry Field(Element page, string caption) => (page is Page p ? All(p) : Descendants(page)).OfType<Entry>()
             .First(e => e.Placeholder == caption || ((IElementController)e.Parent).LogicalChildren.OfType<Label>().Any(l => l.Text == caption));
@@ -285,18 +281,6 @@ namespace Galdevio.Mobile.GTO.Tests.JobStock
         {
             Descendants(entry).OfType<Entry>().First().Text = number.Substring(0, 4);
             Descendants(entry).OfType<ListView>().First().SelectedItem = entry.SuggestionItemSource.Cast<object>().First(c => Prop(c, "CylinderNumber") == number);
-        }
-
-        /// <summary>The reference popup: typed, then OK.</summary>
-        static async Task Reference(string reference)
-        {
-            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is EnterReferenceView);
-            Ui(() =>
-            {
-                var popup = PopupNavigation.Instance.PopupStack.Last();
-                Descendants(popup).OfType<EntryCellView>().First().Text = reference;
-                Descendants(popup).OfType<Button>().First(b => b.AutomationId == "AutoID_Popup_Ok_btn").SendClicked();
-            });
         }
 
         static ListView[] Lists(Page page) => Descendants(page).OfType<ListView>().ToArray();

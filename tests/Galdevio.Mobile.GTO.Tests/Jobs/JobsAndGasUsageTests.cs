@@ -282,19 +282,6 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             return shown;
         }
 
-        internal static IEnumerable<Element> All(Page page)
-        {
-            var title = NavigationPage.GetTitleView(page);
-            var own = Descendants(page);
-            return title == null ? own : own.Concat(new[] { title }).Concat(Descendants(title));
-        }
-
-        internal static void Tap(View view)
-        {
-            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
-            if (view is Button button) button.SendClicked();
-        }
-
         internal static void TapIcon(Page page, string automationId) => Ui(() => Tap(All(page).OfType<View>().First(v => v.AutomationId == automationId)));
 
         internal static void TapIcon(Page page, System.Windows.Input.ICommand command)

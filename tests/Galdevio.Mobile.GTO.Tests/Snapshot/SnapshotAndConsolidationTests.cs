@@ -8,7 +8,6 @@ using Galdevio.Mobile.GTO.Tests.App;
 using Galdevio.Mobile.GTO.UserControls;
 using Galdevio.Mobile.GTO.ViewModels;
 using Galdevio.Mobile.GTO.Views.Logon;
-using Galdevio.Mobile.GTO.Views.PopUps;
 using Galdevio.Mobile.GTO.Views.Shared;
 using Galdevio.Mobile.GTO.Views.Stock;
 using Rg.Plugins.Popup.Services;
@@ -45,7 +44,7 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
                 page.FindByName<Entry>("purityEntry").Text = "96.5";
             });
             TapIcon(page, "AutoID_SnapshotSave");
-            await Reference(app, "Bay 4");
+            await Reference("Bay 4");
             await app.WaitFor<CFMView2>();
 
             var rfp = await OpenRfp(app);
@@ -73,7 +72,7 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
             await Until(() => model.SelectedProduct?.ProductName == "R404A");
             Ui(() => page.FindByName<Entry>("weightEntry").Text = "29");
             TapIcon(page, "AutoID_SnapshotSave");
-            await Reference(app, "");
+            await Reference("");
             await app.WaitFor<SnapshotListView>();
             await Until(() => Rows(rfp).Any(r => Prop(r, "CylinderNumber") == "RR-21400" && Prop(r, "VesselSnapshotWeight") == "29"));
 
@@ -97,7 +96,7 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
             await Until(() => list.IsFilterOptionVisible);
             Assert.Empty(Ui(() => list.RfpStockList));
 
-            TapTitle(rfp, list.FilterSnapshotHistory);
+            TapCommand(rfp, list.FilterSnapshotHistory);
             await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is DateFilterPoup);
             Ui(() =>
             {
@@ -186,10 +185,6 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
 
         static string Text(System.Text.Json.JsonElement row, string name) => row.TryGetProperty(name, out var v) ? v.GetString() : null;
 
-        /// <summary>Taps the title bar's icon that runs this command.</summary>
-        static void TapTitle(Page page, System.Windows.Input.ICommand command)
-            => Ui(() => Tap(All(page).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command))));
-
         /// <summary>Types the start of the number into the cylinder entry (of that x:Name) and picks the cylinder from the suggestions.</summary>
         static void PickCylinder(Page page, string start, string number, string entry = "cylinderEntry")
         {
@@ -234,19 +229,6 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
             return Prop(header?.BindingContext, "IsExpanded") == "True";
         }
 
-        /// <summary>Types the reference into the popup that asks for it and confirms.</summary>
-        static async Task Reference(AppDriver app, string reference)
-        {
-            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is EnterReferenceView);
-            Ui(() =>
-            {
-                var popup = PopupNavigation.Instance.PopupStack.Last();
-                Descendants(popup).OfType<Entry>().First().Text = reference;
-                Descendants(popup).OfType<Button>().First(b => b.AutomationId == "AutoID_Popup_Ok_btn").SendClicked();
-            });
-            await Until(() => !(PopupNavigation.Instance.PopupStack.LastOrDefault() is EnterReferenceView));
-        }
-
         /// <summary>Back to the landing page and its RFP tile.</summary>
         static async Task<SnapshotListView> OpenRfp(AppDriver app)
         {
@@ -259,7 +241,7 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
         /// <summary>The RFP list's add icon: the snapshot page, once it has its cylinders and products.</summary>
         static async Task<(SnapshotView, SnapshotViewModel)> AddSnapshot(AppDriver app, SnapshotListView rfp)
         {
-            TapTitle(rfp, ((SnapshotListViewModel)rfp.BindingContext).AddItem);
+            TapCommand(rfp, ((SnapshotListViewModel)rfp.BindingContext).AddItem);
             var page = await app.WaitFor<SnapshotView>();
             var model = (SnapshotViewModel)page.BindingContext;
             await Until(() => model.CylinderGroupList != null && model.ProductList != null);

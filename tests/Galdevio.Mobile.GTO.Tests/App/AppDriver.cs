@@ -41,7 +41,14 @@ namespace Galdevio.Mobile.GTO.Tests.App
             if (withServer) StartServer();
         }
 
-        public void StartServer() => Server = GtoServer.Start("http://127.0.0.1:5080/", Path.Combine(DataDir, "server"));
+        /// <summary>A server a failed test left running is stopped first, so that one failure does not fail every test after it.</summary>
+        public void StartServer()
+        {
+            running?.Stop();
+            Server = running = GtoServer.Start("http://127.0.0.1:5080/", Path.Combine(DataDir, "server"));
+        }
+
+        static GtoServer running;
 
         public void StopServer() { Server?.Stop(); Server = null; }
 

@@ -162,11 +162,20 @@ namespace Galdevio.Mobile.GTO.Tests.App
         public static async Task<AppDriver> LoggedOn(string user = "engineer", string password = "Engineer#1")
         {
             var app = new AppDriver();
-            app.Start();
-            app.SkipIntroduction();
-            await app.LogOn(user, password, answers: "OK");
-            await app.WaitFor<Views.Logon.LandingView>();
-            return app;
+            try
+            {
+                app.Start();
+                app.SkipIntroduction();
+                await app.LogOn(user, password, answers: "OK");
+                await app.WaitFor<Views.Logon.LandingView>();
+                return app;
+            }
+            catch (TimeoutException e)
+            {
+                var printed = app.Output;
+                app.Dispose();
+                throw new TimeoutException(e.Message + " It printed:\n" + printed, e);
+            }
         }
 
         /// <summary>Taps the button of that x:Name on the page on top.</summary>

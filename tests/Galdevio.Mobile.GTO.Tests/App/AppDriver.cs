@@ -156,7 +156,13 @@ namespace Galdevio.Mobile.GTO.Tests.App
             });
         }
 
-        public void SkipIntroduction() => Ui(() => FindByAutomationId<Button>("AutoID_SkipBtn").SendClicked());
+        /// <summary>Skips the introduction once it has read the logon data (its button then shows its text): read later, it would undo what is typed on the logon page.</summary>
+        public void SkipIntroduction()
+        {
+            var end = DateTime.UtcNow.AddSeconds(60);
+            while (FindByAutomationId<Button>("AutoID_SkipBtn").Text == null && DateTime.UtcNow < end) System.Threading.Thread.Sleep(50);
+            Ui(() => FindByAutomationId<Button>("AutoID_SkipBtn").SendClicked());
+        }
 
         /// <summary>A started app, logged on through the Logon page and showing the landing page.</summary>
         public static async Task<AppDriver> LoggedOn(string user = "engineer", string password = "Engineer#1")

@@ -141,19 +141,37 @@ namespace Galdevio.Mobile.GTO.Tests.App
         /// <summary>From the logon page: the Local endpoint (seven taps on the logo), user and password, log on.</summary>
         public async Task LogOn(string user = "engineer", string password = "Engineer#1", bool remember = true, params string[] answers)
         {
+            var logon = await Type(user, password, remember);
+            Answer(answers);
+            Ui(() => logon.FindByName<Button>("logonButton").SendClicked());
+        }
+
+        /// <summary>On the logon page: the Local endpoint (seven taps on the logo), user and password typed.</summary>
+        public async Task<Views.Logon.Logon> Type(string user, string password, bool remember = true)
+        {
             var logon = await WaitFor<Views.Logon.Logon>();
             await Until(() => logon.FindByName<Picker>("endpoint").ItemsSource?.Count > 1);
-            Answer(answers);
-            Ui(() =>
+            // The page reads the logon data twice (when built and when shown); what is typed before the second read
+            // ends is undone, so it is typed again until it stays, as a person would.
+            var endpoint = logon.FindByName<Picker>("endpoint");
+            var username = logon.FindByName<Entry>("username");
+            var secret = logon.FindByName<Entry>("password");
+            var rememberPassword = logon.FindByName<Switch>("rememberPassword");
+            do
             {
-                var logo = logon.FindByName<Label>("logo");
-                for (var i = 0; i < 7; i++) ((TapGestureRecognizer)logo.GestureRecognizers[0]).SendTapped(logo);
-                logon.FindByName<Picker>("endpoint").SelectedIndex = 1;
-                logon.FindByName<Entry>("username").Text = user;
-                logon.FindByName<Entry>("password").Text = password;
-                logon.FindByName<Switch>("rememberPassword").IsToggled = remember;
-                logon.FindByName<Button>("logonButton").SendClicked();
-            });
+                Ui(() =>
+                {
+                    var logo = logon.FindByName<Label>("logo");
+                    if (!endpoint.IsVisible) for (var i = 0; i < 7; i++) ((TapGestureRecognizer)logo.GestureRecognizers[0]).SendTapped(logo);
+                    endpoint.SelectedIndex = 1;
+                    username.Text = user;
+                    secret.Text = password;
+                    rememberPassword.IsToggled = remember;
+                });
+                await Task.Delay(200);
+            }
+            while (!Ui(() => endpoint.IsVisible && endpoint.SelectedIndex == 1 && username.Text == user && secret.Text == password && rememberPassword.IsToggled == remember));
+            return logon;
         }
 
         /// <summary>Skips the introduction once it has read the logon data (its button then shows its text): read later, it would undo what is typed on the logon page.</summary>

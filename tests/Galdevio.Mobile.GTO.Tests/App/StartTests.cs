@@ -51,16 +51,9 @@ namespace Galdevio.Mobile.GTO.Tests.App
             using var app = new AppDriver();
             app.Start();
             app.SkipIntroduction();
-            var logon = await app.WaitFor<Logon>();
-            await AppDriver.Until(() => logon.FindByName<Picker>("endpoint").ItemsSource?.Count > 1);
+            var logon = await app.Type("", "");
             app.Answer("engineer@northwind-refrigeration.example");
-            AppDriver.Ui(() =>
-            {
-                var logo = logon.FindByName<Label>("logo");
-                for (var i = 0; i < 7; i++) ((TapGestureRecognizer)logo.GestureRecognizers[0]).SendTapped(logo);
-                logon.FindByName<Picker>("endpoint").SelectedIndex = 1;
-                logon.FindByName<Button>("forgotPassword").SendClicked();
-            });
+            AppDriver.Ui(() => logon.FindByName<Button>("forgotPassword").SendClicked());
             await AppDriver.Until(() => app.Output.Contains("[alert] Success"));
         }
 

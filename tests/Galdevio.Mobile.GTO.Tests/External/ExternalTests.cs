@@ -31,12 +31,17 @@ namespace Galdevio.Mobile.GTO.Tests.External
         static T On<T>(AppDriver app, Func<T, bool> which = null) where T : Element
             => AppDriver.Descendants(app.Navigation.CurrentPage).OfType<T>().First(x => which == null || which(x));
 
-        static void Search(AppDriver app, string text) => AppDriver.Ui(() =>
+        /// <summary>Searches once the list page has read its external model (it reads it when opened).</summary>
+        static async Task Search(AppDriver app, string text)
         {
-            var bar = On<SearchBar>(app);
-            bar.Text = text;
-            bar.OnSearchButtonPressed();
-        });
+            await AppDriver.Until(() => ((dynamic)app.CurrentPage.BindingContext).Model != null);
+            AppDriver.Ui(() =>
+            {
+                var bar = On<SearchBar>(app);
+                bar.Text = text;
+                bar.OnSearchButtonPressed();
+            });
+        }
 
         static object[] Rows(AppDriver app) => AppDriver.Ui(() =>
         {
@@ -68,7 +73,7 @@ namespace Galdevio.Mobile.GTO.Tests.External
         {
             await OpenExternal(app);
             await app.WaitFor<ExternalListView>();
-            Search(app, search);
+            await Search(app, search);
             await Pick(app, r => r.JobNumber == jobNumber);
             await app.WaitFor<ExternalItemView>();
             TapIcon(app, "AutoID_FrameCreateExternalJob");
@@ -147,7 +152,7 @@ namespace Galdevio.Mobile.GTO.Tests.External
             token["GeneratedDateUTC"] = DateTime.UtcNow.AddHours(-2);
             File.WriteAllText(account, token.ToString());
             foreach (var issued in Tokens(app)) issued["ExpiresAt"] = DateTime.UtcNow.AddHours(-1).ToString("o");
-            Search(app, "5001");
+            await Search(app, "5001");
             await Pick(app, j => j.ID == "5001");
             await app.WaitFor<ExternalJobItemView>();
             TapIcon(app, "AutoID_FrameCreateExternalJob");
@@ -219,7 +224,7 @@ namespace Galdevio.Mobile.GTO.Tests.External
             app.Server.Store.Table("ExternalCommsAuth").Single(a => a["ServerID"] == "1")["ApiKey"] = "a-new-key";
             await OpenExternal(app);
             await app.WaitFor<ExternalListView>();
-            Search(app, "Greenleaf");
+            await Search(app, "Greenleaf");
             await AppDriver.Until(() => Shown(app).Contains("Invalid or missing API key."));
             Assert.Empty(Rows(app));
         }

@@ -157,11 +157,11 @@ namespace Galdevio.Mobile.GTO.Tests.App
             var username = logon.FindByName<Entry>("username");
             var secret = logon.FindByName<Entry>("password");
             var rememberPassword = logon.FindByName<Switch>("rememberPassword");
+            var logo = logon.FindByName<Label>("logo");
             do
             {
                 Ui(() =>
                 {
-                    var logo = logon.FindByName<Label>("logo");
                     if (!endpoint.IsVisible) for (var i = 0; i < 7; i++) ((TapGestureRecognizer)logo.GestureRecognizers[0]).SendTapped(logo);
                     endpoint.SelectedIndex = 1;
                     username.Text = user;
@@ -175,10 +175,9 @@ namespace Galdevio.Mobile.GTO.Tests.App
         }
 
         /// <summary>Skips the introduction once it has read the logon data (its button then shows its text): read later, it would undo what is typed on the logon page.</summary>
-        public void SkipIntroduction()
+        public async Task SkipIntroduction()
         {
-            var end = DateTime.UtcNow.AddSeconds(60);
-            while (FindByAutomationId<Button>("AutoID_SkipBtn").Text == null && DateTime.UtcNow < end) System.Threading.Thread.Sleep(50);
+            await Until(() => FindByAutomationId<Button>("AutoID_SkipBtn").Text != null);
             Ui(() => FindByAutomationId<Button>("AutoID_SkipBtn").SendClicked());
         }
 
@@ -189,7 +188,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
             try
             {
                 app.Start();
-                app.SkipIntroduction();
+                await app.SkipIntroduction();
                 await app.LogOn(user, password, answers: "OK");
                 await app.WaitFor<Views.Logon.LandingView>();
                 return app;

@@ -22,7 +22,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
             app.Start();
             var intro = await app.WaitFor<IntroductionPage>();
             AppDriver.Ui(() => AppDriver.Descendants(intro).OfType<CheckBox>().Single().IsChecked = true);
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.WaitFor<Logon>();
             Assert.Single(app.Navigation.Navigation.NavigationStack);
 
@@ -50,7 +50,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         {
             using var app = new AppDriver();
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             var logon = await app.Type("", "");
             app.Answer("engineer@northwind-refrigeration.example");
             AppDriver.Ui(() => logon.FindByName<Button>("forgotPassword").SendClicked());
@@ -72,7 +72,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         {
             using var app = new AppDriver();
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.LogOn(password: "wrong", answers: "OK");
             await AppDriver.Until(() => app.Output.Contains("Invalid user name or password"));
             await AppDriver.Until(() => !((Logon)app.CurrentPage).FindByName<Button>("logonButton").IsEnabled || app.Output.Contains("[alert] Connection"));
@@ -84,7 +84,7 @@ namespace Galdevio.Mobile.GTO.Tests.App
         {
             using var app = new AppDriver();
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.LogOn(answers: "Cancel");
             await AppDriver.Until(() => app.Output.Contains("[alert] Terms"));
             await Task.Delay(500);

@@ -96,7 +96,7 @@ namespace Galdevio.Mobile.GTO.Tests.External
             var app = new AppDriver();
             setUp?.Invoke(app.Server);
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.LogOn("simpro", "Simpro#1", answers: "OK");
             return app;
         }

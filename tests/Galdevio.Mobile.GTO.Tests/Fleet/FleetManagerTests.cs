@@ -241,7 +241,7 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
             app.Server.Store.Table("LinkedDistributor").Add(new Dictionary<string, string>
                 { ["ServerID"] = "1300", ["Deleted"] = "0", ["_EngineerKeys"] = "101", ["LinkedDistributorName"] = "Coldline Distribution", ["LinkedWholesalerKey"] = "3" });
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.LogOn(answers: "OK");
             await app.WaitFor<LandingView>();
             var cfm = await OpenFleetManager(app);

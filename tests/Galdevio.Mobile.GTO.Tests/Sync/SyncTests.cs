@@ -127,7 +127,7 @@ namespace Galdevio.Mobile.GTO.Tests.Sync
             Assert.Null(Gto.SyncOnFrequency);
 
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.LogOn();
             await app.WaitFor<LandingView>();
             Assert.Null(Gto.SyncOnFrequency);
@@ -143,7 +143,7 @@ namespace Galdevio.Mobile.GTO.Tests.Sync
                 app.Server.Store.Table("LinkedDistributor").Add(new Dictionary<string, string>
                     { ["ServerID"] = key, ["Deleted"] = "0", ["LinkedDistributorName"] = name, ["LinkedWholesalerKey"] = "0" });
             app.Start();
-            app.SkipIntroduction();
+            await app.SkipIntroduction();
             await app.LogOn(answers: "OK");
 
             // New distributors at logon: the engineer picks one of their themes.

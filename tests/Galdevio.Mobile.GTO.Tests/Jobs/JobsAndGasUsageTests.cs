@@ -57,9 +57,17 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             var usage = await app.WaitFor<GasUsageView>();
             var model = (GasUsageViewModel)usage.BindingContext;
             await Until(() => model.VesselUsage != null);
+            // The first cylinder's number typed whole, no suggestion chosen, and the entry left.
             Ui(() =>
             {
-                PickCylinder(usage, "RC-10001");
+                var number = Descendants(All(usage).OfType<AutoCompleteEntry>().First()).OfType<Entry>().First();
+                number.Focus();
+                number.Text = "RC-10001";
+                number.Unfocus();
+            });
+            await Until(() => model.SelectedProduct?.ProductName == "R404A");
+            Ui(() =>
+            {
                 Pick(All(usage).OfType<SearchableDropDown>().First(), "Out");
                 All(usage).OfType<Entry>().First(e => e.AutomationId == "AutoID_EntryAmount").Text = "2.5";
             });

@@ -10,8 +10,8 @@ namespace Galdevio.Mobile.GTO.UserControls
 {
     /// <summary>
     /// An entry that suggests the items of SuggestionItemSource whose ItemDisplayBinding property contains the typed text
-    /// (DisplayText); choosing a suggestion runs ItemSelectedCommand with it. Leaving the entry raises Unfocused, telling
-    /// whether the typed text is one of the items.
+    /// (DisplayText); choosing a suggestion, or leaving the entry on the text of one not chosen yet, runs ItemSelectedCommand
+    /// with it. Leaving the entry raises Unfocused, telling whether the typed text is one of the items.
     /// </summary>
     public class AutoCompleteEntry : ContentView
     {
@@ -39,6 +39,7 @@ namespace Galdevio.Mobile.GTO.UserControls
         private readonly DismissableEntry _entry;
         private readonly ListView _suggestions;
         private bool _choosing;
+        private object _chosen;
 
         public AutoCompleteEntry()
         {
@@ -47,7 +48,7 @@ namespace Galdevio.Mobile.GTO.UserControls
             _entry.SetBinding(Entry.TextColorProperty, new Binding(nameof(DisplayTextColor), source: this));
             _entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(PlaceHolder), source: this));
             _entry.TextChanged += (s, e) => Suggest(e.NewTextValue);
-            _entry.Unfocused += (s, e) => Unfocused?.Invoke(this, new AutoCompleteEntryFocusEventArgs(this, FindItem(_entry.Text) != null));
+            _entry.Unfocused += OnEntryUnfocused;
 
             _suggestions = new ListView { IsVisible = false, ItemTemplate = new DataTemplate(CreateSuggestionCell) };
             _suggestions.ItemSelected += OnSuggestionSelected;
@@ -126,6 +127,7 @@ namespace Galdevio.Mobile.GTO.UserControls
         {
             if (_choosing)
                 return;
+            _chosen = null;
             var matches = string.IsNullOrWhiteSpace(text) ? null
                 : SuggestionItemSource?.Cast<object>().Where(i => DisplayOf(i)?.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0).ToList();
             _suggestions.IsGroupingEnabled = IsSuggestionGroupingAllowed;
@@ -139,8 +141,21 @@ namespace Galdevio.Mobile.GTO.UserControls
         {
             if (e.SelectedItem == null)
                 return;
-            var item = e.SelectedItem;
             _suggestions.SelectedItem = null;
+            Choose(e.SelectedItem);
+        }
+
+        private void OnEntryUnfocused(object sender, FocusEventArgs e)
+        {
+            var item = FindItem(_entry.Text);
+            if (item != null && item != _chosen)
+                Choose(item);
+            Unfocused?.Invoke(this, new AutoCompleteEntryFocusEventArgs(this, item != null));
+        }
+
+        private void Choose(object item)
+        {
+            _chosen = item;
             _suggestions.IsVisible = false;
             _choosing = true;
             DisplayText = DisplayOf(item);

@@ -176,6 +176,8 @@ namespace Galdevio.Mobile.GTO.Tests.External
             var delivery = app.Server.Store.Data.ThirdParty["Deliveries"].AsArray().Single();
             Assert.Equal(("simpro/jobs/complete", "5001"), ((string)delivery["Endpoint"], (string)delivery["Payload"]["FSID"]));
             Assert.Equal($"Order {delivery["Reference"]} received.", Db.Get<PayloadData>(p => !p.Deleted).ResultMessage);
+            // The first sync of an engineer with no synced row: what it uploaded comes back down, and is held once.
+            Assert.Equal((1, 1), (Db.GetCount<ClientRefrigerantJob>(j => j.ClientWorkOrderNumber == "5001"), Db.GetCount<EndCustomer>(c => c.AccountCode == "3001")));
         }
 
         [Fact]

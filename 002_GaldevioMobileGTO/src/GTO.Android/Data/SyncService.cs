@@ -283,6 +283,9 @@ namespace Galdevio.Mobile.GTO.Data
                                             }
                                             else
                                             { //Full Refresh - mainly if all was removed.
+                                                //Not again what this sync has just uploaded.
+                                                if (_gto.Database.Get(table, Guid.Parse(xmlData.Attribute("LocalGuid")?.Value ?? Guid.Empty.ToString())) != null)
+                                                    continue;
                                                 dynamic newItem = Activator.CreateInstance(table);
                                                 newItem.SetDataFromXml(xmlData);
                                                 _gto.Database.Save(newItem, keepClean: true);

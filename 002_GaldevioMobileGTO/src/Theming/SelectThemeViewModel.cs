@@ -46,7 +46,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             SelectedTheme = AvailableThemes?.Where(x => x.ServerID == MyLogonData.ThemeKey)?.FirstOrDefault() ?? AvailableThemes?[0];
         }
 
-        public async void SetNewTheme()
+        public async Task SetNewTheme()
         {
             _theming.SetTheme(SelectedTheme.ServerID);
             MyLogonData.ThemeKey = SelectedTheme.ServerID;
@@ -58,7 +58,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             var availableTheme = await GTO.LogonDatabase.GetActiveItemAsync();
             SelectedTheme = AvailableThemes.Where(x => x.ServerID == availableTheme.ThemeKey).FirstOrDefault() ?? AvailableThemes[0];
 
-            SetNewTheme();
+            await SetNewTheme();
         }
 
         public List<LinkedDistributor> AvailableThemes

@@ -155,8 +155,11 @@ namespace Galdevio.Mobile.GTO.Tests.Sync
             await app.WaitFor<LandingView>();
             Assert.Equal(Color.FromHex("#00796B"), Theme("PrimaryColor"));
             Assert.Equal(Theme("PrimaryColor"), BadgeColour(app));
+            // The chosen theme is the one kept, and the one Settings shows.
+            Assert.Equal(5, (await Gto.LogonDatabase.GetActiveItemAsync()).ThemeKey);
 
             var settings = await OpenSettings(app);
+            await Until(() => Ui(() => settings.FindByName<Picker>("theme") is Picker p && p.SelectedIndex >= 0 && p.Items[p.SelectedIndex] == "Solvelin Gases"));
             Pick(settings, "theme", "Drarario");
             await Until(() => Theme("PrimaryColor") == Color.FromHex("#5E35B1"));
             // The colours change first; the key is saved after.

@@ -41,7 +41,7 @@ namespace Galdevio.Mobile.GTO.Views.PopUps
 
         async void OK_Clicked(object sender, EventArgs e)
         {
-            ((SelectThemeViewModel)BindingContext).SetNewTheme();
+            await ((SelectThemeViewModel)BindingContext).SetNewTheme();
             await Navigation.PopAllPopupAsync(true);
             _tcs?.TrySetResult(true);
         }

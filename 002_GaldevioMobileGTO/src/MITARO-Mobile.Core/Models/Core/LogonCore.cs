@@ -195,6 +195,8 @@ namespace Galdevio.Mobile.GTO.Models.Core
         {
             _popup.Title = "Theme";
             await _popup.Show();
+            //The popup saves the chosen key on the active row: keep it, as this row is saved over it.
+            MyLogonData.ThemeKey = (await _gto.LogonDatabase.GetActiveItemAsync()).ThemeKey;
 
         }
 

@@ -57,14 +57,8 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             var usage = await app.WaitFor<GasUsageView>();
             var model = (GasUsageViewModel)usage.BindingContext;
             await Until(() => model.VesselUsage != null);
-            // The first cylinder's number typed whole, no suggestion chosen, and the entry left.
-            Ui(() =>
-            {
-                var number = Descendants(All(usage).OfType<AutoCompleteEntry>().First()).OfType<Entry>().First();
-                number.Focus();
-                number.Text = "RC-10001";
-                number.Unfocus();
-            });
+            // The first cylinder's number typed whole, no suggestion chosen.
+            Ui(() => TypeCylinder(All(usage).OfType<AutoCompleteEntry>().First(), "RC-10001"));
             await Until(() => model.SelectedProduct?.ProductName == "R404A");
             Ui(() =>
             {
@@ -302,6 +296,15 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             Descendants(cylinder).OfType<Entry>().First().Text = number.Substring(0, 4);
             var suggestions = Descendants(cylinder).OfType<ListView>().First();
             suggestions.SelectedItem = suggestions.ItemsSource.Cast<object>().First(c => Prop(c, "CylinderNumber") == number);
+        }
+
+        /// <summary>Types the whole number into the cylinder entry and leaves it.</summary>
+        internal static void TypeCylinder(AutoCompleteEntry cylinder, string number)
+        {
+            var text = Descendants(cylinder).OfType<Entry>().First();
+            text.Focus();
+            text.Text = number;
+            text.Unfocus();
         }
 
         internal static void Pick(SearchableDropDown dropDown, string text)

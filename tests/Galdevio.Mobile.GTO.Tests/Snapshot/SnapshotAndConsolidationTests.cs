@@ -149,7 +149,7 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
 
             var (page, model) = await AddSnapshot(app, await OpenRfp(app));
             Assert.Equal(new[] { "RR-21400" }, Ui(() => model.CylinderGroupList.Select(c => c.CylinderNumber).Where(n => n.StartsWith("RR-214")).ToArray()));
-            Ui(() => TypeCylinder(page, "cylinderEntry", "RR-21402"));
+            Ui(() => TypeCylinder(page.FindByName<AutoCompleteEntry>("cylinderEntry"), "RR-21402"));
             await Until(() => app.Output.Contains("[alert] Warning: This cylinder is not in stock."));
             Assert.Equal("", Ui(() => model.CylinderNumber));
             TapIcon(page, "AutoID_SnapshotSave");
@@ -192,15 +192,6 @@ namespace Galdevio.Mobile.GTO.Tests.Snapshot
             Descendants(cylinder).OfType<Entry>().First().Text = start;
             var suggestions = Descendants(cylinder).OfType<ListView>().First();
             suggestions.SelectedItem = suggestions.ItemsSource.Cast<object>().First(c => Prop(c, "CylinderNumber") == number);
-        }
-
-        /// <summary>Types the whole number into the cylinder entry and leaves it.</summary>
-        static void TypeCylinder(Page page, string entry, string number)
-        {
-            var text = Descendants(page.FindByName<AutoCompleteEntry>(entry)).OfType<Entry>().First();
-            text.Focus();
-            text.Text = number;
-            text.Unfocus();
         }
 
         /// <summary>Types the mass to move and leaves the entry.</summary>

@@ -256,9 +256,9 @@ namespace Galdevio.Mobile.GTO.Data
                                     {
                                         try
                                         {
+                                            var localContentGuid = Guid.Parse(xmlData.Attribute("LocalGuid")?.Value ?? Guid.Empty.ToString());
                                             if (latestSyncDateUTC != DateTime.MinValue)
                                             {
-                                                var localContentGuid = Guid.Parse(xmlData.Attribute("LocalGuid")?.Value ?? Guid.Empty.ToString());
                                                 if (_gto.Database.Get(table, localContentGuid) is object DBItemObj)
                                                 {
                                                     BaseTableModel DBItem = (BaseTableModel)DBItemObj;
@@ -284,7 +284,7 @@ namespace Galdevio.Mobile.GTO.Data
                                             else
                                             { //Full Refresh - mainly if all was removed.
                                                 //Not again what this sync has just uploaded.
-                                                if (_gto.Database.Get(table, Guid.Parse(xmlData.Attribute("LocalGuid")?.Value ?? Guid.Empty.ToString())) != null)
+                                                if (_gto.Database.Get(table, localContentGuid) != null)
                                                     continue;
                                                 dynamic newItem = Activator.CreateInstance(table);
                                                 newItem.SetDataFromXml(xmlData);

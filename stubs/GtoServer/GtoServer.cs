@@ -4,7 +4,7 @@
 //
 // Transport, as the app's VCS client (001_VCS) speaks it:
 //   {base}/VCSHost/VCSHost.svc/<anything>/<Method>?k=v&...   routed on the last path segment
-//   headers "username"/"password" (plain), parameters in the query string (POST repeats them, double-encoded, in a
+//   headers "username"/"password" (plain), parameters in the query string (POST repeats them in a
 //   form body: ignored), JSON calls (SavePayloadData, SaveProjectImageData, GTOExternalCommsToken) carry a JSON body.
 //   Replies: <Response><Validity>Success|Fail</Validity><XmlData ParameterName="X"><Row a=".."/>...</XmlData>...</Response>
 using System;

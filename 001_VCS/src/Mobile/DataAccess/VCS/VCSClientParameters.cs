@@ -35,7 +35,7 @@ namespace Galdevio.Mobile.DataAccess.VCS
                 List<KeyValuePair<string, string>> _list = new List<KeyValuePair<string, string>>();
                 foreach(var _kp in this._queryStringKeyValuePair)
                 {
-                    _list.Add(new KeyValuePair<string, string>(_kp.Key, Uri.EscapeDataString(_kp.Value)));
+                    _list.Add(new KeyValuePair<string, string>(_kp.Key, _kp.Value ?? string.Empty));
                 }
                 return new FormUrlEncodedContent(_list);
             }

@@ -253,7 +253,7 @@ namespace Galdevio.Mobile.GTO.Models.ExternalComms
                                                                                                                                          InOutKey = u.CollectCylinder.CollectInOutKey,
                                                                                                                                          Purity = u.CollectCylinder.CollectPurity,
                                                                                                                                          VesselStock_Guid = u.CollectCylinder.VesselStock_Guid
-                                                                                                                   } : null)
+                                                                                                                   } : null).Where(c => c != null)
                                    }).Where(x => x.Weight > 0);
 
                 var usagesRemove = new JArray(UW.Union(URP).GroupBy(x => new { x.ProductKey, x.PurityRange })
@@ -551,7 +551,7 @@ namespace Galdevio.Mobile.GTO.Models.ExternalComms
                                                                                                                                                                   InOutKey = u.CollectCylinder.CollectInOutKey,                    
                                                                                                                                                                   Purity = u.CollectCylinder.CollectPurity, 
                                                                                                                                                                   VesselStock_Guid = u.CollectCylinder.VesselStock_Guid 
-                                                                                                                            } : null)
+                                                                                                                            } : null).Where(c => c != null)
                                                             }).Where(x => x.Weight > 0);
 
                 var usagesRemove = new JArray(UW.Union(URP).GroupBy(x => new { x.ProductKey, x.PurityRange })

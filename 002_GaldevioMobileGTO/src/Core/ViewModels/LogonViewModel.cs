@@ -145,8 +145,10 @@ namespace Galdevio.Mobile.GTO.ViewModels
             ?? (_logon = new Command(async () =>
             {
                 IsBusy = true;
-                if (LogonProcess.ReadyToProceed)
+                try
                 {
+                    if (LogonProcess.ReadyToProceed)
+                    {
                         { 
                             if (await LogonProcess.FullLogonTasks())
                             {
@@ -154,8 +156,16 @@ namespace Galdevio.Mobile.GTO.ViewModels
                                 await OpenNextPage();
                             }
                         }
+                    }
                 }
-                IsBusy = false;
+                catch (Exception ex)
+                {
+                    MessagingCenter.Send<object, Exception>(this, "OnError", ex);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             }));
 
         #region Alternate Links

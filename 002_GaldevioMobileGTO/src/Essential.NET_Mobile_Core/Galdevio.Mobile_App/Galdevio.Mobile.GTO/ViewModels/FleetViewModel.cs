@@ -158,11 +158,11 @@ namespace Galdevio.Mobile.GTO.ViewModels
             var list = _gto.Database.GetList<CylinderGroup>(VesselStockCore.ListOfFleetViewGroups_InStock_Query);
             if (!string.IsNullOrWhiteSpace(currentSearchTerm)){
                 var filList = list.Where(n => n.CylinderNumber.Contains(currentSearchTerm, StringComparison.OrdinalIgnoreCase) | n.Product.Contains(currentSearchTerm, StringComparison.OrdinalIgnoreCase) | n.Location.Contains(currentSearchTerm, StringComparison.OrdinalIgnoreCase)).ToList();
-                StockList = await Utility.CollapseUnCollapseHeader(new List<Grouping<string, CylinderGroup>>(Group(filList)), ListGroupCollapseMode, comandObj, StockList);
+                StockList = await Utility.CollapseUnCollapseHeader(new List<Grouping<string, CylinderGroup>>(Filter(Group(filList))), ListGroupCollapseMode, comandObj, StockList);
 
             }else
             {
-                StockList = await Utility.CollapseUnCollapseHeader(new List<Grouping<string, CylinderGroup>>(Group(list)), ListGroupCollapseMode, comandObj, StockList);
+                StockList = await Utility.CollapseUnCollapseHeader(new List<Grouping<string, CylinderGroup>>(Filter(Group(list))), ListGroupCollapseMode, comandObj, StockList);
             }
             IsBusy = false;
 

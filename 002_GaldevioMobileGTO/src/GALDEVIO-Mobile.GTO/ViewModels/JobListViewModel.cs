@@ -143,7 +143,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             _jobsList = _jobsList
                 .Where(x => x.Completed ? MaxDateUTC(x.DateCompletedUTC.AddDays(7), x.ModifiedAt.AddDays(7)).CompareTo(DateTime.UtcNow) >= 0 : true).ToList();
 
-            Jobs = await Utility.CollapseUnCollapseHeader<string, JobGroup>(Group(Order(_jobsList)), ListGroupCollapseMode, comandObj, Jobs);
+            Jobs = await Utility.CollapseUnCollapseHeader<string, JobGroup>(string.IsNullOrWhiteSpace(currentSearchTerm) ? Group(Order(_jobsList)) : _filteredjobList, ListGroupCollapseMode, comandObj, Jobs);
             IsBusy = false;
         }));
 
@@ -168,7 +168,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
         System.Windows.Input.ICommand _addItem;
         public System.Windows.Input.ICommand AddItem => _addItem ?? (_addItem = new Command(async () =>
         {
-            if (Permissions.AllowCreateJob)
+            if (Permissions?.AllowCreateJob == true)
                 await Navigation.PushAsync(new CreatJobView(Guid.NewGuid(), Guid.Empty, GTO, _externalCommsAccess, _equimentCore));
             else
                 await Application.Current.MainPage.DisplayAlert(AppResources.Pages_FGas_JobListPermissionTitle, AppResources.Pages_FGas_JobListPermissionText, AppResources.App_Alert_OK);
@@ -178,7 +178,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
         public System.Windows.Input.ICommand EditSelected => _editSelected ?? (_editSelected = new Command<JobGroup>(async group =>
         {
             IsBusy = true;
-            if (Permissions.AllowCreateJob)
+            if (Permissions?.AllowCreateJob == true)
                 if (!group.Completed)
                     await Navigation.PushAsync(new CreatJobView(group.Job_Guid, group.Location_Guid, GTO, _externalCommsAccess, _equimentCore));
                 else

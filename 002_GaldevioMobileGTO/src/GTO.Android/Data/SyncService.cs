@@ -600,7 +600,7 @@ namespace Galdevio.Mobile.GTO.Data
                 var logonData = await _gto.LogonDatabase.GetActiveItemAsync();
 
                 if (username == null) { username = logonData.UserName; }
-                if (password == null) { password = logonData.PassWord; }
+                if (password == null) { password = logonData.DecryptedPassword; }
                 if (targetKey == 0) { targetKey = logonData.TargetEndpoint; }
 
                 var targets = await _gto.LogonDatabase.GetTargetsAsync();

@@ -412,7 +412,19 @@ namespace Galdevio.Mobile.GTO.ViewModels
                     page.Disappearing += (o, s) =>
                     {
                         if (page.BindingContext?.ItemChosen != null)
+                        {
                             VesselUsage.VesselStock = page.BindingContext?.ItemChosen.CoreCylinders.FirstOrDefault()?.VesselStock;
+                            if (VesselUsage.VesselStock != null)
+                            {
+                                VesselUsage.VesselUsage.VesselStock_Guid = VesselUsage.VesselStock.LocalGuid;
+                            }
+                            SelectedProduct = ProductList.Where(x => x.ServerID == VesselUsage.VesselStock?.ProductKey).FirstOrDefault();
+                            if (SelectedProduct != null)
+                            {
+                                ProductSelected?.Execute(SelectedProduct);
+                            }
+                            UpdateValidationBindings();
+                        }
                     };
 
                     await Navigation.PushAsync(page);

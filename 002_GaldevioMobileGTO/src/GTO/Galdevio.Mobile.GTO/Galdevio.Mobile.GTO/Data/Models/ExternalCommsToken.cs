@@ -57,7 +57,7 @@ namespace Galdevio.Mobile.GTO.Data.Models
                    new JProperty("accessToken", AccessToken),
                    new JProperty("refreshToken", RefreshToken),
                    new JProperty("expiresIn", ExpiresIn),
-                   new JProperty("generatedDate", (GeneratedDateUTC == DateTime.MinValue) ? DateTime.UtcNow.ToString("yyyy-MMM-dd HH:mm:ss") : GeneratedDateUTC.ToString("yyyy-MMM-dd HH:mm:ss")), //Dates should be UTC or converted from local to UTC
+                   new JProperty("generatedDate", (GeneratedDateUTC == DateTime.MinValue) ? DateTime.UtcNow.ToString("yyyy-MMM-dd HH:mm:ss", CultureInfo.InvariantCulture) : GeneratedDateUTC.ToString("yyyy-MMM-dd HH:mm:ss", CultureInfo.InvariantCulture)), //Dates should be UTC or converted from local to UTC
                    new JProperty("deleted", Convert.ToInt16(Deleted)));
 
             string json = comsToken.ToString();

@@ -148,7 +148,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
         public ICommand EditSelected => _editSelected ?? (_editSelected = new Xamarin.Forms.Command<Equipment>(async (item) =>
         {
             IsBusy = true;
-            if (Permissions.AllowEquipmentEdit)
+            if (Permissions?.AllowEquipmentEdit == true)
             {
                 await Navigation.PushAsync(new EquipmentView(item.LocalGuid, _location_guid, GTO, _equipmentCore, ExternalComms));
             }

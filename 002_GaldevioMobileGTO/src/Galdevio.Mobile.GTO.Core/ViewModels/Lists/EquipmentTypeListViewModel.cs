@@ -110,7 +110,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
             _equipmentTypes = GTO.Database.GetList<EquipmentType>();
             //Order and filter the equipment types
             _equipmentTypes = _equipmentTypes?.Where(e => (new[] { 0, 43 }).All(x => x != e.ServerID)).OrderBy(e => e.EquipmentTypeName).ToList();
-            EquipmentTypeList = await Utility.CollapseUnCollapseHeader<string, EquipmentType>(Group(Order(_equipmentTypes)), ListGroupCollapseMode, comandObj, EquipmentTypeList);
+            var headerItems = string.IsNullOrWhiteSpace(serachTerm) ? _equipmentTypes : _equipmentTypes.Where(n => n.EquipmentTypeName.ToUpperInvariant().Contains(serachTerm.ToUpperInvariant())).ToList();
+            EquipmentTypeList = await Utility.CollapseUnCollapseHeader<string, EquipmentType>(Group(Order(headerItems)), ListGroupCollapseMode, comandObj, EquipmentTypeList);
             IsBusy = false;
         }));
 

@@ -107,11 +107,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 {
                     if (item.LocalID.Equals(0))
                     {
-                        Location _location = new Location
-                        {
-                            LocalGuid = item.LocalGuid,
-                            EndCustomer_Guid = customer_Guid
-                        };
+                        Location _location = item;
+                        _location.EndCustomer_Guid = customer_Guid;
                         GTO.Database.Save(_location);
                         MessagingCenter.Send<object>(new object(), RefreshMessage);
                         GTO.Sync.Background.InvokeSyncIfAutoSyncEnabled();
@@ -316,11 +313,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                     x.LocalGuid = Guid.NewGuid();
                 });
 
-                tempobjectlist.AddRange(RS.Select(x => new Location
-                {
-                    LocalGuid = x.LocalGuid,
-                    EndCustomer_Guid = customer_Guid,
-                }).ToList());
+                tempobjectlist.AddRange(RS);
             }
             catch (Exception ex)
             {

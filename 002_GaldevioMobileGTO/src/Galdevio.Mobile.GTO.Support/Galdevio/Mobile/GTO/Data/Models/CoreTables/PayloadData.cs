@@ -133,7 +133,14 @@ namespace Galdevio.Mobile.GTO.Data.Models
 
                     Result = string.IsNullOrWhiteSpace(responseText) ? "{}" : responseText;
 
-                    var temp = Newtonsoft.Json.Linq.JToken.Parse(result);
+                    Newtonsoft.Json.Linq.JToken temp = null;
+                    try
+                    {
+                        temp = Newtonsoft.Json.Linq.JToken.Parse(result);
+                    }
+                    catch (Newtonsoft.Json.JsonReaderException)
+                    {
+                    }
 
                     if (temp is Newtonsoft.Json.Linq.JArray)
                     {
@@ -149,6 +156,11 @@ namespace Galdevio.Mobile.GTO.Data.Models
                         }
                     }
 
+                    if (!IsJsonObject(Result))
+                    {
+                        Result = new JObject(new JProperty("Message", Result)).ToString();
+                    }
+
                     Result = Result.RemoveSpecialCharactersForSQL();
                 }
 
@@ -162,7 +174,7 @@ namespace Galdevio.Mobile.GTO.Data.Models
                     new JProperty("vesselStockLocation_Guid", VesselStockLocation_Guid),
                     new JProperty("localGuid", LocalGuid),
                     new JProperty("externalCommsModelKey", ExternalCommsModelKey),
-                    new JProperty("syncUpdatedDate", ModifiedAt.ToString("yyyy-MMM-dd HH:mm:ss")),
+                    new JProperty("syncUpdatedDate", ModifiedAt.ToString("yyyy-MMM-dd HH:mm:ss", CultureInfo.InvariantCulture)),
                     new JProperty("deleted", Convert.ToInt16(this.Deleted))
                     ).ToString();
 
@@ -194,6 +206,18 @@ namespace Galdevio.Mobile.GTO.Data.Models
         public object ReturnInstanceData()
         {
             return this;
+        }
+
+        private static bool IsJsonObject(string text)
+        {
+            try
+            {
+                return JToken.Parse(text) is JObject;
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                return false;
+            }
         }
 
         public async Task<string> IsValid()

@@ -68,7 +68,7 @@ namespace Galdevio.Mobile.GTO.Helpers
                     return ToggleGroups(veselList.Select(x =>
             {
 
-                x.IsExpanded = allGroups.Where(y => y.Key.Equals(x.Key)).FirstOrDefault().isExpanded; return x;
+                x.IsExpanded = allGroups.Where(y => y.Key.Equals(x.Key)).FirstOrDefault()?.isExpanded ?? false; return x;
             }), comandObj, groupCollapseMode);
                 }
                

@@ -74,8 +74,15 @@ namespace Galdevio.Mobile.GTO.ViewModels
                         using (StringReader sr = new StringReader(data))
                         using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(sr, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null }))
                         {
-                            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<ExpandoObject>));
-                            expandoData = (List<ExpandoObject>)serializer.Deserialize(xmlReader);
+                            System.Xml.Linq.XDocument document = System.Xml.Linq.XDocument.Load(xmlReader);
+                            expandoData = document.Root.Elements().Select(element =>
+                            {
+                                ExpandoObject expando = new ExpandoObject();
+                                IDictionary<string, object> fields = expando;
+                                foreach (System.Xml.Linq.XElement field in element.Elements())
+                                    fields[field.Name.LocalName] = field.Value;
+                                return expando;
+                            }).ToList();
                         }
                         break;
                     default:

@@ -21,6 +21,8 @@ namespace GtoBackEnd
             public string Table;
             public string Response;
             public string GuidParameter;
+            /// <summary>The row attribute that guid is matched against.</summary>
+            public string KeyAttribute = "LocalGuid";
             public Dictionary<string, string> Rename = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             /// <summary>Parameters a row is refused without (the app then keeps it, and its children, to send again).</summary>
             public string[] Required = Array.Empty<string>();
@@ -51,8 +53,8 @@ namespace GtoBackEnd
                 Table = "VesselStock", Response = "SaveVesselStockResponse", GuidParameter = "VesselStock_Guid",
                 Rename = { ["CollectedDateUTC"] = "CollectedDate" }
             },
-            // The app sends the row's own LocalGuid as VesselStock_Guid (VesselStockExtra.SendToServer): it is the key.
-            ["GTOVesselStockExtra"] = new SaveSpec { Table = "VesselStockExtra", Response = "SaveVesselStockExtraResponse", GuidParameter = "VesselStock_Guid" },
+            // The app sends an extra with its cylinder's guid only (VesselStockExtra.SendToServer): a cylinder has one extra.
+            ["GTOVesselStockExtra"] = new SaveSpec { Table = "VesselStockExtra", Response = "SaveVesselStockExtraResponse", GuidParameter = "VesselStock_Guid", KeyAttribute = "VesselStock_Guid" },
             ["GTOVesselUsage"] = new SaveSpec { Table = "VesselUsage", Response = "SaveVesselUsageResponse", GuidParameter = "VesselUsage_Guid" },
             ["GTOVesselStockLocation_V2"] = new SaveSpec
             {
@@ -279,7 +281,7 @@ namespace GtoBackEnd
             {
                 if (!Guid.TryParse(call.Q(spec.GuidParameter) ?? string.Empty, out var guid) || guid == Guid.Empty)
                     return SaveFailed(spec.Response, spec.GuidParameter + " is missing or not a GUID.");
-                row = Upsert(spec.Table, call.Engineer.ServerID, "LocalGuid", guid.ToString("D"));
+                row = Upsert(spec.Table, call.Engineer.ServerID, spec.KeyAttribute, guid.ToString("D"));
             }
             else
             {
@@ -304,10 +306,6 @@ namespace GtoBackEnd
 
             switch (spec.Table)
             {
-                case "VesselStockExtra":
-                    // The guid sent is the row's own; the cylinder it belongs to is kept from the stored row if known.
-                    if (!row.ContainsKey("VesselStock_Guid")) row["VesselStock_Guid"] = row["LocalGuid"];
-                    break;
                 case "VesselStockLocation":
                     // A move to a site, a customer or stock (EngineerKey 0) leaves the cylinder with no engineer.
                     row["FullName"] = row.GetValueOrDefault("EngineerKey") is "0" or null or "" ? "" : EngineerName(row["EngineerKey"], call.Engineer);

@@ -67,7 +67,7 @@ namespace Galdevio.Mobile.GTO.Data.Models
                     { nameof(ProductCode), ProductCode.ToString() },
                     { nameof(ProductDescription), ProductDescription.ToString() },
                     { nameof(WWCollectedDateUTC), WWCollectedDateUTC== DateTime.MinValue ? DateTime.UtcNow.ToString("s") : WWCollectedDateUTC.ToString("s") },
-                    { nameof(VesselStock_Guid), LocalGuid.ToString() },
+                    { nameof(VesselStock_Guid), VesselStock_Guid.ToString() },
                     { "IsDeleted", Deleted ? "1" : "0" }
                 };
 

@@ -38,9 +38,9 @@ namespace Galdevio.Mobile.GTO.UserControls
         public static readonly BindableProperty FontAwesomeIconFontFamilyProperty =
            BindableProperty.Create(nameof(FontAwesomeIconFontFamily), typeof(string), typeof(XIcon), Utility.GetFontFamiliy("FontAwesomeSolid"), BindingMode.OneWay);
 
-        public string FontAwesomeIconColor
+        public Color FontAwesomeIconColor
         {
-            get { return (string)GetValue(FontAwesomeIconColorProperty); }
+            get { return (Color)GetValue(FontAwesomeIconColorProperty); }
             set { SetValue(FontAwesomeIconColorProperty, value); }
         }
         public static readonly BindableProperty FontAwesomeIconColorProperty =
@@ -70,7 +70,7 @@ namespace Galdevio.Mobile.GTO.UserControls
         {
             if (bindable is XIcon icon)
             {
-                if (icon.frm.GestureRecognizers?.FirstOrDefault() is TapGestureRecognizer tap)
+                if (icon.frm.GestureRecognizers?.LastOrDefault() is TapGestureRecognizer tap)
                 {
                     tap.CommandParameter = newValue;
                 }

@@ -141,6 +141,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
 						while (image)
 						{
 							base64Image = await Capture();
+							if (base64Image == null)
+								break;
 							if (ProjectImages.ContainsKey(commandObj.GroupIdentifier))
 							{
 								ProjectImages[commandObj.GroupIdentifier].Add(base64Image);
@@ -189,6 +191,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
 						while (image)
 						{
 							base64Image = await ChooseFromGallery();
+							if (base64Image == null)
+								break;
 							if (ProjectImages.ContainsKey(commandObj.GroupIdentifier))
 							{
 								ProjectImages[commandObj.GroupIdentifier].Add(base64Image);
@@ -313,13 +317,15 @@ namespace Galdevio.Mobile.GTO.ViewModels
 				PhotoSize = PhotoSize.Small,
 				SaveToAlbum = true
 			});
-
+			if (mediaFile == null)
+				return null;
 			return await mediaFile.GetStream().ToBase64StringAsync();
 		}
 		private async Task<string> ChooseFromGallery()
 		{
 			var mediaFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions { PhotoSize = PhotoSize.Small });
-
+			if (mediaFile == null)
+				return null;
 			return await mediaFile.GetStream().ToBase64StringAsync();
 		}
 		private void det(object item)

@@ -180,6 +180,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                             while (takeAnother)
                             {
                                 imgPath = await Capture();
+                                if (imgPath == null)
+                                    break;
 
                                 if (ProjectImages.ContainsKey(commandObj.GroupIdentifier))
                                 {
@@ -228,6 +230,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                             while (takeAnother)
                             {
                                 imgPath = await ChooseFromGallery();
+                                if (imgPath == null)
+                                    break;
 
                                 if (ProjectImages.ContainsKey(commandObj.GroupIdentifier))
                                 {
@@ -356,6 +360,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 SaveToAlbum = true,
                 PhotoSize = PhotoSize.Small
             });
+            if (file == null)
+                return null;
             return await file.GetStream().ToBase64StringAsync();
         }
 
@@ -363,6 +369,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
         private async Task<string> ChooseFromGallery()
         {
             var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions { PhotoSize = PhotoSize.Small });
+            if (file == null)
+                return null;
             return await file.GetStream().ToBase64StringAsync();
         }
     }

@@ -33,9 +33,18 @@ namespace Xamarin.Essentials
 
     public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
 
+    public class ConnectivityChangedEventArgs : EventArgs
+    {
+    }
+
     public static class Connectivity
     {
         public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+
+        // The machine's connection does not change while the app runs: the event is never raised.
+#pragma warning disable CS0067
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+#pragma warning restore CS0067
     }
 
     public static class Launcher

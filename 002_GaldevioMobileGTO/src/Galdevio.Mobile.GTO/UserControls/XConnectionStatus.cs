@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using Galdevio.Mobile.GTO.Helpers;
 using Galdevio.Mobile.Locale;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Galdevio.Mobile.GTO.UserControls
@@ -11,6 +12,7 @@ namespace Galdevio.Mobile.GTO.UserControls
     /// </summary>
     public class XConnectionStatus : ContentView
     {
+        private readonly Label offline;
         public static readonly BindableProperty ShowSearchProperty =
             BindableProperty.Create(nameof(ShowSearch), typeof(bool), typeof(XConnectionStatus), false);
 
@@ -28,7 +30,7 @@ namespace Galdevio.Mobile.GTO.UserControls
 
         public XConnectionStatus()
         {
-            var offline = new Label
+            offline = new Label
             {
                 Text = AppResources.App_Offline,
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
@@ -83,6 +85,22 @@ namespace Galdevio.Mobile.GTO.UserControls
         {
             get { return GetValue(HelpTappedCommandParameterProperty); }
             set { SetValue(HelpTappedCommandParameterProperty, value); }
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
+            if (Parent != null)
+            {
+                Connectivity.ConnectivityChanged += OnConnectivityChanged;
+                offline.IsVisible = !GTO.IsConnected();
+            }
+        }
+
+        private void OnConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() => offline.IsVisible = !GTO.IsConnected());
         }
 
         private static Label CreateIcon(string glyph, ICommand command)

@@ -385,6 +385,12 @@ namespace Galdevio.Mobile.GTO.ViewModels
             {
                 if (SetCylinder)
                 {
+                    if (SelectedVesselType == null)
+                    {
+                        await Application.Current.MainPage.DisplayAlert("Error", "Vessel Type must be selected", "OK");
+                        return;
+                    }
+
                     tempCylinder.VesselStock.VesselTypeKey = SelectedVesselType.ServerID;
                     tempCylinder.VesselStock.ProductKey = VesselProductVisible ? SelectedVesselProduct.ServerID : 0;
 

@@ -151,7 +151,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 switch (datacahenames)
                 {
                     case "JSON":
-                        customers = JsonConvert.DeserializeObject<List<EndCustomer>>(data.ToString());
+                        customers = JsonConvert.DeserializeObject<List<EndCustomer>>(data.ToString()) ?? new List<EndCustomer>();
                         break;
 
                     case "XML":

@@ -64,6 +64,9 @@ namespace Galdevio.Mobile.GTO.ViewModels
             {
                 return _save ?? (_save = new Command(async () =>
                 {
+                    if (CustomerProcess == null)
+                        return;
+
                     IsBusy = true;
 
                    string error_message = await CustomerProcess.SaveOrReturnErrorMessage();

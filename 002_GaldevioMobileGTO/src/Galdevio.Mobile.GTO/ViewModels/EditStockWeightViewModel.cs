@@ -303,7 +303,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             };
             if (await refPagePopup.Show())
             {
-                Amount_Culture = Math.Abs(potentialNet).ToString(CultureInfo.InvariantCulture);
+                Amount_Culture = Math.Abs(potentialNet).ToString(CultureInfo.CurrentCulture);
                 if (potentialDirection != 0) DirectionSelected.Execute(InOutList.Where(x => x.ServerID == potentialDirection).FirstOrDefault());
             }
         }));

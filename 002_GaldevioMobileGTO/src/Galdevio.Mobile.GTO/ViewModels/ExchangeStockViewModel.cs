@@ -594,6 +594,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 if (createCGroup.Count() > 1)
                 {
                     var page = new DisposableSelectView(AppResources.Pages_Stock_CFMTitle, createCGroup.ToList(), GTO);
+                    var selectionDone = new TaskCompletionSource<bool>();
 
                     page.Disappearing += (o, s) =>
                     {
@@ -603,9 +604,11 @@ namespace Galdevio.Mobile.GTO.ViewModels
                                                                                             .CoreCylinders
                                                                                             .FirstOrDefault();
                         }
+                        selectionDone.TrySetResult(true);
                     };
 
                     await Navigation.PushAsync(page);
+                    await selectionDone.Task;
                 }
             }
 

@@ -80,12 +80,12 @@ namespace Galdevio.Mobile.GTO.Data.Models
                 .Where(p => p.Attribute("ParameterName").Value == "SaveJobResponse").FirstOrDefault()?.Elements()
                 .FirstOrDefault();
 
-            if ((newData.Attribute("PrimaryKey")?.Value ?? "0") != "0" && !string.IsNullOrEmpty(SignatureBase64))
+            if ((newData?.Attribute("PrimaryKey")?.Value ?? "0") != "0" && !string.IsNullOrEmpty(SignatureBase64))
             {
                 SignatureBase64 = "1";
             }
 
-            var newId = Convert.ToInt32((newData.Attribute("PrimaryKey")?.Value ?? int.MinValue.ToString()),
+            var newId = Convert.ToInt32((newData?.Attribute("PrimaryKey")?.Value ?? int.MinValue.ToString()),
                 CultureInfo.InvariantCulture);
             return newId;
         }

@@ -165,7 +165,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 
                                                             IsBusy = true;
 
-                                                            var selectedProject = ProjectList.Where(x => x == item).SelectMany(x => CylinderGroupList.Where(y => y.ProjectNumber == x.ProjectNumber))?.ToList();
+                                                            var selectedProject = ProjectList.Where(x => x == item).SelectMany(x => CylinderGroupList.Where(y => y.ProjectNumber == x.ProjectNumber && y.StoreNo == SelectedStore?.StoreNumber))?.ToList();
                                                             if (!selectedProject.Any())                                                                    {
                                                                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Warning", "Please Select Store and then Project", "Ok");
                                                                 IsBusy = false;

@@ -133,7 +133,10 @@ namespace Galdevio.Mobile.GTO.Helpers
             if (stream != null)
             {
                 Byte[] b = new Byte[stream.Length];
-                stream.Read(b, 0, (int)stream.Length);
+                stream.Position = 0;
+                int total = 0, read;
+                while (total < b.Length && (read = stream.Read(b, total, b.Length - total)) > 0)
+                    total += read;
 
                 return Convert.ToBase64String(b);
             }
@@ -147,7 +150,10 @@ namespace Galdevio.Mobile.GTO.Helpers
             {
                 Byte[] b = new Byte[stream.Length];
 
-                await stream.ReadAsync(b, 0, (int)stream.Length);
+                stream.Position = 0;
+                int total = 0, read;
+                while (total < b.Length && (read = await stream.ReadAsync(b, total, b.Length - total)) > 0)
+                    total += read;
                 
                 return Convert.ToBase64String(b);
 
@@ -278,7 +284,7 @@ namespace Galdevio.Mobile.GTO.Helpers
 
         public static bool IsValidEmail(this string phoneNumber)
         {
-            return Regex.IsMatch(phoneNumber, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z");
+            return Regex.IsMatch(phoneNumber, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase);
         }
     }
 }

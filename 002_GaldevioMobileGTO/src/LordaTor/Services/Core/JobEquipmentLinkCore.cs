@@ -213,7 +213,7 @@ namespace Galdevio.Mobile.GTO.Models.Core
         {
             get
             {
-                return Equipment.Equipment.ModifiedLocally ||
+                return (Equipment?.Equipment?.ModifiedLocally ?? false) ||
                         (LeakDetected?.ModifiedLocally ?? false) ||
                         VesselUsages.Any(x => x.ModifiedLocally);
             }

@@ -218,8 +218,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
         void PopulateFields()
         {
             CylinderNumber = _cylinderGroup.CylinderNumber;
-            Purity_Culture = _cylinderGroup.MinPurityNonFormattedValue.ToString(CultureInfo.InvariantCulture);
-            Amount_Culture = _cylinderGroup.CurrentWeight.ToString(CultureInfo.InvariantCulture);
+            Purity_Culture = _cylinderGroup.MinPurityNonFormattedValue.ToString(CultureInfo.CurrentCulture);
+            Amount_Culture = _cylinderGroup.CurrentWeight.ToString(CultureInfo.CurrentCulture);
 
             int productToSelect = 0;
 
@@ -277,6 +277,11 @@ namespace Galdevio.Mobile.GTO.ViewModels
             {
                 if (!string.IsNullOrEmpty(CylinderNumber))
                 {
+                    if (_cylinderGroup == null)
+                    {
+                        await UserChangedCylinderNumber();
+                        return;
+                    }
                     if (double.TryParse((String.IsNullOrWhiteSpace(Amount_Culture)) ? "0" : Amount_Culture, out double weight))
                     {
                         if (double.TryParse((String.IsNullOrWhiteSpace(Purity_Culture)) ? "0" : Purity_Culture, out double purity))

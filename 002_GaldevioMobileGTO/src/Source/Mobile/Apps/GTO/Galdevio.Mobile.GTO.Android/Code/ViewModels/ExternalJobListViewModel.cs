@@ -172,6 +172,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 int jobID  = 0;
                 if (!string.IsNullOrEmpty(text) && int.TryParse(text, out jobID))
                 {
+                    if (ExternalComms == null || Model == null) return;
+
                     IsBusy = true;
 
                     var li = await GTO.LogonDatabase.GetActiveItemAsync();

@@ -86,15 +86,15 @@ namespace Galdevio.Mobile.GTO.Data.Models
             {
                 //optional values
                 Dictionary<string, string> Parameters = new Dictionary<string, string>();
-                Parameters.Add("CustomerOrder", this.CustomerOrder.ToString());
+                Parameters.Add("CustomerOrder", this.CustomerOrder ?? string.Empty);
                 Parameters.Add("ReturnDate", this.PickupDate == DateTime.MinValue ? DateTime.UtcNow.ToString("s") : this.PickupDate.ToString("s"));
-                Parameters.Add("ReturnAddress", this.PickupAddress.ToString());
+                Parameters.Add("ReturnAddress", this.PickupAddress ?? string.Empty);
                 Parameters.Add("ReturnTailgateRequired", this.TailgateRequired.ToString());
-                Parameters.Add("ReturnSiteContactName", this.SiteContactName.ToString());
-                Parameters.Add("ReturnSiteContactNumber", this.ContactNumber.ToString());
-                Parameters.Add("ReturnSiteContactEmail", this.ContactEmailAddress.ToString());
+                Parameters.Add("ReturnSiteContactName", this.SiteContactName ?? string.Empty);
+                Parameters.Add("ReturnSiteContactNumber", this.ContactNumber ?? string.Empty);
+                Parameters.Add("ReturnSiteContactEmail", this.ContactEmailAddress ?? string.Empty);
                 Parameters.Add("ReturnNoOfCages", this.NoOfCages.ToString());
-                Parameters.Add("ReturnComments", this.Comments.ToString());
+                Parameters.Add("ReturnComments", this.Comments ?? string.Empty);
 
                 VCSClientParameters TestWS = new VCSClientParameters(
                     new VCSBaseUri(targetEndpoint.FullUrl, VCSBaseUri.VCSHttpVerbType.GET, VCSBaseUri.VCSRequestType.ApiRequest, "SaveProjectReturnForm"),

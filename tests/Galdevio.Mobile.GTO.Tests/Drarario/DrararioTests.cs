@@ -153,6 +153,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
             await AppDriver.Until(() => Shown(app).Contains("DR-30002"));
             Assert.DoesNotContain("DR-30003", Shown(app));
 
+            await TakePhotos(app, 0, "Capture");
             await TakePhotos(app, 2, "Capture", "Yes", "No");
             Press(app, "Request Return", "Yes");
             await app.WaitFor<ReturnView>();
@@ -167,6 +168,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
                  sent["ReturnTailgateRequired"], sent["ReturnNoOfCages"]));
             Assert.Equal(2, app.Server.Store.Table("VesselStockLocation").Count(r => r["VesselStockLocationTypeKey"] == "18"));
             Assert.Equal(2, app.Server.Store.Table("ProjectImageData").Count(r => r["CustomerOrder"] == "PO-880101" && r["Image"] == Png));
+            Assert.DoesNotContain("Something went wrong", app.Output);
         }
 
         [Fact]
@@ -175,11 +177,14 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
             using var app = await LoggedOn();
             await OpenIndirectOrder(app, "PO-990201");
             Assert.DoesNotContain("DR-30005", Shown(app));
+            // The camera closed without a photo, then one from the gallery.
+            await TakePhotos(app, 0, "Capture");
             await TakePhotos(app, 1, "Choose from Gallery", "No");
             Press(app, "Upload Photos", "Yes");
             await app.WaitFor<IndirectReturnView>();
             Assert.Contains("[alert] Success: Photo(s) Uploaded Successfully", app.Output);
             Assert.Equal("PO-990201", Db.GetList<ProjectImageData>().Single(x => x.ImagePayload == Png && x.ModifiedLocally).CustomerOrder);
+            Assert.DoesNotContain("Something went wrong", app.Output);
         }
 
         [Fact]
@@ -222,7 +227,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
             Assert.Contains("[alert] Error: Please Enter Valid Site Contact Number", app.Output);
             Assert.IsType<ReturnForm>(app.CurrentPage);
 
-            Fill(form, "Unit 2, Kirkstall Road", "Morgan Hale", "", "");
+            Fill(form, "Unit 2, Kirkstall Road", "Morgan Hale", "", "Morgan.Hale@Drarario.example");
             Next(app);
             await app.WaitFor<ReturnProjectListView>();
         }

@@ -31,6 +31,11 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             await Until(() => InGroup(list, "Active").Contains("WO-1001"));
             Ui(() => list.FindByName<SearchBar>("searchBar").Text = "1001");
             await Until(() => Shown(list).SequenceEqual(new[] { "Active:WO-1001" }));
+            // A tap on the group's header keeps the search.
+            var rows = Ui(() => Descendants(list).OfType<ListView>().First());
+            Ui(() => Tap(((ViewCell)rows.TemplatedItems.First(c => Prop(c.BindingContext, "Key") == "Active")).View));
+            await Until(() => Prop(rows.ItemsSource.Cast<object>().First(), "IsExpanded") == "True");
+            Assert.Equal(new[] { "Active:WO-1001" }, Ui(() => Shown(list)));
 
             Swipe(list, "WO-1001", "Edit");
             var edit = await Loaded(app.WaitFor<CreatJobView>());

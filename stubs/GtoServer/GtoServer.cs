@@ -2,7 +2,7 @@
 // configures) that the GTO app talks to. Written from the app's calls (SyncService, each model's SendToServer and
 // SetDataFromXml, LogonViewModel, GalleryViewModel, CylinderLookup, ExternalCommsAccess), not from any real server.
 //
-// Transport, as the app's VCS client (001_VCS) speaks it:
+// Transport, as the app's VCS client (Galdevio.Mobile.DataAccess) speaks it:
 //   {base}/VCSHost/VCSHost.svc/<anything>/<Method>?k=v&...   routed on the last path segment
 //   headers "username"/"password" (plain), parameters in the query string (POST repeats them in a
 //   form body: ignored), JSON calls (SavePayloadData, SaveProjectImageData, GTOExternalCommsToken) carry a JSON body.

@@ -42,9 +42,7 @@ namespace Xamarin.Essentials
         public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
 
         // The machine's connection does not change while the app runs: the event is never raised.
-#pragma warning disable CS0067
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
-#pragma warning restore CS0067
     }
 
     public static class Launcher

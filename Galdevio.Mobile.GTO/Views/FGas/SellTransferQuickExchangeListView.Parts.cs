@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace Galdevio.Mobile.GTO.Views.FGas
 {
-    // The part that joins the page's other parts (../shared/duplicates.md §3): the fields its code-built InitializeComponent
+    // The part that joins the page's other parts: the fields its code-built InitializeComponent
     // fills, the row and group header template loaders it creates, and the page lifetime.
     public partial class SellTransferQuickExchangeListView : ContentPage, IPageLifetime
     {

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace Galdevio.Mobile.GTO.Views.Stock
 {
-    // The part that joins the page's other parts (../shared/duplicates.md §2): the fields its code-built InitializeComponent
+    // The part that joins the page's other parts: the fields its code-built InitializeComponent
     // fills and the loader of the stock row template it creates.
     public partial class MultiReturnView : ContentPage, IPageLifetime
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Galdevio.Mobile.GTO.Tests.App
 {
-    /// <summary>Jobs 1–3 and 9: the introduction, log on, forgot password and log out, from the app's start.</summary>
+    /// <summary>The introduction, log on, forgot password and log out, from the app's start.</summary>
     [Collection("App")]
     public class StartTests
     {

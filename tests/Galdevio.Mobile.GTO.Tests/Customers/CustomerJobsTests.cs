@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Galdevio.Mobile.GTO.Tests.Customers
 {
-    /// <summary>Jobs 12–15: customers, sites and equipment, from the landing page's Customers tile.</summary>
+    /// <summary>Customers, sites and equipment, from the landing page's Customers tile.</summary>
     [Collection("App")]
     public class CustomerJobsTests
     {

@@ -17,7 +17,7 @@ using Xunit;
 namespace Galdevio.Mobile.GTO.Tests.Drarario
 {
     /// <summary>
-    /// Jobs 37–40, the Drarario customer's screens, as its engineer (drarario, 117) uses them: cylinders DR-30001/2 (project
+    /// The Drarario customer's screens, as its engineer (drarario, 117) uses them: cylinders DR-30001/2 (project
     /// P-5001, order PO-880101, store 214) and DR-30003 (P-5002, store 215) bought DIRECT; DR-30004/5 on INDIRECT orders PO-990201/2.
     /// </summary>
     [Collection("App")]
@@ -116,7 +116,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
         // ------------------------------------------------------------------------------------------------ the jobs
 
         [Fact]
-        public async Task Job37_Landing_ShowsOnlyTheDrararioTiles_AndTheFleetViewListsTheCylinders()
+        public async Task Landing_ShowsOnlyTheDrararioTiles_AndTheFleetViewListsTheCylinders()
         {
             using var app = await LoggedOn();
             var landing = (LandingView)app.CurrentPage;
@@ -138,7 +138,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
         }
 
         [Fact]
-        public async Task Job38_DirectReturn_ForAProject_WithPickupFormAndTwoPhotos_IsSentAtTheNextSync()
+        public async Task DirectReturn_ForAProject_WithPickupFormAndTwoPhotos_IsSentAtTheNextSync()
         {
             using var app = await LoggedOn();
             var form = await OpenReturnForm(app);
@@ -172,7 +172,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
         }
 
         [Fact]
-        public async Task Job39_IndirectOrder_PhotoUpload_IsKeptForTheNextSync()
+        public async Task IndirectOrder_PhotoUpload_IsKeptForTheNextSync()
         {
             using var app = await LoggedOn();
             await OpenIndirectOrder(app, "PO-990201");
@@ -188,7 +188,7 @@ namespace Galdevio.Mobile.GTO.Tests.Drarario
         }
 
         [Fact]
-        public async Task Job40_Gallery_AfterASync_ShowsTheOrdersUploadedPhotosWithTheirUploader()
+        public async Task Gallery_AfterASync_ShowsTheOrdersUploadedPhotosWithTheirUploader()
         {
             using var app = await LoggedOn();
             await OpenIndirectOrder(app, "PO-990202");

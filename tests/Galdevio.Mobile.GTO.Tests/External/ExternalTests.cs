@@ -20,7 +20,7 @@ using Xunit;
 namespace Galdevio.Mobile.GTO.Tests.External
 {
     /// <summary>
-    /// Jobs 4, 35 and 36 and payload delivery: the third-party job systems the back-end configures (stubs/GtoServer
+    /// Job import and payload delivery: the third-party job systems the back-end configures (stubs/GtoServer
     /// ExternalSystems.cs): the API-key system of external (103) and the simPRO-style system of simpro (116).
     /// </summary>
     [Collection("App")]

@@ -21,7 +21,7 @@ using static Galdevio.Mobile.GTO.Tests.App.AppDriver;
 namespace Galdevio.Mobile.GTO.Tests.Fleet
 {
     /// <summary>
-    /// Jobs 25–30, the cylinder fleet manager, from the landing page's tile: the engineer (101) holds RC-10001, RC-13003
+    /// The cylinder fleet manager, from the landing page's tile: the engineer (101) holds RC-10001, RC-13003
     /// (8.5 kg R404A, Refrigeration Wholesale) and two disposables DC-13001; RC-13002 is held by a colleague (113, Robin
     /// Hughes) and RC-13001 stands on Harbour Foods' Bristol Depot.
     /// </summary>
@@ -33,7 +33,7 @@ namespace Galdevio.Mobile.GTO.Tests.Fleet
         {
             using var app = await LoggedOn();
             var cfm = await OpenFleetManager(app);
-            // The engineer's own first and open, then other engineers', then the sites' (other issues' cylinders may be among them).
+            // The engineer's own first and open, then other engineers', then the sites' (other engineers' seeded cylinders may be among them).
             var holders = new[] { "SAM TAYLOR", "ROBIN HUGHES", "HARBOUR FOODS LTD - BRISTOL DEPOT" };
             Assert.Equal(holders, Ui(() => Groups(cfm).Intersect(holders)));
             Assert.Equal(holders[0], Ui(() => Groups(cfm)[0]));

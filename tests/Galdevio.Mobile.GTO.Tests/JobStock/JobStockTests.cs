@@ -20,7 +20,7 @@ using static Galdevio.Mobile.GTO.Tests.Jobs.JobsAndGasUsageTests;
 
 namespace Galdevio.Mobile.GTO.Tests.JobStock
 {
-    /// <summary>Jobs 21–24: cylinders on a job's stock tab (sell, site transfer, exchange, quick drop-off and collect) and its summary.</summary>
+    /// <summary>Cylinders on a job's stock tab (sell, site transfer, exchange, quick drop-off and collect) and its summary.</summary>
     [Collection("App")]
     public class JobStockTests
     {

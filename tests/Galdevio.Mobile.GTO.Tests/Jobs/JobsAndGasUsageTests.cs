@@ -18,7 +18,7 @@ using static Galdevio.Mobile.GTO.Tests.App.AppDriver;
 
 namespace Galdevio.Mobile.GTO.Tests.Jobs
 {
-    /// <summary>Jobs 16–20: the job list, create a job, its equipment and leak flag, gas usage, complete and sign.</summary>
+    /// <summary>The job list, create a job, its equipment and leak flag, gas usage, complete and sign.</summary>
     [Collection("App")]
     public class JobsAndGasUsageTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Galdevio.Mobile.GTO.Tests.ProductInfo
 {
-    /// <summary>Job 10, help from the landing page and the pages' help icons; job 34, the engineer's vouchers.</summary>
+    /// <summary>Help from the landing page and the pages' help icons; the engineer's vouchers.</summary>
     [Collection("App")]
     public class HelpAndVoucherTests
     {

@@ -13,7 +13,7 @@ using ProductRow = Galdevio.Mobile.GTO.Data.Models.StaticTables.Product;
 
 namespace Galdevio.Mobile.GTO.Tests.ProductInfo
 {
-    /// <summary>Job 11: product information and the GWP / leak-check calculator, from the landing page.</summary>
+    /// <summary>Product information and the GWP / leak-check calculator, from the landing page.</summary>
     [Collection("App")]
     public class ProductInfoTests
     {

@@ -19,7 +19,7 @@ using static Galdevio.Mobile.GTO.Tests.Jobs.JobsAndGasUsageTests;
 namespace Galdevio.Mobile.GTO.Tests.Snapshot
 {
     /// <summary>
-    /// Jobs 31–33 for the Rapid Recovery engineer (customer key 27, "rapid"): RR-21400 (30 kg R404A) stands in the store,
+    /// Snapshots, pickups and consolidation for the Rapid Recovery engineer (customer key 27, "rapid"): RR-21400 (30 kg R404A) stands in the store,
     /// RR-21401 (disposable) too, RR-21402 on Valley Cold Store 1; RR-21403/RR-21404 were snapshotted and picked up in
     /// February/March 2025; the engineer holds RR-20001 (18.4 kg R404A), RR-20002 (empty) and RR-21405 (15 of 20 kg R32).
     /// </summary>

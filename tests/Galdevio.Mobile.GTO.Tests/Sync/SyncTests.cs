@@ -23,7 +23,7 @@ using static Galdevio.Mobile.GTO.Tests.App.AppDriver;
 
 namespace Galdevio.Mobile.GTO.Tests.Sync
 {
-    /// <summary>Jobs 5–8: synchronise, settings and theme, send logs, factory reset; then the sync rules.</summary>
+    /// <summary>Synchronise, settings and theme, send logs, factory reset; then the sync rules.</summary>
     [Collection("App")]
     public class SyncTests
     {

@@ -699,7 +699,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
             IsBusy = false;
         }));
 
-        private void bmu(object item)
+        private void OnRefresh(object item)
         {
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -107,9 +107,8 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 {
                     if (item.LocalID.Equals(0))
                     {
-                        Location _location = item;
-                        _location.EndCustomer_Guid = customer_Guid;
-                        GTO.Database.Save(_location);
+                        item.EndCustomer_Guid = customer_Guid;
+                        GTO.Database.Save(item);
                         MessagingCenter.Send<object>(new object(), RefreshMessage);
                         GTO.Sync.Background.InvokeSyncIfAutoSyncEnabled();
                     }

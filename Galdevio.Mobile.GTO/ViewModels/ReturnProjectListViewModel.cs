@@ -328,7 +328,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 				return null;
 			return await mediaFile.GetStream().ToBase64StringAsync();
 		}
-		private void det(object item)
+		private void OnRefresh(object item)
 		{
 			Device.BeginInvokeOnMainThread(() =>
 			{

@@ -6,7 +6,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
 {
     /// <summary>
     /// The template loaders GasUsageListView's page skeleton asks for: the accordion header (the equipment's name and
-    /// type, as GasUsageListView.xaml lays them out) and the gas-usage row (nested loader eb).
+    /// type, as GasUsageListView.xaml lays them out) and the gas-usage row (nested loader GasUsageItemTemplate).
     /// </summary>
     public partial class GasUsageListView
     {
@@ -48,9 +48,9 @@ namespace Galdevio.Mobile.GTO.Views.FGas
             return grid;
         }
 
-        private object LoadGasUsageItemTemplate() => new eb { root = this }.LoadDataTemplate();
+        private object LoadGasUsageItemTemplate() => new GasUsageItemTemplate { root = this }.LoadDataTemplate();
 
-        private sealed partial class eb
+        private sealed partial class GasUsageItemTemplate
         {
             internal GasUsageListView root;
         }

@@ -11,7 +11,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
 {
     public partial class GasUsageListView : ContentPage, IPageLifetime
     {
-        private sealed partial class eb
+        private sealed partial class GasUsageItemTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -5,7 +5,7 @@ namespace Galdevio.Mobile.GTO.Views.FGas
 {
     public partial class SellTransferQuickExchangeListView : ContentPage, Models.Core.IPageLifetime
     {
-        private sealed partial class fd
+        private sealed partial class ExchangeItemLoader
         {
             internal object LoadDataTemplate()
             {

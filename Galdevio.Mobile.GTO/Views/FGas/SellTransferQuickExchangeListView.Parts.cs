@@ -53,10 +53,10 @@ namespace Galdevio.Mobile.GTO.Views.FGas
             internal object[] parentValues;
             internal SellTransferQuickExchangeListView root;
 
-            internal object LoadDataTemplate() => new fd { parentValues = parentValues }.LoadDataTemplate();
+            internal object LoadDataTemplate() => new ExchangeItemLoader { parentValues = parentValues }.LoadDataTemplate();
         }
 
-        private sealed partial class fd
+        private sealed partial class ExchangeItemLoader
         {
             internal object[] parentValues;
         }

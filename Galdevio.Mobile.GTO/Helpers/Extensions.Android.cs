@@ -200,7 +200,7 @@ namespace Galdevio.Mobile.GTO.Helpers
         
         public static bool IsCylinderReadyForPickup(this CylinderGroup cylinder) {
 
-            if (cylinder.CurrentVesselStockLocationTypeKey == 16)
+            if (cylinder.CurrentVesselStockLocationTypeKey == (int)CylinderLocation.VesselStockLocationTypeKey.ReadyForPickup)
                 return true;
             else
                 return false;

@@ -233,7 +233,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 .ThenByDescending(x => x.IsEngineer)
                 .ThenBy(x => x.Location.Equals(AppResources.Pages_Stock_StockTitle, StringComparison.OrdinalIgnoreCase))
                 .ThenBy(x => x.Location)
-                .ThenBy(x => x.CurrentVesselStockLocationTypeKey != 16)
+                .ThenBy(x => x.CurrentVesselStockLocationTypeKey != (int)CylinderLocation.VesselStockLocationTypeKey.ReadyForPickup)
                 .ThenBy(x => x.Location.ToUpperInvariant())
                 .GroupBy(x => x.Location).Select(x => new Grouping<string, CylinderGroup>(x.Key, x, x.Count())).ToList();
         }
@@ -363,7 +363,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                                         {
                                             LocalGuid = Guid.NewGuid(),
                                             VesselStock_Guid = item.CoreCylinders.FirstOrDefault().VesselStock.LocalGuid,
-                                            VesselStockLocationTypeKey = returnToWholesaler ? 2 : 6,
+                                            VesselStockLocationTypeKey = returnToWholesaler ? (int)CylinderLocation.VesselStockLocationTypeKey.Returned : (int)CylinderLocation.VesselStockLocationTypeKey.Reassign,
                                             Reference = referenceForReturn
                                         };
                                         GTO.Database.Save(returnModel);
@@ -408,7 +408,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                                 {
                                     LocalGuid = Guid.NewGuid(),
                                     VesselStock_Guid = item.CoreCylinders.FirstOrDefault().VesselStock.LocalGuid,
-                                    VesselStockLocationTypeKey = JobCore == null ? 4 : 13,
+                                    VesselStockLocationTypeKey = JobCore == null ? (int)CylinderLocation.VesselStockLocationTypeKey.EngineerTransfer : (int)CylinderLocation.VesselStockLocationTypeKey.PickupOnsite,
                                     Reference = pickupReference,
                                     EngineerName = EngineerData.FullName,
                                     EngineerKey = EngineerData.ServerID
@@ -490,7 +490,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                                     LocalGuid = Guid.NewGuid(),
                                     VesselStock_Guid = item.CoreCylinders.FirstOrDefault().VesselStock.LocalGuid,
                                     Location_Guid = JobCore.Location.Location.LocalGuid,
-                                    VesselStockLocationTypeKey = 3
+                                    VesselStockLocationTypeKey = (int)CylinderLocation.VesselStockLocationTypeKey.SiteTransfer
                                 };
                                 GTO.Database.Save(stockLocation);
                                 JobLinkVessel jlv = new JobLinkVessel
@@ -573,7 +573,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 {
                     stockOptions.Add(AppResources.App_ActionSheet_Pickup);
 
-                    if (!stockItem.IsDisposable && stockItem.CurrentVesselStockLocationTypeKey != 3)
+                    if (!stockItem.IsDisposable && stockItem.CurrentVesselStockLocationTypeKey != (int)CylinderLocation.VesselStockLocationTypeKey.SiteTransfer)
                     {
                         stockOptions.Add(AppResources.App_ActionSheet_Ready_For_Pickup);
                     }

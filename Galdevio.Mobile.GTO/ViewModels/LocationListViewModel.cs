@@ -129,7 +129,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                         {
                             VesselStockLocation vesselstocklocation = new VesselStockLocation
                             {
-                                VesselStockLocationTypeKey = _SellStock ? 10 : 3,
+                                VesselStockLocationTypeKey = _SellStock ? (int)CylinderLocation.VesselStockLocationTypeKey.SellToCustomer : (int)CylinderLocation.VesselStockLocationTypeKey.SiteTransfer,
                                 LocalGuid = Guid.NewGuid(),
                                 Location_Guid = item.LocalGuid,
                                 VesselStock_Guid = _StockItem.CoreCylinders.First().VesselStock.LocalGuid

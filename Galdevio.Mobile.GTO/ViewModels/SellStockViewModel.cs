@@ -142,7 +142,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
 
                                 VesselStockLocation model = new VesselStockLocation()
                                 {
-                                    VesselStockLocationTypeKey = IsReturning ? (IsToWholesaler ? 2 : 6) : (IsPickup ? 4 : 10),
+                                    VesselStockLocationTypeKey = IsReturning ? (IsToWholesaler ? (int)CylinderLocation.VesselStockLocationTypeKey.Returned : (int)CylinderLocation.VesselStockLocationTypeKey.Reassign) : (IsPickup ? (int)CylinderLocation.VesselStockLocationTypeKey.EngineerTransfer : (int)CylinderLocation.VesselStockLocationTypeKey.SellToCustomer),
                                     LocalGuid = Guid.NewGuid(),
                                     Location_Guid = Location.LocalGuid,
                                     VesselStock_Guid = _SingleItemGuid,

@@ -148,10 +148,10 @@ namespace Galdevio.Mobile.GTO.Models.Core
                 return AppResources.Models_GasUsage_GasUsageCylinderNumberRequired;
 
             // Product Key is required
-            if (this.GetCurrentLocation().VesselStockLocation.VesselStockLocationTypeKey == 1 && this.VesselStock.VesselTypeKey == 3 && this.VesselStock.ProductKey == 0)
+            if (this.GetCurrentLocation().VesselStockLocation.VesselStockLocationTypeKey == (int)Stock.CylinderLocation.VesselStockLocationTypeKey.Collected && this.VesselStock.VesselTypeKey == 3 && this.VesselStock.ProductKey == 0)
                 return Pages_Stock_ProductRequired;
 
-            if (this.GetCurrentLocation().VesselStockLocation.VesselStockLocationTypeKey == 1 && this.VesselStock.Capacity == 0)
+            if (this.GetCurrentLocation().VesselStockLocation.VesselStockLocationTypeKey == (int)Stock.CylinderLocation.VesselStockLocationTypeKey.Collected && this.VesselStock.Capacity == 0)
                 return string.Format(AppResources.Pages_SomethingIsInvalid, Pages_Stock_StockWeightLabel);
 
             return string.Empty;

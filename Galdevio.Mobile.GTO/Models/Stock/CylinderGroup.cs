@@ -272,7 +272,7 @@ namespace Galdevio.Mobile.GTO.Models.Stock
         {
             get
             {
-                if (CurrentVesselStockLocationTypeKey == 18)
+                if (CurrentVesselStockLocationTypeKey == (int)CylinderLocation.VesselStockLocationTypeKey.AwaitingReturn)
                     return "#FFA910";
 
                 return "#02bd47";
@@ -283,7 +283,7 @@ namespace Galdevio.Mobile.GTO.Models.Stock
         {
             get
             {
-                if (CurrentVesselStockLocationTypeKey == 18)
+                if (CurrentVesselStockLocationTypeKey == (int)CylinderLocation.VesselStockLocationTypeKey.AwaitingReturn)
                     return "Return Requested";
 
                 return "Returned";
@@ -294,7 +294,7 @@ namespace Galdevio.Mobile.GTO.Models.Stock
         {
             get
             {
-                if (CurrentVesselStockLocationTypeKey == 18)
+                if (CurrentVesselStockLocationTypeKey == (int)CylinderLocation.VesselStockLocationTypeKey.AwaitingReturn)
                     return "\uf017";
 
                 return "\uf00c";
@@ -305,7 +305,7 @@ namespace Galdevio.Mobile.GTO.Models.Stock
         {
             get
             {
-                return CurrentVesselStockLocationTypeKey == 18 || CurrentVesselStockLocationTypeKey == 2;
+                return CurrentVesselStockLocationTypeKey == (int)CylinderLocation.VesselStockLocationTypeKey.AwaitingReturn || CurrentVesselStockLocationTypeKey == (int)CylinderLocation.VesselStockLocationTypeKey.Returned;
             }
         }
 

@@ -92,6 +92,21 @@ namespace Galdevio.Mobile.GTO.Tests.JobStock
         }
 
         [Fact]
+        public async Task Exchange_ANumberTwoCylindersShare_GivesTheOnePicked()
+        {
+            using var app = await AppDriver.LoggedOn("rapid", "Rapid#1");
+            var second = HoldAnotherWithR32("RR-20001", 102);
+            var (tabs, _) = await StockTab(app, "WO-1211", "Valley Cold Storage", "Valley Cold Store 1");
+            var exchange = await Open<ExchangeStock>(app, tabs, "Exchange");
+            var model = (ExchangeStockViewModel)exchange.BindingContext;
+            Droid.Scanner.QueuedScans.Enqueue("RR-20001");
+            TapCommand(exchange, model.OpenScanner);
+            await PickSharedNumber(app, "R32");
+            await Until(() => model.GiveCylinder != null);
+            Assert.Equal(second, model.GiveCylinder.LocalGuid);
+        }
+
+        [Fact]
         public async Task QuickDropOffTwo_AndCollectTwo_MatchedByCapacity()
         {
             using var app = await AppDriver.LoggedOn("rapid", "Rapid#1");

@@ -192,6 +192,45 @@ namespace Galdevio.Mobile.GTO.Tests.Jobs
             Assert.Null(ServiceLocator.Current.GetInstance<IGTO>().Database.Get<Galdevio.Mobile.GTO.Data.Models.VesselUsage>(u => u.LocalGuid == model.VesselUsage.VesselUsage.LocalGuid));
         }
 
+        [Fact]
+        public async Task GasUsage_ANumberTwoCylindersShare_TakesTheOnePicked()
+        {
+            using var app = await AppDriver.LoggedOn();
+            var second = HoldAnotherWithR32("RC-11001", 101);
+            await OpenJobs(app);
+            var tabs = await OpenJob(app, "WO-0901");
+            app.Answer("Add Cylinder");
+            await TapRow(await Tab<JobEquipmentView>(tabs), "EquipmentName", "Office AC");
+            var usage = await app.WaitFor<GasUsageView>();
+            var model = (GasUsageViewModel)usage.BindingContext;
+            await Until(() => model.VesselUsage != null);
+            Droid.Scanner.QueuedScans.Enqueue("RC-11001");
+            TapCommand(usage, model.OpenScanner);
+            await PickSharedNumber(app, "R32");
+            await app.WaitFor<GasUsageView>();
+            await Until(() => model.SelectedProduct?.ProductName == "R32");
+            Assert.Equal(second, model.VesselUsage.VesselUsage.VesselStock_Guid);
+        }
+
+        /// <summary>A second cylinder under that number in the engineer's hands, holding 4 kg R32; its guid.</summary>
+        internal static System.Guid HoldAnotherWithR32(string number, int engineerKey)
+        {
+            var db = ServiceLocator.Current.GetInstance<IGTO>().Database;
+            var r32 = db.Get<Galdevio.Mobile.GTO.Data.Models.StaticTables.Product>(p => p.ProductName == "R32");
+            var cylinder = new Galdevio.Mobile.GTO.Data.Models.VesselStock { LocalGuid = System.Guid.NewGuid(), CylinderNumber = number, VesselTypeKey = 1, ProductKey = r32.ServerID, Capacity = 12.5 };
+            db.Save(cylinder);
+            db.Save(new Galdevio.Mobile.GTO.Data.Models.VesselStockLocation { LocalGuid = System.Guid.NewGuid(), VesselStock_Guid = cylinder.LocalGuid, VesselStockLocationTypeKey = 1, EngineerKey = engineerKey });
+            db.Save(new Galdevio.Mobile.GTO.Data.Models.VesselUsage { LocalGuid = System.Guid.NewGuid(), VesselStock_Guid = cylinder.LocalGuid, CylinderNumber = number, InOutKey = 1, ProductKey = r32.ServerID, Amount = 4, Purity = 98 });
+            return cylinder.LocalGuid;
+        }
+
+        /// <summary>The cylinder of that product picked on the page that asks which of the cylinders sharing a number is meant.</summary>
+        internal static async Task PickSharedNumber(AppDriver app, string product)
+        {
+            var choice = await app.WaitFor<Views.Stock.DisposableSelectView>();
+            Ui(() => Descendants(choice).OfType<CollapsibleListView>().Single().SelectedItem = choice.BindingContext.DisposableList.SelectMany(g => g).Single(c => c.Product == product));
+        }
+
         // ---- a person's steps ----
 
         internal static void Swipe(Page list, string workOrder, string action) => Ui(() =>

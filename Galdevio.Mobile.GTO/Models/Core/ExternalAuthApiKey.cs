@@ -60,10 +60,7 @@ namespace Galdevio.Mobile.GTO.Models.Core
 
             HttpRequestMessage message = new HttpRequestMessage();
 
-            var baseUri = new Uri(
-                new Uri(Base.BaseUrl, UriKind.Absolute),
-                new Uri(model.Endpoint + search, UriKind.Relative)
-            );
+            var baseUri = Base.UnderBaseUrl(model.Endpoint + search);
 
             message.RequestUri = baseUri;
             message.Content = new StringContent(content, Encoding.UTF8, "application/json");

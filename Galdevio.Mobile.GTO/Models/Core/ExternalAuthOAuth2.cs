@@ -114,7 +114,7 @@ namespace Galdevio.Mobile.GTO.Models.Core
         }
 
         protected virtual Uri EndpointUri(ExternalCommsModel model, string search)
-            => new Uri(new Uri(Base.BaseUrl.TrimEnd('/') + "/", UriKind.Absolute), new Uri((model.Endpoint + search).TrimStart('/'), UriKind.Relative));
+            => Base.UnderBaseUrl(model.Endpoint + search);
 
         /// <summary>Asks the token endpoint; the token it gives is kept as the account and sent to the back-end.</summary>
         private async Task<ExternalCommsToken> RequestToken(Dictionary<string, string> form)
@@ -123,7 +123,7 @@ namespace Galdevio.Mobile.GTO.Models.Core
             HttpResponseMessage response;
             try
             {
-                var request = new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(Base.BaseUrl.TrimEnd('/') + "/", UriKind.Absolute), "oauth2/token"))
+                var request = new HttpRequestMessage(HttpMethod.Post, Base.UnderBaseUrl("oauth2/token"))
                 {
                     Content = new FormUrlEncodedContent(form)
                 };

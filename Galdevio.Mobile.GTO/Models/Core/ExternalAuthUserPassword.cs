@@ -58,7 +58,7 @@ namespace Galdevio.Mobile.GTO.Models.Core
             var message = new HttpRequestMessage
             {
                 Method = method,
-                RequestUri = new Uri(new Uri(Base.BaseUrl.TrimEnd('/') + "/", UriKind.Absolute), new Uri((model.Endpoint + search).TrimStart('/'), UriKind.Relative)),
+                RequestUri = Base.UnderBaseUrl(model.Endpoint + search),
                 Content = new StringContent(content, Encoding.UTF8, "application/json")
             };
             message.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{Base.UserName}:{Base.Password}")));

@@ -42,6 +42,10 @@ namespace Galdevio.Mobile.GTO.Data.Models.OtherTables
             this.ClientSecret = xml.Attribute("ClientSecret")?.Value ?? string.Empty;
         }
 
+        /// <summary>A path under the base URL, whether or not the base ends in a slash or the path starts with one.</summary>
+        public Uri UnderBaseUrl(string path)
+            => new Uri(new Uri(BaseUrl.TrimEnd('/') + "/", UriKind.Absolute), new Uri(path.TrimStart('/'), UriKind.Relative));
+
         public bool IsOAuthTypeSimPro()
         {
             return AuthTypeKey == (int)ExternalCommsAccess.AuthTypeNames.OAuth && OAuthTypeKey == (int)OAuthTypeNames.SimPROoAuth;

@@ -408,6 +408,7 @@ namespace Galdevio.Mobile.GTO.ViewModels
                 if (potentialGroups.Count() > 1)
                 {
                     var page = new DisposableSelectView(AppResources.Pages_Stock_CFMTitle, potentialGroups.ToList(), GTO);
+                    var selectionDone = new TaskCompletionSource<bool>();
                    
                     page.Disappearing += (o, s) =>
                     {
@@ -418,16 +419,12 @@ namespace Galdevio.Mobile.GTO.ViewModels
                             {
                                 VesselUsage.VesselUsage.VesselStock_Guid = VesselUsage.VesselStock.LocalGuid;
                             }
-                            SelectedProduct = ProductList.Where(x => x.ServerID == VesselUsage.VesselStock?.ProductKey).FirstOrDefault();
-                            if (SelectedProduct != null)
-                            {
-                                ProductSelected?.Execute(SelectedProduct);
-                            }
-                            UpdateValidationBindings();
                         }
+                        selectionDone.TrySetResult(true);
                     };
 
                     await Navigation.PushAsync(page);
+                    await selectionDone.Task;
                 }
             }
 

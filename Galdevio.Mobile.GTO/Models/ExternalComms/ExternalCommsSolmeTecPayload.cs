@@ -309,7 +309,7 @@ namespace Galdevio.Mobile.GTO.Models.ExternalComms
                 }
 
                 #endregion
-                var Exchanges = new JArray(exchanges.Select(x => new JObject(
+                var Exchanges = new JArray(exchanges.Where(x => x.GiveCylinder != null && x.CollectCylinder != null).Select(x => new JObject(
                     new JProperty("Service", "Exchange"),
                     new JProperty("SerialDeposit", x.GiveCylinder.CylinderNumber),
                     new JProperty("SerialPickup", x.CollectCylinder.CylinderNumber),

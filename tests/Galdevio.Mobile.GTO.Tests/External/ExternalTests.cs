@@ -169,12 +169,20 @@ namespace Galdevio.Mobile.GTO.Tests.External
             Assert.Equal(new[] { "client_credentials", "refresh_token" }, Tokens(app).Select(t => (string)t["Grant"]));
             Assert.Equal((string)Tokens(app)[1]["AccessToken"], app.Server.Store.Table("ExternalCommsToken").Single()["AccessToken"]);
 
+            // A cylinder given on the job with none collected for it: an exchange without its other half.
+            var given = new VesselStock { LocalGuid = Guid.NewGuid(), CylinderNumber = "NW-900", VesselTypeKey = 1, Capacity = 12.5 };
+            var left = new VesselStockLocation { LocalGuid = Guid.NewGuid(), VesselStock_Guid = given.LocalGuid, VesselStockLocationTypeKey = 14, Location_Guid = site.LocalGuid };
+            Db.Save(given);
+            Db.Save(left);
+            Db.Save(new JobLinkVessel { LocalGuid = Guid.NewGuid(), VesselStockLocation_Guid = left.LocalGuid, ClientRefrigerantJob_Guid = job.LocalGuid });
+
             AppDriver.Ui(() => On<SwitchCellView>(app).On = true);
             TapIcon(app, "AutoID_FrameJobAction");
             await app.WaitFor<LandingView>();
             await Sync(app);
             var delivery = app.Server.Store.Data.ThirdParty["Deliveries"].AsArray().Single();
             Assert.Equal(("simpro/jobs/complete", "5001"), ((string)delivery["Endpoint"], (string)delivery["Payload"]["FSID"]));
+            Assert.DoesNotContain(delivery["Payload"]["OrderItem"].AsArray(), item => (string)item["Service"] == "Exchange");
             Assert.Equal($"Order {delivery["Reference"]} received.", Db.Get<PayloadData>(p => !p.Deleted).ResultMessage);
             // The first sync of an engineer with no synced row: what it uploaded comes back down, and is held once.
             Assert.Equal((1, 1), (Db.GetCount<ClientRefrigerantJob>(j => j.ClientWorkOrderNumber == "5001"), Db.GetCount<EndCustomer>(c => c.AccountCode == "3001")));

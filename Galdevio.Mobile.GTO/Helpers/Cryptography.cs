@@ -3,24 +3,39 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Galdevio.Mobile.GTO.Interfaces;
+using Xamarin.Essentials;
 
 namespace Galdevio.Mobile.GTO.Helpers
 {
     /// <summary>
-    /// Encrypts the remembered password for the logon database on the phone (AES, key derived in code).
+    /// Encrypts the remembered password for the logon database on the phone (AES, with a random key kept in the phone's
+    /// secure storage and a random IV stored in front of each encrypted entry).
     /// </summary>
     public class Cryptography : ICryptography
     {
-        static readonly byte[] Salt = Encoding.UTF8.GetBytes("Galdevio.Mobile.GTO.LogonData");
+        const string KeyName = "Galdevio.Mobile.GTO.LogonData";
 
-        static Aes CreateAes()
+        readonly Lazy<byte[]> _key = new Lazy<byte[]>(() =>
+        {
+            var stored = SecureStorage.GetAsync(KeyName).GetAwaiter().GetResult();
+            if (!string.IsNullOrEmpty(stored))
+            {
+                return Convert.FromBase64String(stored);
+            }
+
+            var key = new byte[32];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(key);
+            }
+            SecureStorage.SetAsync(KeyName, Convert.ToBase64String(key)).GetAwaiter().GetResult();
+            return key;
+        });
+
+        Aes CreateAes()
         {
             var aes = Aes.Create();
-            using (var derive = new Rfc2898DeriveBytes("GTO-logon-password-store", Salt, 10000, HashAlgorithmName.SHA256))
-            {
-                aes.Key = derive.GetBytes(32);
-                aes.IV = derive.GetBytes(16);
-            }
+            aes.Key = _key.Value;
             return aes;
         }
 
@@ -34,6 +49,7 @@ namespace Galdevio.Mobile.GTO.Helpers
             using (var aes = CreateAes())
             using (var output = new MemoryStream())
             {
+                output.Write(aes.IV, 0, aes.IV.Length);
                 using (var stream = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
                 {
                     var bytes = Encoding.UTF8.GetBytes(plainText);
@@ -54,10 +70,14 @@ namespace Galdevio.Mobile.GTO.Helpers
             {
                 using (var aes = CreateAes())
                 using (var input = new MemoryStream(Convert.FromBase64String(cipherText)))
-                using (var stream = new CryptoStream(input, aes.CreateDecryptor(), CryptoStreamMode.Read))
-                using (var reader = new StreamReader(stream, Encoding.UTF8))
                 {
-                    return reader.ReadToEnd();
+                    var iv = new byte[aes.BlockSize / 8];
+                    input.Read(iv, 0, iv.Length);
+                    using (var stream = new CryptoStream(input, aes.CreateDecryptor(aes.Key, iv), CryptoStreamMode.Read))
+                    using (var reader = new StreamReader(stream, Encoding.UTF8))
+                    {
+                        return reader.ReadToEnd();
+                    }
                 }
             }
             catch (Exception ex) when (ex is FormatException || ex is CryptographicException)

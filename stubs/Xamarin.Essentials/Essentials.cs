@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Essentials: the phone's app data folder, connectivity, launcher, permissions and app info, answered by this machine.
+// Stands in for Xamarin.Essentials: the phone's app data folder, secure storage, connectivity, launcher, permissions and app info, answered by this machine.
 using System;
 using System.IO;
 using System.Reflection;
@@ -28,6 +28,25 @@ namespace Xamarin.Essentials
                 Directory.CreateDirectory(cache);
                 return cache;
             }
+        }
+    }
+
+    public static class SecureStorage
+    {
+        // The phone's key store: each value is a file in a folder of the app's data folder.
+        static string PathOf(string key)
+        {
+            var folder = Path.Combine(FileSystem.AppDataDirectory, "securestorage");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, key);
+        }
+
+        public static Task<string> GetAsync(string key) => Task.FromResult(File.Exists(PathOf(key)) ? File.ReadAllText(PathOf(key)) : null);
+
+        public static Task SetAsync(string key, string value)
+        {
+            File.WriteAllText(PathOf(key), value);
+            return Task.CompletedTask;
         }
     }
 

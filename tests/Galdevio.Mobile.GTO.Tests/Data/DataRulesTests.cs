@@ -72,6 +72,7 @@ namespace Galdevio.Mobile.GTO.Tests.Data
             var active = await logonDatabase.GetActiveItemAsync();
             Assert.Equal("second", active.UserName);
             Assert.NotEqual("two", active.PassWord);
+            Assert.NotEqual(active.PassWord, cryptography.Encrypt("two"));
             Assert.Equal("two", active.DecryptedPassword);
             Assert.True(active.IsMatch("second", "two"));
             Assert.False(active.IsMatch("second", "one"));

@@ -187,7 +187,6 @@ namespace Galdevio.Mobile.GTO.Helpers
             //insert items to source list
             if (list != null)
             {
-                list.Clear();
                 foreach (T item in listToAdd)
                 {
                     list.Add(item);

@@ -57,8 +57,8 @@ namespace Galdevio.Mobile.GTO.Pages.Web
         {
             if (e.Url.ToLower().Contains("www.galdevio"))
             {
-                await Launcher.TryOpenAsync(new Uri(e.Url));
                 e.Cancel = true;
+                await Launcher.TryOpenAsync(new Uri(e.Url));
             }
         }
 

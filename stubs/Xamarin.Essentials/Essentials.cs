@@ -41,7 +41,11 @@ namespace Xamarin.Essentials
             return Path.Combine(folder, key);
         }
 
-        public static Task<string> GetAsync(string key) => Task.FromResult(File.Exists(PathOf(key)) ? File.ReadAllText(PathOf(key)) : null);
+        public static Task<string> GetAsync(string key)
+        {
+            var path = PathOf(key);
+            return Task.FromResult(File.Exists(path) ? File.ReadAllText(path) : null);
+        }
 
         public static Task SetAsync(string key, string value)
         {
